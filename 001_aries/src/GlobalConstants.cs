@@ -1,0 +1,27 @@
+public class GlobalConstants
+{
+    public const string PRODUCT_NAME = "Aries";
+    public const string EXTENSION_PATH_NAME = "extension";
+    /// <summary>
+    /// The 32-bit and 64-bit profiler names are also repeated in KeyLiterals, so a rename must
+    /// change both.
+    /// </summary>
+    public const string ARIESPROFILER32_FILENAME = "AriesProfiler.dll";
+    public const string ARIESPROFILER64_FILENAME = "AriesProfiler64.dll";
+    public const string ARIES_MANAGED_FILENAME = "Aries.dll";
+    public const string ARIES_MANAGED_NAME = "Aries";
+    public const string ARIES_CORE_MANAGED_FILENAME="AriesCore.dll";
+    public const string ARIES_CORE_MANAGED_NAME="AriesCore";
+    public const string ARIES_SOCKET_TEMP_PATH = "/var/run/valrebex_aries";
+    /// <summary>
+    /// Built from the temp path at compile time, giving "/var/run/valrebex_aries/ariesd.sock".
+    /// </summary>
+    public const string ARIES_SOCKET_LINUX_NAME = GlobalConstants.ARIES_SOCKET_TEMP_PATH + "/ariesd.sock";
+    /// <summary>
+    /// %ALLUSERSPROFILE% stays literal here and must be expanded before use as a path.
+    /// </summary>
+    public const string ARIES_SOCKET_WIN_NAME = "%ALLUSERSPROFILE%" + "\\valrebex_aries\\ariesd.sock";
+    public const string ARIES_DAEMON_NAME = "dotnet-ariesd";
+    public const string LIBDL_FILENAME = "libdl.so.2";
+    public const string LIBC_FILENAME  = "libc.so.6";
+}

@@ -1,0 +1,28 @@
+using System.IO;
+using aries.lang;
+using aries.net;
+using aries.Base;
+
+namespace aries.command.handler
+{
+	public class AgentThread
+	{
+		#region ThreadMon
+		internal void list(MemoryStream resultStream, InputPacketData _)
+		{
+			ThreadMon.enumerateThreadList(resultStream);
+		}
+
+		internal void detail(MemoryStream resultStream, InputPacketData packet)
+		{
+			TMAP req = PacketUtil.getDataAsTMAP(packet);
+			long threadId = req.longValue("id");
+			StreamTMAP res = new StreamTMAP();
+			string stack;
+			ThreadMon.ThreadDetail(res, threadId, out stack, true);
+			res.WriteBytes(resultStream);
+		}
+		#endregion
+
+	}
+}

@@ -1,0 +1,16 @@
+using System.IO;
+
+using aries.net;
+using aries.runtime;
+using aries.runtime.tracer;
+
+namespace aries.command.handler
+{
+    public class AgentPendingConfig
+    {
+        internal void applyPendingAdvancedAgentOptions(MemoryStream resultStream, InputPacketData _)
+        {
+            resultStream.WriteOK();
+        }
+    }
+}

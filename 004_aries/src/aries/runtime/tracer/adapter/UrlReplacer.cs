@@ -1,0 +1,100 @@
+namespace aries.runtime.tracer.adapter {
+	using System;
+	using System.Collections.Generic;
+	using System.Security;
+	using System.Security.Cryptography;
+
+	using aries.control;
+	using aries.Base;
+	using aries.data;
+	using aries.db;
+	using aries.io;
+	using aries.@extension;
+	using aries.instrument;
+	using aries.net;
+	using aries.runtime;
+	using aries.runtime.exceptions;
+	using aries.runtime.io;
+	using aries.runtime.sql;
+	using aries.runtime.trace;
+	using aries.runtime.tracer.inst;
+	using aries.runtime.tracer.msg;
+	using aries.util;
+
+	using Microsoft.AspNetCore.Http;
+	using Microsoft.Extensions.Primitives;
+	using aries.runtime.tracer.inst.logic;
+	using aries.runtime.tracer.inst.types;
+
+    using static aries.control.AppConfig;
+
+	public class UrlReplacer {
+		static private List<ReplaceRegexp> _regex = new List<ReplaceRegexp>();
+		static private string _regCond = null;
+
+		/// <summary>
+		/// Patterns apply in configured order, each one to the output of the one before.
+		/// </summary>
+		public static string Rewrite(string txt)
+		{
+			// Read the list once so a concurrent Refresh swapping the field cannot change it
+			// mid-loop.
+			var regex = _regex;
+			if (regex.Count == 0)
+				return txt;
+
+			for(int i=0;i<regex.Count;i++)
+			{
+				txt = regex[i].Replace(txt);
+			}
+			return txt;
+		}
+
+		public static void Refresh()
+		{
+			try
+			{
+				var regex = new List<ReplaceRegexp>();
+				var cond = ConfValue.s_replace_url_regex;
+				// Reparses only when the configured text changes, so a bad string is logged just
+				// once.
+				if( _regCond == cond )
+					return;
+
+				_regCond = cond;
+				if( !string.IsNullOrEmpty(_regCond) )
+				{
+					// Space-separated pairs of source pattern then replacement; an odd count
+					// rejects the whole string and clears every rule.
+					var cc = _regCond.Split(' ');
+					if( cc.Length % 2 != 0 )
+					{
+						Logger.info("AN013", "Invalid URL replacement pattern: " + _regCond);
+					}
+					else
+					{
+						for(int i=0;i<cc.Length; i+=2)
+						{
+							try
+							{
+								string org = cc[i];
+								string dest = cc[i+1];
+								var regexp = new ReplaceRegexp(org, dest);
+								regex.Add(regexp);
+							}
+							catch(Exception e1)
+							{
+								// A pair that fails to build is skipped and the rest are still
+								// kept.
+								Logger.info("CM120", e1.ToString());
+							}
+						}
+					}
+				}
+
+				_regex = regex;
+			}
+			catch {}
+		}
+	}
+}

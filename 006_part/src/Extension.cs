@@ -1,0 +1,68 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+
+internal static class Extension
+{
+    public static void ExtractToDirectory(string archiveFileName, string destinationDirectoryName, bool overwrite)
+    {
+        if (!overwrite)
+        {
+            ZipFile.ExtractToDirectory(archiveFileName, destinationDirectoryName);
+            return;
+        }
+        
+        using ZipArchive archive = ZipFile.OpenRead(archiveFileName);
+        foreach (ZipArchiveEntry file in archive.Entries)
+        {
+            var completeFileName= Path.Combine(destinationDirectoryName, file.FullName);
+            
+            var directoryName = Path.GetDirectoryName(completeFileName) ?? "";
+            if (!Directory.Exists(directoryName) && !string.IsNullOrEmpty(directoryName))
+            {
+                agent.installer.Program.WriteFileLog($"ZipDirEntry: {directoryName}");
+
+                Directory.CreateDirectory(directoryName);
+            }
+
+            if (!string.IsNullOrEmpty(file.Name))
+            {
+                agent.installer.Program.WriteFileLog($"ZipEntry: {file.Name} to {completeFileName}");
+
+                // 덮어쓰기 여부 확인 
+                if (File.Exists(completeFileName) && !CanOverwrite(file.Name))
+                {
+                    agent.installer.Program.WriteFileLog($"Skip-ZipEntry: {file.Name}");
+                    continue;
+                }
+                
+                file.ExtractToFile(completeFileName, true);
+                
+            }
+        }
+    }
+    
+    
+    public static void ZipFiles(string archiveFileName, string[] files)
+    {
+        using ZipArchive archive = ZipFile.Open(archiveFileName, ZipArchiveMode.Create);
+        foreach (var file in files)
+        {
+            if (!File.Exists(file))
+            {
+                Console.WriteLine(file + ": Not found");
+                continue;
+            }
+            
+            archive.CreateEntryFromFile(file, file);
+        }
+    }
+    
+    public static bool CanOverwrite(string fileName)
+    {
+        return !NoOverwriteFiles.InstallFiles_NoOverwrite.Any(item =>
+            string.Equals(item, fileName, StringComparison.OrdinalIgnoreCase));
+    }
+
+}

@@ -1,0 +1,165 @@
+using System;
+using aries.net;
+using aries.util;
+
+namespace aries.lang
+{
+
+	/// <summary>
+	/// Float array; layout is a 16-bit count followed by that many floats.
+	/// </summary>
+	public class FLOATS:NUMBERA
+	{
+        public float[] _value;
+        public override ProtocolTYPE Type
+        {
+            get { return ProtocolTYPE.FLOATS; }
+        }
+		
+
+        /// <summary>
+        /// Arrays have no single number view, so this is always 0.
+        /// </summary>
+        public override float NumberValue
+        {
+            get { return 0; }
+        }
+
+        public override string StringValue
+        {
+            get
+            {
+                if (_value == null)
+                {
+                    return null;
+                }
+                System.Text.StringBuilder buffer = new System.Text.StringBuilder();
+                buffer.Append("{");
+                for (int i = 0; i < _value.Length; i++)
+                {
+                    if (i > 0)
+                    {
+                        buffer.Append(",");
+                    }
+                    buffer.Append(_value[i]);
+                }
+                buffer.Append("}");
+                return buffer.ToString();
+            }
+        }
+
+        public FLOATS()
+        {
+            _value=new float[0];
+        }
+        public FLOATS(Int32 len)
+        {
+            _value = new float[len];
+        }
+        public FLOATS(float[] value)
+        {
+            _value = value;
+        }
+
+        /// <summary>
+        /// Cast truncates toward zero, so -1.5 gives -1.
+        /// </summary>
+        public override Int64 longValue(Int32 idx)
+        {
+            return (Int64)_value[idx];
+        }
+        public override string ToString()
+        {
+            return "float[]";
+        }
+        /// <summary>
+        /// The count is cast to Int16, so arrays longer than 32767 elements wrap and no longer
+        /// match the elements written after it.
+        /// </summary>
+        protected override void writeStream(System.IO.MemoryStream outStream)
+        {
+            ByteUtil.writeShort(outStream, (Int16)_value.Length);
+            for (int i = 0; i < _value.Length; i++)
+            {
+                ByteUtil.writeFloat(outStream, _value[i]);
+            }
+        }
+        protected override void writeEmpty(System.IO.MemoryStream outStream)
+        {
+            ByteUtil.writeShort(outStream, 0);
+        }
+
+        
+        /// <summary>
+        /// Hashes the array reference while Equals compares contents, so two equal instances can
+        /// hash differently.
+        /// </summary>
+        public override int GetHashCode()
+        {
+            if (_value != null)
+            {
+                return _value.GetHashCode();
+            }
+            return 0;
+        }
+        /// <summary>
+        /// Throws if this instance holds a null array; the other side's null gives Length 0.
+        /// </summary>
+        public override bool Equals(Object obj)
+        {
+            FLOATS v = obj as FLOATS;
+            if (v == null)
+            {
+                return false;
+            }
+
+            if (_value.Length != v.Length)
+            {
+                return false;
+            }
+            for (int i = 0; i < _value.Length; i++)
+            {
+                if (_value[i] != v._value[i])
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+        public override int Length
+        {
+            get
+            {
+                if (_value != null)
+                {
+                    return _value.Length;
+                }
+                return 0;
+            }
+        }
+        public void set(Int32 idx, float n)
+        {
+            _value[idx] =  n;
+        }
+
+        /// <summary>
+        /// The count is read as a short, so anything negative is rejected before allocating.
+        /// </summary>
+        public static TYPE toObject(MemoryStreamReader reader)
+        {
+            Int32 len = reader.ReadShortAsInt();
+            if (len < 0)
+            {
+                throw new System.ApplicationException("Invalid size=" + len);
+            }
+
+            // Elements are filled in stream order; a short stream fails partway through reading.
+            FLOATS value = new FLOATS(len);
+            for (Int32 i = 0; i < len; i++)
+            {
+                value.set(i, reader.ReadFloat());
+            }
+            return value;
+        }
+	}
+}

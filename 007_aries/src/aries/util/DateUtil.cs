@@ -1,0 +1,24 @@
+using System;
+using aries.@extension;
+
+namespace aries.util
+{
+    public class DateUtil
+    {
+        public static string CurrentTimeText
+        {
+            get
+            {
+                // Local time. The quoted '/' is a literal separator between date and time.
+                return System.DateTime.Now.ToString("yyyy-MM-dd'/'HH:mm:ss");
+            }
+        }
+
+        public static string GetCurrentUtcTimeText(long utcMiilis)
+        {
+            // The same format as CurrentTimeText, applied to the time that
+            // TimeUtil.UtcMillisToDateTime returns.
+            return TimeUtil.UtcMillisToDateTime(utcMiilis).ToString("yyyy-MM-dd'/'HH:mm:ss");
+        }
+    }
+}
