@@ -3,7 +3,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.IO;
 using System.Text;
-using AriesStarter;
 using aries.runtime;
 
 namespace aries.extension

@@ -19,5 +19,9 @@ namespace aries
         DB2 = 10,
         AseClient = 11,
         Cache = 12,
+        /// <summary>
+        /// An Oracle command of a driver other than System.Data.OracleClient.
+        /// </summary>
+        OtherUnknownOracleDriver = 13,
     }
 }

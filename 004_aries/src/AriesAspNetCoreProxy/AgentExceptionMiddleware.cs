@@ -7,7 +7,6 @@ using aries.runtime.tracer;
 using aries.runtime.tracer.impl;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
-using WebContainerProxy;
 
 namespace AriesAspNetCoreProxy
 {

@@ -19,7 +19,6 @@ using aries.net;
 using aries.util;
 using aries.Base;
 using aries.control;
-using aries.agent.image;
 using System.Threading.Tasks;
 using System.Net;
 using System.Net.Mail;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections;
 using aries.control;
-using aries.diag;
 
 namespace aries.extension
 {

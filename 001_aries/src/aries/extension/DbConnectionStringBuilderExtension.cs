@@ -2,7 +2,7 @@ using System;
 
 namespace aries.@extension
 {
-	public class DbConnectionStringBuilderExtension
+	public static class DbConnectionStringBuilderExtension
 	{
 		/// <summary>
 		/// Cuts from the first case-insensitive "PASSWORD", or "PWD" if that is absent, through the
@@ -10,7 +10,7 @@ namespace aries.@extension
 		/// the key, everything from the key onward is dropped. Null or empty input gives an empty
 		/// string.
 		/// </summary>
-		public static string RemovePassword(string connectionString)
+		public static string RemovePassword(this string connectionString)
 		{
 			string result;
 			if (string.IsNullOrEmpty(connectionString))

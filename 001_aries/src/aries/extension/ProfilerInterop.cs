@@ -743,10 +743,9 @@ namespace aries.@extension
 		private static readonly int _clrId;
 
 		/// <summary>
-		/// This field is never reassigned, so IsLinuxPlatform is always false and IsWindowsPlatform
-		/// always true.
+		/// Set once from the running OS: Linux when the platform is Unix, Windows otherwise.
 		/// </summary>
-		private static readonly SupportedPlatform _platform = SupportedPlatform.Windows;
+		private static readonly SupportedPlatform _platform = (Environment.OSVersion.Platform == PlatformID.Unix) ? SupportedPlatform.Linux : SupportedPlatform.Windows;
 
 		private static readonly bool _isInContainer = false;
 	}

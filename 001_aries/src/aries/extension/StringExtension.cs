@@ -59,7 +59,7 @@ public static class StringExtension
     /// <param name="startIndex">开始索引</param>
     /// <param name="length">子字符串的长度。</param>
     /// <returns></returns>
-    public static string substring(string txt, int startIndex, int length = -1)
+    public static string substring(this string txt, int startIndex, int length = -1)
     {
         // startIndex equal to the length is allowed and yields an empty result; beyond it returns
         // "" instead of throwing.
@@ -85,7 +85,7 @@ public static class StringExtension
     /// <param name="text"></param>
     /// <param name="maxChar"></param>
     /// <returns></returns>
-    public static string truncate(string text, int maxChar)
+    public static string truncate(this string text, int maxChar)
     {
         if (string.IsNullOrEmpty(text)) return "";
         // A negative maxChar makes Substring throw here.
@@ -100,7 +100,7 @@ public static class StringExtension
     /// <param name="text"></param>
     /// <param name="maxChar"></param>
     /// <returns></returns>
-    public static string truncateWithEllipsis(string text, int maxChar)
+    public static string truncateWithEllipsis(this string text, int maxChar)
     {
         if (string.IsNullOrEmpty(text)) return "";
         // The suffix carries the original length, so ("abcdef",3) gives "abc...(6)" and the result
@@ -115,7 +115,7 @@ public static class StringExtension
     /// </summary>
     /// <param name="text"></param>
     /// <returns></returns>
-    public static bool IsNullOrTrimmedEmpty(string text)
+    public static bool IsNullOrTrimmedEmpty(this string text)
     {
         return text == null || text.Trim() == string.Empty;
     }
@@ -125,7 +125,7 @@ public static class StringExtension
     /// </summary>
     /// <param name="txt"></param>
     /// <returns></returns>
-    public static int ToInt32(string txt)
+    public static int ToInt32(this string txt)
     {
         // Null, unparsable and out-of-range text all map to 0, so 0 cannot tell failure from a
         // real zero.

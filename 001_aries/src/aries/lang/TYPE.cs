@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using aries.@extension;
 using aries.config;
-using aries.log;
 using aries.net;
 using aries.util;
 

@@ -3,11 +3,11 @@ using System;
 using System.Security.Permissions;
 using System.Runtime.Remoting.Messaging;
 
-using lorroren.Base;
+using aries.Base;
 
-using lorroren.net;
+using aries.net;
 
-namespace lorroren.@extension
+namespace aries.@extension
 {
     public class AsyncLocalProxy 
     {

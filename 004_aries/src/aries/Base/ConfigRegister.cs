@@ -1,6 +1,5 @@
 using aries.core;
 using aries.control;
-using aries.xml;
 
 using aries.Base;
 

@@ -92,6 +92,21 @@ namespace aries.Base
 
         private static LoggerWriteOnceFlag _onceFlag;
 
+        public static bool info(string agentLogCodeDef, string msg)
+        {
+            return info(agentLogCodeDef, msg, false);
+        }
+
+        public static void error(string code, string msg)
+        {
+            error(code, msg, false);
+        }
+
+        public static void debug(string code, string msg)
+        {
+            debug(code, msg, false);
+        }
+
         /// <summary>
         /// Returns true only if the message reached a logger instance. Every exception is
         /// swallowed, so logging never throws to the caller.

@@ -7,7 +7,6 @@ namespace aries.@extension
 	using Microsoft.Extensions.Primitives;
 
 	using aries.control;
-	using aries.@extension.Communication;
 
 	public enum RTLD
 	{

@@ -24,7 +24,7 @@ namespace aries.extension
         /// The Kind of time is ignored, so a local DateTime gives local rather than UTC millis;
         /// sub-millisecond ticks are truncated.
         /// </summary>
-        public static long ToJavaTimeMillis(DateTime time)
+        public static long ToJavaTimeMillis(this DateTime time)
         {
             return (time.Ticks - Java2NetTime) / 10000;
         }

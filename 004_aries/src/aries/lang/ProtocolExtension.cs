@@ -12,7 +12,7 @@ namespace aries.lang
     /// </summary>
     internal static class ProtocolExtension
     {
-        public static void WriteBool(Stream ms, bool value, bool allowNull = false)
+        public static void WriteBool(this Stream ms, bool value, bool allowNull = false)
         {
             // With allowNull, false is written as Empty rather than as a Boolean 0.
             if (allowNull && !value)
@@ -25,7 +25,7 @@ namespace aries.lang
             ms.WriteByte(value ? (byte)0x01 : (byte)0x00);
         }
 
-        public static void WriteByte(Stream ms, byte value, bool allowNull = false)
+        public static void WriteByte(this Stream ms, byte value, bool allowNull = false)
         {
             if (allowNull && value == 0)
             {
@@ -36,7 +36,7 @@ namespace aries.lang
             ms.WriteByte(value);
         }
 
-        public static void WriteTinyBytes(Stream ms, byte[] buf, bool allowNull = false)
+        public static void WriteTinyBytes(this Stream ms, byte[] buf, bool allowNull = false)
         {
             if (allowNull && buf == null)
             {
@@ -84,7 +84,7 @@ namespace aries.lang
             ms.Write(buf, 0, buf.Length);
         }
 
-        internal static void WriteFile(Stream ms, string filePath, int startPos, int readSize)
+        internal static void WriteFile(this Stream ms, string filePath, int startPos, int readSize)
         {
             ms.WriteByte((byte)TypeCode.Bytes);
             // The contents of .dmp files are never sent. A fixed UTF-8 message goes out under the
@@ -110,7 +110,7 @@ namespace aries.lang
             }
         }
 
-        public static void WriteInt16(Stream ms, short value, bool allowNull = false)
+        public static void WriteInt16(this Stream ms, short value, bool allowNull = false)
         {
             if (allowNull && value == 0)
             {
@@ -147,7 +147,7 @@ namespace aries.lang
             return ByteOrder.LittleToBig.ReadInt32(buffer, ref offset);
         }
 
-        public static void WriteInt32(Stream ms, int value, bool allowNull = false)
+        public static void WriteInt32(this Stream ms, int value, bool allowNull = false)
         {
             if (allowNull && value == 0)
             {
@@ -159,7 +159,7 @@ namespace aries.lang
             ByteOrder.LittleToBig.WriteInt32(ms, value);
         }
 
-        public static void WriteFloat(Stream ms, float value, bool allowNull = false)
+        public static void WriteFloat(this Stream ms, float value, bool allowNull = false)
         {
             // Only ±0 is below float.Epsilon in magnitude, so only zero becomes Empty.
             if (allowNull && Math.Abs(value - 0.0F) < float.Epsilon)
@@ -183,7 +183,7 @@ namespace aries.lang
             return ByteOrder.LittleToBig.ReadInt64(buffer, ref offset);
         }
 
-        public static void WriteInt64(Stream ms, long value, bool allowNull = false)
+        public static void WriteInt64(this Stream ms, long value, bool allowNull = false)
         {
             if (allowNull && value == 0)
             {
@@ -195,7 +195,7 @@ namespace aries.lang
             ByteOrder.LittleToBig.WriteInt64(ms, value);
         }
 
-        public static void WriteString(Stream ms, string text, bool allowNull = false)
+        public static void WriteString(this Stream ms, string text, bool allowNull = false)
         {
             if (allowNull && text == null)
             {
@@ -239,13 +239,13 @@ namespace aries.lang
             value.WriteBytes(_ms);
         }
 
-        internal static void WriteOK(MemoryStream resultStream)
+        internal static void WriteOK(this MemoryStream resultStream)
         {
             // OK is written as a Boolean tag followed by 1.
             ProtocolExtension.WriteBool(resultStream, true, false);
         }
 
-        internal static void WriteFail(MemoryStream resultStream)
+        internal static void WriteFail(this MemoryStream resultStream)
         {
             // WriteFail and WriteNULL write the same two bytes, a Byte tag followed by 0.
             ProtocolExtension.WriteByte(resultStream, 0x00, false);

@@ -10,6 +10,19 @@ namespace aries.config
     /// </summary>
     public class ConfigStringDictionary
     {
+        public ConfigStringDictionary()
+        {
+        }
+
+        /// <summary>
+        /// Keys are compared with the given comparer; the pairs are parsed from text.
+        /// </summary>
+        public ConfigStringDictionary(IEqualityComparer<string> comparer, string text)
+        {
+            _dict = new Dictionary<string, string>(comparer);
+            InitializeFromString(text);
+        }
+
         /// <summary>
         /// A later duplicate key overwrites an earlier one. A token without ':' throws and ends
         /// parsing, which keeps the pairs read so far.

@@ -1,7 +1,4 @@
-using aries.io;
-using aries.license;
 using aries.util;
-using aries.variable;
 
 namespace aries.control
 {

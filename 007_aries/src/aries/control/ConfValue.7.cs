@@ -1,21 +1,9 @@
 using System.Collections.Concurrent;
 
-using aries.util.logger;
+using ConfKeys = aries.control.AgentConfigDef;
 using aries.util;
-using aries.webserver;
-using aries.io;
-using aries.adapter;
-using aries.diagnostic.recorder;
-using aries.kubernetes;
-using aries.util.observer;
-using aries.manager;
 using aries.lang;
 using aries.config;
-using aries.context;
-using aries.hook.asp;
-using aries.selfmon;
-using aries.diagnostic.message;
-using aries.transaction.package;
 
 namespace aries.control 
 {

@@ -5,8 +5,6 @@ using aries.util;
 using aries.config;
 using aries.lang;
 using System.Diagnostics.CodeAnalysis;
-using aries.io;
-using aries.text;
 
 #nullable enable
 
@@ -17,7 +15,7 @@ namespace aries.control
     /// starts from the matching DEFAULT_ value, so a fresh instance reflects the defaults as they
     /// stand when it is constructed.
     /// </summary>
-    public class ConfValue
+    public partial class ConfValue
     {
         /// <summary>
         /// This is static and nullable. It is shared by all instances and stays null until

@@ -6,7 +6,6 @@ using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
 
-using aries.@base;
 using aries.control;
 
 namespace aries.@extension;
@@ -87,7 +86,7 @@ public class ClrEtwEventListener : EventListener
         if (Environment.Version.Major == 2 && Environment.Version.Minor < 2) { return; }
 
         // Enables only the GC keyword, and of its events keeps only GCHeapStats_V1.
-        _instance = new ClrEtwEventListener(DotnetRuntimeKeyword.GCKEYWORD, new[] { GCEvent.GCHeapStats_V1 });
+        _instance = new ClrEtwEventListener(DotnetRuntimeKeyword.GCKEYWORD, new PrimitiveEnum[] { GCEvent.GCHeapStats_V1 });
     }
 
     #region Constructor/Destructor
@@ -231,7 +230,7 @@ public class ClrEtwEventListener : EventListener
             {
                 var gcStats = default(GCStats);
 
-                if (eventData.EventId == GCEvent.GCHeapStats_V1.Value)
+                if (eventData.EventId == (int)GCEvent.GCHeapStats_V1)
                 {
                     // Payload positions are looked up by name once and reused for later events.
                     var indexCache = GetIndexCache(eventData);

@@ -473,21 +473,21 @@ namespace aries.extension
                 if (!string.IsNullOrEmpty(pair.Key))
                 {
                     ClassInfo info = pair.Value;
-                    if (info.NodeType == (byte)LoadedClassListNodeTypeDef.CLASS)
+                    if (info.NodeType == (byte)LoadedClassTreeNodeTypeDef.CLASS)
                     {
-                        list.add(createClassNodeMap((byte)LoadedClassListLanguageTypeDef.CSHARP, pair.Key));
+                        list.add(createClassNodeMap((byte)LanguageTypeDef.DOT_NET, pair.Key));
                     }
-                    else if (info.NodeType == (byte)LoadedClassListNodeTypeDef.PACKAGE)
+                    else if (info.NodeType == (byte)LoadedClassTreeNodeTypeDef.PACKAGE)
                     {
-                        list.add(createPackageNodeMap((byte)LoadedClassListLanguageTypeDef.CSHARP, pair.Key));
+                        list.add(createPackageNodeMap((byte)LanguageTypeDef.DOT_NET, pair.Key));
                     }
-                    else if (info.NodeType == (byte)LoadedClassListNodeTypeDef.METHOD)
+                    else if (info.NodeType == (byte)LoadedClassTreeNodeTypeDef.METHOD)
                     {
                         if (ConfValue.s_profile_getset_property || !IsPropertyMethod(pair.Key))
                         {
                             if (!IsEventMethod(pair.Key))
                             {
-                                list.add(createMethodNodeMap((byte)LoadedClassListLanguageTypeDef.CSHARP, pair.Key));
+                                list.add(createMethodNodeMap((byte)LanguageTypeDef.DOT_NET, pair.Key));
                             }
                         }
                     }
@@ -498,21 +498,21 @@ namespace aries.extension
 
         private static TYPE createPackageNodeMap(byte languageType, String item)
         {
-            TMAP map = createCommonTMAP(languageType, item, (byte)LoadedClassListNodeTypeDef.PACKAGE, true);
+            TMAP map = createCommonTMAP(languageType, item, (byte)LoadedClassTreeNodeTypeDef.PACKAGE, true);
             map.put("packageNodeName", new STRING(item));
             return map;
         }
 
         private static TMAP createClassNodeMap(byte languageType, String className)
         {
-            TMAP map = createCommonTMAP(languageType, className, (byte)LoadedClassListNodeTypeDef.CLASS, true);
+            TMAP map = createCommonTMAP(languageType, className, (byte)LoadedClassTreeNodeTypeDef.CLASS, true);
             map.put("simpleClassName", new STRING(className));
             return map;
         }
 
         private static TMAP createMethodNodeMap(byte languageType, String methodDescription)
         {
-            TMAP map = createCommonTMAP(languageType, methodDescription, (byte)LoadedClassListNodeTypeDef.METHOD, false);
+            TMAP map = createCommonTMAP(languageType, methodDescription, (byte)LoadedClassTreeNodeTypeDef.METHOD, false);
             map.put("classPartRemovedFullMethodDescription", new STRING(methodDescription));
             return map;
         }
@@ -735,7 +735,7 @@ namespace aries.extension
 
                         if (fullNameDepth == namespaceCount + 1)
                         {
-                            type = (byte)LoadedClassListNodeTypeDef.CLASS;
+                            type = (byte)LoadedClassTreeNodeTypeDef.CLASS;
                             name = GetNormalizedTypeName(type1, type1.Name);
                             string superStr = type1.BaseType?.FullName;
                             info.SuperClassName = superStr ?? "object";
@@ -747,7 +747,7 @@ namespace aries.extension
                         }
                         else if (namespaceDepth >= namespaceCount)
                         {
-                            type = (byte)LoadedClassListNodeTypeDef.PACKAGE;
+                            type = (byte)LoadedClassTreeNodeTypeDef.PACKAGE;
                             name = typeNamespace;
                             if (!string.IsNullOrEmpty(packagePrefix))
                             {
@@ -869,7 +869,7 @@ namespace aries.extension
                 
                 var method = new ClassInfo()
                 {
-                    NodeType = (byte)LoadedClassListNodeTypeDef.METHOD,
+                    NodeType = (byte)LoadedClassTreeNodeTypeDef.METHOD,
                     Name = declarationForm,
                 };
                 sortedMap[declarationForm] = method;

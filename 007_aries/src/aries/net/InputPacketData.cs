@@ -1,5 +1,4 @@
 using aries.control;
-using aries.info;
 using aries.core;
 using aries.lang.record;
 
@@ -478,7 +477,9 @@ public class InputPacketData
 
             yield return contentBytes;
 
-            if (dataOffset == _data.Length)
+            // A frame filled to the limit tells the reader that more follow, so a payload that
+            // ends exactly there is closed by one more, empty, frame.
+            if (dataOffset == _data.Length && actualDataSize < dataMaxSize)
                 break;
 
             additional = true;

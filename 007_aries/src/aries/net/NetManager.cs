@@ -17,7 +17,7 @@ using System.Reflection;
 
 namespace aries.net
 {
-    public class PacketUtil
+    public static class PacketUtil
     {
         /// <summary>
         /// Read the next packet from the connected socket
@@ -60,7 +60,7 @@ namespace aries.net
             return retValue;
         }
 
-        public static TMAP getDataAsTMAP(InputPacketData packet)
+        public static TMAP getDataAsTMAP(this InputPacketData packet)
         {
             // No data and unparsable data both give an empty map, never null.
             if (isEmpty(packet))
@@ -842,7 +842,7 @@ namespace aries.net
             m.put("inst_name", new aries.lang.LONG_STRING(instName));
 
             m.put("agentLocalIpAddress", new STRING(SocketClient?.LocalHostAddress));
-            m.put("language_type", new BYTE((byte)LanguageType.DOTNET));
+            m.put("language_type", new BYTE((byte)aries.core.LanguageTypeDef.DOT_NET));
             string? s = EnvironmentIndirect.GetEnvironmentVariable("PROCESSOR_ARCHITECTURE");
             m.put("arch", new STRING(s));
             m.put("os", new STRING(AppConfig.OperatingSystemName));

@@ -261,6 +261,38 @@ namespace aries.runtime
             }
         }
 
+        /// <summary>
+        /// Counts the live registered pools that match and the connections they hold, read
+        /// through each pool's count delegate as GetCountFromPool does. A reading with more in use
+        /// than the total falls back to the pool's last good total.
+        /// </summary>
+        internal static void getPoolCount(Func<DBCObject, object, bool> match, out int poolCount, out int connectionCount)
+        {
+            poolCount = 0;
+            connectionCount = 0;
+            lock (_pools)
+            {
+                for (IntKeyHashedBoundQueue.Entry e = _pools.First;
+                     e != null; e = e.link_next)
+                {
+                    DBCObject dbc = (DBCObject)e.value_Renamed;
+                    object pool = (dbc == null) ? null : dbc.ConnectionRef.Target;
+                    if (pool == null || !match(dbc, pool))
+                    {
+                        continue;
+                    }
+                    poolCount++;
+                    if (dbc.GetCurrentFunc != null)
+                    {
+                        int totalCountForPool;
+                        int totalUseForPool;
+                        dbc.GetCurrentFunc(dbc, pool, out totalCountForPool, out totalUseForPool);
+                        connectionCount += (totalCountForPool >= totalUseForPool) ? totalCountForPool : dbc.TotalCountForPool;
+                    }
+                }
+            }
+        }
+
         static void GetCountFromPool(int[] connectionState)
         {
             try

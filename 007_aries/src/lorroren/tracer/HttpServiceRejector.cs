@@ -1,6 +1,6 @@
-using LorrorenAspNetCoreProxy;
+using AriesAspNetCoreProxy;
 
-namespace lorroren.tracer
+namespace aries.tracer
 {
     class HttpServiceRejector : IServiceRejector
     {

@@ -1,4 +1,4 @@
-namespace lorroren.util
+namespace aries.util
 {
     /// <summary>
     /// MultiBufferIndexer class

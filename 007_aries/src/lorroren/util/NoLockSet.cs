@@ -1,7 +1,7 @@
-using lorroren.lang;
+using aries.lang;
 using System.Collections.Generic;
 
-namespace lorroren.util
+namespace aries.util
 {
     /// <summary>
     /// Copy-on-write set: readers use a snapshot reference, while each write builds a new HashSet

@@ -2,7 +2,7 @@ using System;
 using System.Text;
 using System.Text.RegularExpressions;
 
-namespace lorroren.util
+namespace aries.util
 {
     /// <summary>
     /// Glob matcher where only '*' is a wildcard matching any run of characters; every other

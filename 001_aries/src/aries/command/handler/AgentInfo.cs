@@ -401,13 +401,13 @@ namespace aries.command.handler
 						DateTime start = TimeUtil.MillisToDateTime(stime.longValue(), DateTimeKind.Utc).ToLocalTime();
 						DateTime end = TimeUtil.MillisToDateTime(etime.longValue(), DateTimeKind.Utc).ToLocalTime();
 						TLIST list = new TLIST();
-						byte resultCode = (byte)ResultCode.SEARCH_COMPLETE;
+						byte resultCode = (byte)SearchModifiedFileResultCodeDef.SEARCHED_ALL;
 						int searchedCount = 0;
 
 						string absPath;
 						if (isRestrictedDirectory(directoryName, out absPath))
 						{
-							resultCode = (byte)ResultCode.NOT_SUPPORTED_YET;
+							resultCode = (byte)SearchModifiedFileResultCodeDef.NOT_SEARCHED_RESTRICTED_DIRECTORY;
 						}
 						else if (Directory.Exists(absPath))
 						{
@@ -429,7 +429,7 @@ namespace aries.command.handler
 		byte GetDirList(string absPath, DateTime startTime, DateTime endTime
 			, int maxFileList, TLIST list, ref int searchedCount)
 		{
-			byte resultCode = (byte)ResultCode.SEARCH_COMPLETE;
+			byte resultCode = (byte)SearchModifiedFileResultCodeDef.SEARCHED_ALL;
 			int fileCount = 0;
 
 			DateTime startClock = DateTime.Now;
@@ -449,12 +449,12 @@ namespace aries.command.handler
 					fileCount++;
 					if (fileCount > maxFileList)
 					{
-						resultCode = (byte)ResultCode.EXCEEDLIMIT;
+						resultCode = (byte)SearchModifiedFileResultCodeDef.SEARCHED_COUNT_LIMITED;
 						break;
 					}
 					if (((TimeSpan)(DateTime.Now - startClock)).TotalMilliseconds >= 3000) // 3 seconds
 					{
-						resultCode = (byte)ResultCode.CANCELED;
+						resultCode = (byte)SearchModifiedFileResultCodeDef.SEARCHED_TIME_LIMITED;
 						break;
 					}
 					list.add(fileInfo);

@@ -310,13 +310,13 @@ namespace aries.command.handler
             long[] deadlocked = null;
 
             {
-                // A capacity of 107 and a load factor of 1 are passed unchanged to LongKeyHashBox.
-                aries.util.LongKeyHashBox lockIdMap = new aries.util.LongKeyHashBox(107, 1f);
+                // A capacity of 107 and a load factor of 1 are passed unchanged to LongSet.
+                aries.util.LongSet lockIdMap = new aries.util.LongSet(107, 1f);
                 if (deadlocked != null)
                 {
                     for (int i = 0; i < deadlocked.Length; i++)
                     {
-                        lockIdMap.add(deadlocked[i]);
+                        lockIdMap.put(deadlocked[i]);
                     }
                 }
 

@@ -1,7 +1,6 @@
 using System;
 using aries.Base;
 using aries.core;
-using aries.message;
 using aries.runtime.tracer.impl;
 
 namespace aries.lang.profile {

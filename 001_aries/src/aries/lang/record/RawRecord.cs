@@ -165,7 +165,7 @@ namespace aries.lang.@record
 
             // Only incoming requests carry caller info; otherwise a null slot is written to keep
             // later fields in place.
-            if (o.incomigType == ActiveObjectType.INCOMING)
+            if (o.incomigType == aries.core.IncomigOutgoingDef.INCOMING)
             {
                 var callInfo = CreateFromIncomingCallInfo(o.incomingKey, o.incomingSid, o.incomingAgentId);
                 data.WriteRecord(callInfo, true);

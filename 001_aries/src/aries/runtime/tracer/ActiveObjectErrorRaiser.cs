@@ -1,7 +1,6 @@
 using System;
 using aries.Base;
 using aries.control;
-using aries.lang.accumulator;
 using aries.lang.profile;
 using aries.lang.record;
 using aries.util;
@@ -49,7 +48,7 @@ namespace aries.runtime.tracer
         /// <summary>
         /// Any failure is swallowed, so a warning can never break the traced transaction.
         /// </summary>
-        public static void profileWarningEvent(ActiveObject o, short type, string detailMessageOrNull, bool highestPriority = false)
+        public static void profileWarningEvent(ActiveObject o, short type, string detailMessageOrNull = null, bool highestPriority = false)
         {
             if (o == null)
                 return;

@@ -1,5 +1,6 @@
 using System.IO;
 
+using aries.lang;
 using aries.net;
 using aries.runtime;
 using aries.runtime.tracer;

@@ -1,6 +1,5 @@
 using aries.Base;
 using aries.@extension;
-using aries.Log;
 using System;
 using System.IO;
 using System.Runtime.InteropServices;

@@ -2,7 +2,6 @@ using aries.@extension;
 using aries.control;
 using aries.lang;
 using aries.net;
-using aries.runtime.meter;
 using aries.runtime.recorder;
 using System;
 using System.Collections.Generic;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.IO;
 using System.Text;
-using IISConfigHelper;
 using aries.control;
 using System.Security.Policy;
 

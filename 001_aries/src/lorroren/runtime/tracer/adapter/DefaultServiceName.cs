@@ -3,14 +3,14 @@ using System.Security;
 using System.Security.Permissions;
 using System.Text;
 
-using lorroren.Base;
-using lorroren.net;
-using lorroren.util;
-using lorroren.extension;
+using aries.Base;
+using aries.net;
+using aries.util;
+using aries.extension;
 
 using System.Web;
 
-namespace lorroren.runtime.tracer.adapter
+namespace aries.runtime.tracer.adapter
 {
     /// <summary>
     /// Default service naming used by ProfileAdapter. Request names come from the URL path, and

@@ -2,11 +2,11 @@ using System;
 using System.Security;
 using System.Security.Permissions;
 
-using lorroren.Base;
-using lorroren.net;
-using lorroren.util;
+using aries.Base;
+using aries.net;
+using aries.util;
 
-namespace lorroren.runtime.tracer.adapter
+namespace aries.runtime.tracer.adapter
 {
     /// <summary>
     /// The default user adapter never sets a user from arguments or from return values.

@@ -6,25 +6,13 @@ namespace aries.runtime.tracer.adapter {
 
 	using aries.control;
 	using aries.Base;
-	using aries.data;
-	using aries.db;
-	using aries.io;
 	using aries.@extension;
-	using aries.instrument;
 	using aries.net;
 	using aries.runtime;
-	using aries.runtime.exceptions;
-	using aries.runtime.io;
-	using aries.runtime.sql;
-	using aries.runtime.trace;
-	using aries.runtime.tracer.inst;
-	using aries.runtime.tracer.msg;
 	using aries.util;
 
 	using Microsoft.AspNetCore.Http;
 	using Microsoft.Extensions.Primitives;
-	using aries.runtime.tracer.inst.logic;
-	using aries.runtime.tracer.inst.types;
 
     using static aries.control.AppConfig;
 

@@ -5,7 +5,6 @@ using aries.lang.profile;
 using aries.control;
 using aries.core;
 using aries.util;
-using aries.exceptions;
 using aries.extension;
 
 namespace aries.runtime.tracer.impl {

@@ -4,7 +4,6 @@ using aries.control;
 using aries.lang;
 using aries.core;
 using aries.util;
-using aries.exceptions;
 using aries.runtime.tracer.adapter;
 
 namespace aries.runtime.tracer.impl

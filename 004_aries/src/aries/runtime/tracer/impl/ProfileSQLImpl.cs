@@ -275,7 +275,7 @@ namespace aries.runtime.tracer.impl
                     connectionString = _microsoftDataSqlXmlFieldConnectionString.GetValue(sqlXmlObj) as string;
                 }
                 catch(System.Exception e) {
-                    Logger.debug("SQL001", "SqlXML Exception: " + e.ToString(), SILENT: true);
+                    Logger.debug("SQL001", "SqlXML Exception: " + e.ToString(), false);
                     return null;
                 }
 

@@ -20,6 +20,8 @@ using aries.Base;
 using aries.control;
 using aries.lang.profile;
 using aries.runtime.tracer.adapter;
+using HttpRequest = Microsoft.AspNetCore.Http.HttpRequest;
+using HttpResponse = Microsoft.AspNetCore.Http.HttpResponse;
 using DbConnectionProxy = System.Data.Common.DbConnection;
 using DbCommandProxy = System.Data.Common.DbCommand;
 using DbDataReaderProxy = System.Data.Common.DbDataReader;
@@ -170,7 +172,7 @@ namespace aries.runtime.tracer.impl
 				return ProfileAdapter.NonHttpService.rboolean(stat);
 			}
 			catch(Exception e) {
-				Logger.debug("COM004", "ServiceAdapter Exception: " + e.ToString(), SILENT: true);
+				Logger.debug("COM004", "ServiceAdapter Exception: " + e.ToString(), false);
 			}
 			return false;
         }
@@ -181,7 +183,7 @@ namespace aries.runtime.tracer.impl
 				return ProfileAdapter.NonHttpService.rint(stat);
 			}
 			catch(Exception e) {
-				Logger.debug("COM004", "ServiceAdapter Exception: " + e.ToString(), SILENT: true);
+				Logger.debug("COM004", "ServiceAdapter Exception: " + e.ToString(), false);
 			}
 			return 0;
         }
@@ -192,7 +194,7 @@ namespace aries.runtime.tracer.impl
 				return ProfileAdapter.NonHttpService.rObject(stat);
 			}
 			catch(Exception e) {
-				Logger.debug("COM004", "ServiceAdapter Exception: " + e.ToString(), SILENT: true);
+				Logger.debug("COM004", "ServiceAdapter Exception: " + e.ToString(), false);
 			}
 			return null;
         }

@@ -5,16 +5,13 @@ using System.Text;
 using System.Threading;
 using aries.lang.@record;
 using aries.runtime.tracer.adapter;
-using aries.runtime.tracer.util;
 using aries.runtime.tracer.impl;
 using aries.lang.profile;
-using aries.error;
 using aries.control;
 using aries.core;
 using aries.@extension;
 using aries.util;
 using aries.Base;
-using aries.runtime.tracer.api;
 using HttpResponse = Microsoft.AspNetCore.Http.HttpResponse;
 using HttpRequest = Microsoft.AspNetCore.Http.HttpRequest;
 
@@ -471,7 +468,7 @@ namespace aries.runtime.tracer.service
 		    r.HttpStatusCodeOrZero = o.http_status_code;
 		    // The incoming call info is attached only when the transaction was not marked as
 		    // incoming by processTierCall.
-		    if (ConfValue.s_topology_mode && IncomigOutgoingDef.None == o.incomigType)
+		    if (ConfValue.s_topology_mode && IncomigOutgoingDef.NONE == o.incomigType)
 		    {
 			    r.IncomingRemoteCallInfo = IncomingRemoteCallInfo.createService(o.TypeOnService, o.incomingKey, o.incomingSid, o.incomingAgentId);
 		    }
@@ -1049,7 +1046,7 @@ namespace aries.runtime.tracer.service
                 // Unlike the HTTP path, the GUID is sent without any length limit.
                 r.Guid = Encoding.ASCII.GetBytes(o.guid);
             }
-            if (ConfValue.s_topology_mode && IncomigOutgoingDef.None == o.incomigType)
+            if (ConfValue.s_topology_mode && IncomigOutgoingDef.NONE == o.incomigType)
             {
                 r.IncomingRemoteCallInfo = IncomingRemoteCallInfo.createService(o.ServiceCallType, o.incomingKey, o.incomingSid, o.incomingAgentId);
             }

@@ -5,7 +5,6 @@ using aries.util;
 using aries.control;
 using aries.net;
 using aries.core;
-using aries.bric;
 using aries.@extension;
 using System.Web;
 

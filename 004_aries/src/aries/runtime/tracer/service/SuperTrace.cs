@@ -2,10 +2,8 @@ using System;
 using System.Threading;
 using System.Collections.Concurrent;
 
-using aries.bric;
 using aries.core;
 using aries.net;
-using aries.log;
 using aries.util;
 using aries.lang;
 using aries.control;

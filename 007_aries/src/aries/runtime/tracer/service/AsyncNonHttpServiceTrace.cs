@@ -139,7 +139,7 @@ namespace aries.runtime.tracer.service
 
                 // Incoming call info is only attached in topology mode and only when none was set
                 // on the way in.
-                if (ConfValue.s_topology_mode && ao.incomigType == IncomingRemoteCallInfoType.INVALID)
+                if (ConfValue.s_topology_mode && ao.incomigType == IncomigOutgoingDef.NONE)
                 {
                     vp.IncomingRemoteCallInfo = IncomingRemoteCallInfo.createService(ao.ServiceCallType, ao.incomingKey, ao.incomingSid, ao.incomingAgentId);
                 }
