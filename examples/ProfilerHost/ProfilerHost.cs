@@ -32,6 +32,12 @@ namespace ProfilerHost
 			int wait = args.Length > 1 ? int.Parse(args[1]) : 30;
 			bool opened = NetManager.WaitForSession(wait * 1000);
 			Console.WriteLine(opened ? "session opened" : "no session");
+			if (opened)
+			{
+				var job = new Job();
+				Console.WriteLine("job: " + job.Run(3));
+				Console.WriteLine("job: " + job.Run(2));
+			}
 			// Stays as long as a monitored process would, answering the server, when asked to.
 			if (args.Length > 0)
 				Thread.Sleep(int.Parse(args[0]) * 1000);

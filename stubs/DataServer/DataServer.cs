@@ -19,7 +19,7 @@ using aries.runtime;
 
 namespace DataServer
 {
-	public static class Program
+	public static partial class Program
 	{
 		static readonly object _out = new object();
 
@@ -234,15 +234,6 @@ namespace DataServer
 			foreach (FieldInfo f in typeof(TextTypeDef).GetFields())
 				if (f.IsLiteral && (byte)f.GetValue(null) == div) return f.Name;
 			return div.ToString();
-		}
-
-		/// <summary>A raw record: its data type and size.</summary>
-		static string Raw(InputPacketData p)
-		{
-			MemoryStream body = p.GetWriteStream();
-			MemoryStreamReader r = p.GetReadStream();
-			var type = (RootRawDataType)r.ReadInt32();
-			return $"raw {type} ({(int)type}) {body.Length - 4} bytes";
 		}
 
 		internal static string Describe(TYPE value)
