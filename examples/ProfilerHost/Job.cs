@@ -3,9 +3,9 @@ using aries;
 namespace ProfilerHost
 {
 	/// <summary>
-	/// A unit of work whose methods call the agent's hooks at their start and end, as the profiler
+	/// Units of work whose methods call the agent's hooks at their start and end, as the profiler
 	/// rewrites them: Preprocess gets this and the arguments, Postprocess the context, the exception
-	/// and the return value.
+	/// and the return value. Each public method is a method-defined transaction.
 	/// </summary>
 	public class Job
 	{
@@ -13,50 +13,52 @@ namespace ProfilerHost
 		const int MethodParameter = (int)MethodProfileType.MPT_MethodParameter;
 		const int MethodReturn = (int)MethodProfileType.MPT_MethodReturn;
 
-		/// <summary>A method-defined transaction: one call is one transaction.</summary>
+		T Transaction<T>(string signature, object[] args, Func<T> body)
+		{
+			return Hooked.Call((ref bool e) => Interception.Profile_Preprocess(this, signature, TxServer, 0, args),
+				(c, ex, r) => Interception.Profile_Postprocess(c, ex, r), body);
+		}
+
 		public int Run(int steps)
 		{
-			object context = Interception.Profile_Preprocess(this, "ProfilerHost.Job.Run(System.Int32)System.Int32", TxServer, 0, new object[] { steps });
-			Exception error = null;
-			int result = 0;
-			try
+			return Transaction("ProfilerHost.Job.Run(System.Int32)System.Int32", new object[] { steps }, () =>
 			{
+				int result = 0;
 				for (int i = 1; i <= steps; i++)
 					result += Step(i);
 				return result;
-			}
-			catch (Exception e)
-			{
-				error = e;
-				throw;
-			}
-			finally
-			{
-				Interception.Profile_Postprocess(context, error, result);
-			}
+			});
 		}
 
 		/// <summary>A profiled method: its parameter and its return value are recorded.</summary>
 		public int Step(int n)
 		{
-			object context = Interception.Profile_Preprocess(this, "ProfilerHost.Job.Step(System.Int32)System.Int32|txm=a", MethodParameter | MethodReturn, 0, new object[] { n });
-			Exception error = null;
-			int result = 0;
-			try
+			return Hooked.Call((ref bool e) => Interception.Profile_Preprocess(this, "ProfilerHost.Job.Step(System.Int32)System.Int32|txm=a", MethodParameter | MethodReturn, 0, new object[] { n }),
+				(c, ex, r) => Interception.Profile_Postprocess(c, ex, r), () =>
+				{
+					Thread.Sleep(10);
+					return n * n;
+				});
+		}
+
+		/// <summary>SQL on both databases in one transaction.</summary>
+		public int Orders()
+		{
+			var database = new Database();
+			return Transaction("ProfilerHost.Job.Orders()System.Int32", new object[0], () => database.Postgres() + database.MariaDb());
+		}
+
+		/// <summary>Outgoing HTTP, SMTP and DNS calls in one transaction.</summary>
+		public int Calls()
+		{
+			var outgoing = new Outgoing();
+			return Transaction("ProfilerHost.Job.Calls()System.Int32", new object[0], () =>
 			{
-				Thread.Sleep(10);
-				result = n * n;
-				return result;
-			}
-			catch (Exception e)
-			{
-				error = e;
-				throw;
-			}
-			finally
-			{
-				Interception.Profile_Postprocess(context, error, result);
-			}
+				outgoing.Http();
+				outgoing.Mail();
+				outgoing.Dns();
+				return 3;
+			});
 		}
 	}
 }

@@ -28,15 +28,26 @@ namespace ProfilerHost
 			Console.WriteLine("config: " + Environment.GetEnvironmentVariable("ARIES_CONFIG"));
 
 			NetManager.Initialize();
-			// ProfilerHost [seconds to stay after the session opened] [seconds to wait for it]
+			// ProfilerHost [seconds to stay after the work] [seconds to wait for the session] [work ...]
 			int wait = args.Length > 1 ? int.Parse(args[1]) : 30;
 			bool opened = NetManager.WaitForSession(wait * 1000);
 			Console.WriteLine(opened ? "session opened" : "no session");
-			if (opened)
+			var job = new Job();
+			foreach (string work in args.Skip(2))
 			{
-				var job = new Job();
-				Console.WriteLine("job: " + job.Run(3));
-				Console.WriteLine("job: " + job.Run(2));
+				switch (work)
+				{
+					case "job":
+						Console.WriteLine("job: " + job.Run(3));
+						Console.WriteLine("job: " + job.Run(2));
+						break;
+					case "sql":
+						Console.WriteLine("orders read: " + job.Orders());
+						break;
+					case "calls":
+						job.Calls();
+						break;
+				}
 			}
 			// Stays as long as a monitored process would, answering the server, when asked to.
 			if (args.Length > 0)
