@@ -60,5 +60,37 @@ namespace ProfilerHost
 				return 3;
 			});
 		}
+
+		/// <summary>Messages recorded in one transaction.</summary>
+		public int Notes()
+		{
+			var messages = new Messages();
+			return Transaction("ProfilerHost.Job.Notes()System.Int32", new object[0], () =>
+			{
+				messages.Logging();
+				messages.Xml();
+				messages.ChildProcess();
+				messages.Tasks();
+				return 4;
+			});
+		}
+
+		/// <summary>
+		/// A batch program's main work: its transaction is still open when the program exits, and
+		/// the agent ends it as the process leaves.
+		/// </summary>
+		public void Batch(int exitCode)
+		{
+			Interception.Profile_Preprocess(this, "ProfilerHost.Job.Batch(System.Int32)System.Void", TxServer, 0, new object[] { exitCode });
+			Step(1);
+			Step(2);
+			Environment.Exit(exitCode);
+		}
+
+		/// <summary>A transaction that fails: its exception is recorded as its error.</summary>
+		public int Fail()
+		{
+			return Transaction<int>("ProfilerHost.Job.Fail()System.Int32", new object[0], () => throw new InvalidOperationException("payment declined"));
+		}
 	}
 }

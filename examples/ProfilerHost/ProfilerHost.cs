@@ -47,6 +47,25 @@ namespace ProfilerHost
 					case "calls":
 						job.Calls();
 						break;
+					case "pause":
+						Thread.Sleep(3000);
+						break;
+					case "batch":
+						job.Batch(3);
+						break;
+					case "notes":
+						job.Notes();
+						break;
+					case "fail":
+						try
+						{
+							job.Fail();
+						}
+						catch (InvalidOperationException e)
+						{
+							Console.WriteLine("failed: " + e.Message);
+						}
+						break;
 				}
 			}
 			// Stays as long as a monitored process would, answering the server, when asked to.

@@ -3,7 +3,7 @@
 // keep-alive echoes, prints every packet it receives decoded, and can send one command to the agent
 // and print the reply.
 //
-//   mono DataServer.exe <port> [--id <assignedInstanceId>] [--keepalive <ms>] [<command> [key=value ...]]
+//   mono DataServer.exe <port> [--id <assignedInstanceId>] [--keepalive <ms>] [--after <ms>] [<command> [key=value ...]]
 //
 // <command> is a CmdDef name such as AgentTextControl_reset; a value is sent as a STRING, or as a
 // number with a prefix: L: LONG, I: INT, S: SHORT, B: BYTE (id=L:42).
@@ -27,16 +27,18 @@ namespace DataServer
 		{
 			if (args.Length == 0 || !int.TryParse(args[0], out int port))
 			{
-				Console.Error.WriteLine("usage: DataServer <port> [--id <n>] [--keepalive <ms>] [<command> [key=value ...]]");
+				Console.Error.WriteLine("usage: DataServer <port> [--id <n>] [--keepalive <ms>] [--after <ms>] [<command> [key=value ...]]");
 				return 2;
 			}
 			short assignedId = 1;
 			int keepAlive = 3000;
+			int after = 0;
 			int i = 1;
 			for (; i + 1 < args.Length && args[i].StartsWith("--"); i += 2)
 			{
 				if (args[i] == "--id") assignedId = short.Parse(args[i + 1]);
 				else if (args[i] == "--keepalive") keepAlive = int.Parse(args[i + 1]);
+				else if (args[i] == "--after") after = int.Parse(args[i + 1]);
 			}
 			InputPacketData command = i < args.Length ? CreateCommand(args[i], args.Skip(i + 1).ToArray()) : null;
 
@@ -46,7 +48,7 @@ namespace DataServer
 			while (true)
 			{
 				Socket socket = listener.AcceptSocket();
-				new Thread(() => Serve(socket, assignedId, keepAlive, command)) { IsBackground = true }.Start();
+				new Thread(() => Serve(socket, assignedId, keepAlive, after, command)) { IsBackground = true }.Start();
 			}
 		}
 
@@ -87,7 +89,7 @@ namespace DataServer
 			return new STRING(text);
 		}
 
-		static void Serve(Socket socket, short assignedId, int keepAlive, InputPacketData command)
+		static void Serve(Socket socket, short assignedId, int keepAlive, int after, InputPacketData command)
 		{
 			var client = new TcpClientV1(socket);
 			Print($"agent connected from {socket.RemoteEndPoint}");
@@ -102,7 +104,7 @@ namespace DataServer
 			Print("handshake " + NetworkCommand.FaceId);
 
 			var incomplete = new Dictionary<int, InputPacketData>();
-			Timer echo = null;
+			Timer echo = null, commandTimer = null;
 			while (client.IsConnected)
 			{
 				int size = NetworkCommand.ReadPacketSize(client);
@@ -127,10 +129,11 @@ namespace DataServer
 						echo = new Timer(_ => Send(client, EchoFrame), null, keepAlive, keepAlive);
 					}
 					if (command != null)
-					{
-						Print($"command {CmdDef.GetCommandName(command.Cmdkey, command.Subkey)} sent");
-						Send(client, command);
-					}
+						commandTimer = new Timer(_ =>
+						{
+							Print($"command {CmdDef.GetCommandName(command.Cmdkey, command.Subkey)} sent");
+							Send(client, command);
+						}, null, after, Timeout.Infinite);
 				}
 				else
 				{
@@ -138,6 +141,7 @@ namespace DataServer
 				}
 			}
 			echo?.Dispose();
+			commandTimer?.Dispose();
 			Print("agent disconnected");
 		}
 
