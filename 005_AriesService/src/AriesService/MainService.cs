@@ -119,7 +119,7 @@ namespace AriesService
                     return null;
                 }
 
-                string socketPath = MakeSureSocketDirectory(@"%ALLUSERSPROFILE%\jennifer_aries\ariesd.sock");
+                string socketPath = MakeSureSocketDirectory(ProfilerInterop.UnixDomainSocketFilePath);
                 try
                 {
                     if (File.Exists(socketPath))
@@ -383,7 +383,7 @@ namespace AriesService
         {
             //일단위로 수행
             DateTime curTime = DateTime.Now;
-            if (_oldDay.Day == curTime.Day)
+            if (_oldDay.Date == curTime.Date)
             {
                 return;
             }
