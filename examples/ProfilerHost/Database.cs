@@ -1,5 +1,6 @@
 using System.Data;
 using System.Data.Common;
+using System.Reflection;
 using aries;
 using MySqlConnector;
 using Npgsql;
@@ -23,6 +24,11 @@ namespace ProfilerHost
 			var connection = new NpgsqlConnection(_postgres);
 			Hooked.Call((ref bool e) => Interception.NpgsqlConnectionOpen2000_Preprocess(connection, ref e),
 				(c, ex) => Interception.NpgsqlConnectionOpen2000_Postprocess(connection, c, ex), connection.Open);
+			// Inside Open the driver takes its pool from PoolManager.GetOrAdd, a method the profiler rewrites.
+			object pool = typeof(NpgsqlConnection).Assembly.GetType("Npgsql.PoolManager").GetMethod("GetOrAdd", BindingFlags.Static | BindingFlags.NonPublic)
+				.Invoke(null, new object[] { _postgres, null });
+			Hooked.Call((ref bool e) => Interception.NpgsqlPoolManagerGetOrAdd2000_Preprocess(null, ref e, _postgres, null),
+				(c, ex, r) => Interception.NpgsqlPoolManagerGetOrAdd2000_Postprocess(null, c, ex, r), () => pool);
 			try
 			{
 				NonQuery(connection.CreateCommand(), "create table if not exists orders (id int primary key, item varchar(40), qty int)");
@@ -67,6 +73,11 @@ namespace ProfilerHost
 			var connection = new MySqlConnection(_mariadb);
 			Hooked.Call((ref bool e) => Interception.MySqlConnectorMySqlConnectionOpenAsync1000_Preprocess(connection, ref e, 0, CancellationToken.None),
 				(c, ex) => Interception.MySqlConnectorMySqlConnectionOpenAsync1000_Postprocess(connection, c, ex, null), connection.Open);
+			// Inside Open the driver takes its pool from ConnectionPool.GetPool, a method the profiler rewrites.
+			MethodInfo getPool = typeof(MySqlConnection).Assembly.GetType("MySqlConnector.Core.ConnectionPool").GetMethod("GetPool", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+			object logging = typeof(MySqlConnection).GetProperty("LoggingConfiguration", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(connection);
+			Hooked.Call((ref bool e) => Interception.MySqlConnectorConnectionPoolGet2000_Preprocess(null, ref e, _mariadb, logging, false),
+				(c, ex, r) => Interception.MySqlConnectorConnectionPoolGet2000_Postprocess(null, c, ex, r), () => getPool.Invoke(null, new object[] { _mariadb, logging, false }));
 			try
 			{
 				NonQuery(connection.CreateCommand(), "create table if not exists orders (id int primary key, item varchar(40), qty int)");

@@ -12,6 +12,22 @@ namespace ProfilerHost
 		[System.Runtime.InteropServices.DllImport("libdl.so.2")]
 		static extern IntPtr dlopen(string file, int mode);
 
+		/// <summary>Load for the performance figures: every core spins, and memory is held, for a while.</summary>
+		static void Busy(int milliseconds)
+		{
+			var held = new List<byte[]>();
+			for (int i = 0; i < 200; i++)
+				held.Add(new byte[1024 * 1024]);
+			var until = DateTime.UtcNow.AddMilliseconds(milliseconds);
+			Parallel.For(0, Environment.ProcessorCount, _ =>
+			{
+				double x = 0;
+				while (DateTime.UtcNow < until)
+					x += Math.Sqrt(x + 1);
+			});
+			Console.WriteLine($"busy: held {held.Count} MB");
+		}
+
 		public static int Main(string[] args)
 		{
 			string profiler = Environment.GetEnvironmentVariable("CORECLR_PROFILER_PATH_64");
@@ -46,6 +62,9 @@ namespace ProfilerHost
 						break;
 					case "calls":
 						job.Calls();
+						break;
+					case "busy":
+						Busy(4000);
 						break;
 					case "pause":
 						Thread.Sleep(3000);

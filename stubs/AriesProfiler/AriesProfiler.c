@@ -4,6 +4,7 @@
  * the agent's ProfilerInterop makes on the jobs run here, with plain values worked out from the
  * process itself. Built by examples/ProfilerHost with gcc.
  */
+#include <dirent.h>
 #include <limits.h>
 #include <stdio.h>
 #include <stdlib.h>
@@ -44,4 +45,34 @@ int IsBatchMode(int clrId)
 		}
 	}
 	return 0;
+}
+
+/*
+ * Threads the runtime runs, read off /proc/self/task: the count in the high 32 bits, and in the low
+ * 32 bits how many of them are thread-pool workers (Mono names them "Thread Pool Worker").
+ */
+long long GetStartedThreadCount(int clrId)
+{
+	long long all = 0, pool = 0;
+	char path[300], name[64];
+	(void)clrId;
+	DIR *tasks = opendir("/proc/self/task");
+	if (tasks == NULL)
+		return 0;
+	struct dirent *task;
+	while ((task = readdir(tasks)) != NULL)
+	{
+		if (task->d_name[0] == '.')
+			continue;
+		all++;
+		snprintf(path, sizeof(path), "/proc/self/task/%s/comm", task->d_name);
+		FILE *f = fopen(path, "r");
+		if (f == NULL)
+			continue;
+		if (fgets(name, sizeof(name), f) != NULL && strncmp(name, "Thread Pool", 11) == 0)
+			pool++;
+		fclose(f);
+	}
+	closedir(tasks);
+	return all << 32 | pool;
 }

@@ -260,6 +260,8 @@ namespace DataServer
 					var items = new List<string>();
 					for (int i = 0; i < list.size(); i++) items.Add(Describe(list.get_Renamed(i)));
 					return "[" + string.Join(", ", items) + "]";
+				case NUMBERA array:
+					return array.StringValue;
 				default:
 					return value.ToString();
 			}

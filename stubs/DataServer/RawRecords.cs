@@ -5,9 +5,9 @@ using aries.core;
 namespace DataServer
 {
 	/// <summary>
-	/// Reads the agent's raw records: after the 4-byte data type, an item count and the items, each
-	/// a variable length and its bytes; numbers are big-endian in as few bytes as hold them, and a
-	/// nested record is an item holding its own count and items.
+	/// Reads the agent's raw records: after the 4-byte data type come items, each a variable length
+	/// and its bytes (most types put an item count first, as a list); numbers are big-endian in as
+	/// few bytes as hold them, and a nested record is an item holding its own count and items.
 	/// </summary>
 	internal sealed class RawReader
 	{
@@ -89,7 +89,6 @@ namespace DataServer
 			byte[] data = body.ToArray();
 			var type = (RootRawDataType)(data[0] << 24 | data[1] << 16 | data[2] << 8 | data[3]);
 			var reader = new RawReader(data, 4, data.Length);
-			reader.Length();
 			MethodInfo decoder = typeof(Program).GetMethod("Decode_" + type, BindingFlags.NonPublic | BindingFlags.Static);
 			string fields = decoder == null ? $"{data.Length - 4} bytes" : (string)decoder.Invoke(null, new object[] { reader });
 			return $"raw {type} {fields}";
@@ -97,6 +96,7 @@ namespace DataServer
 
 		static string Decode_TRANSACTION(RawReader r)
 		{
+			r.Length();
 			var x = $"type={r.Long()} end={r.Long()} elapsed={r.Long()} cpu={r.Long()} sql={r.Long()}/{r.Long()}ms external={r.Long()}/{r.Long()}ms fetch={r.Long()}/{r.Long()}ms";
 			long txid = r.Long();
 			r.Skip(5);
@@ -110,6 +110,7 @@ namespace DataServer
 
 		static string Decode_PROFILE_LIST(RawReader r)
 		{
+			r.Length();
 			var sb = new StringBuilder($"txid={r.Long()} service={r.Long()}");
 			RawReader list = r.Record();
 			while (list != null && list.More)
@@ -120,6 +121,74 @@ namespace DataServer
 				sb.Append($" | #{index.Long()}<{index.Long()} ").Append(ProfileEntry(type, entry.Record()));
 			}
 			return sb.ToString();
+		}
+
+		static string Decode_ACTIVE_SERVICE_LIST(RawReader r)
+		{
+			r.Length();
+			var services = new List<string>();
+			while (r.More)
+			{
+				RawReader s = r.Record();
+				long service = s.Long(), elapsed = s.Long(), txid = s.Long();
+				s.Skip(3);
+				s.Record(true);
+				s.Skip(3);
+				long step = s.Long(), hash = s.Long();
+				s.Skip(4);
+				long sqlCount = s.Long(), fetchCount = s.Long(), status = s.Long();
+				services.Add($"txid={txid} service={service} elapsed={elapsed} status={status} step={step} running={hash} sql={sqlCount} fetch={fetchCount}");
+			}
+			return $"{services.Count} running [{string.Join("; ", services)}]";
+		}
+
+		/// <summary>Floats: the count, then each float after its own length.</summary>
+		static string Decode_SEPARATED_CPU_TIME(RawReader r)
+		{
+			int count = r.Length();
+			var values = new List<string>();
+			for (int i = 0; i < count; i++)
+			{
+				byte[] b = r.Item();
+				Array.Reverse(b);
+				values.Add(BitConverter.ToSingle(b, 0).ToString("0.##"));
+			}
+			return "[" + string.Join(", ", values) + "]";
+		}
+
+		static string Decode_DB_CONNECTION_COUNT(RawReader r)
+		{
+			r.Length();
+			RawReader pool = r.Record();
+			return pool == null ? "none" : $"{pool.Text()} total={pool.Long()} active={pool.Long()}";
+		}
+
+		static string Decode_DISK_OR_PARTITION(RawReader r)
+		{
+			r.Length();
+			var disks = new List<string>();
+			while (r.More)
+			{
+				RawReader d = r.Record();
+				disks.Add($"{d.Text()} total={d.Long()} available={d.Long()} free={d.Long()}");
+			}
+			return string.Join("; ", disks);
+		}
+
+		static string Decode_ACCUMULATED_GC_COUNT(RawReader r) => "count=" + r.Long();
+
+		static string Decode_ACCUMULATED_GC_TIME(RawReader r) => "time=" + r.Long();
+
+		static string Decode_DEPLOY_EVENT(RawReader r)
+		{
+			r.Length();
+			return $"key={r.Long()} start={r.Long()}/{r.Long()} dir={r.Text(true)} size={r.Long()} modified={r.Long()} kind={r.Long()}";
+		}
+
+		static string Decode_DEPLOY_RESOURCE(RawReader r)
+		{
+			r.Length();
+			return $"event={r.Long()} name={r.Text()} contents={r.Text().Length} chars modified={r.Long()} type={r.Long()} size={r.Long()}";
 		}
 
 		/// <summary>One profile entry, as RawRecord.CreateFromPiData writes each kind.</summary>

@@ -62,7 +62,7 @@ namespace Aries.Tests
 		/// ProfilerHost in an install folder of its own (the profiler library lies in its bin), with
 		/// the agent configuration file written there.
 		/// </summary>
-		internal static AgentRun ProfilerHost(string installFolder, string arguments, IDictionary<string, string> environment = null)
+		internal static AgentRun ProfilerHost(string installFolder, string arguments, IDictionary<string, string> environment = null, string programFolder = null)
 		{
 			var env = new Dictionary<string, string>
 			{
@@ -71,7 +71,8 @@ namespace Aries.Tests
 			};
 			if (environment != null)
 				foreach (var pair in environment) env[pair.Key] = pair.Value;
-			return new AgentRun(Program("examples/ProfilerHost", "ProfilerHost.exe"), arguments, installFolder, env);
+			string exe = programFolder == null ? Program("examples/ProfilerHost", "ProfilerHost.exe") : Path.Combine(programFolder, "ProfilerHost.exe");
+			return new AgentRun(exe, arguments, installFolder, env);
 		}
 
 		/// <summary>A new install folder with the profiler library in place and the given configuration.</summary>
