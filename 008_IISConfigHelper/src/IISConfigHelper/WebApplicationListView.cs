@@ -28,6 +28,8 @@ namespace IISConfigHelper
             this.RowHeadersVisible = false;
 
             this.CurrentCellDirtyStateChanged += new EventHandler(WebApplicationListView_CurrentCellDirtyStateChanged);
+            this.CellValueChanged += new DataGridViewCellEventHandler(WebApplicationListView_CellValueChanged);
+            this.CellContentClick += new DataGridViewCellEventHandler(WebApplicationListView_CellContentClick);
 
             DataGridViewCheckBoxColumn checkboxCol = new DataGridViewCheckBoxColumn();
             checkboxCol.Name = "";
@@ -60,6 +62,29 @@ namespace IISConfigHelper
             {
                 this.OnItemChecked();
                 this.CommitEdit(DataGridViewDataErrorContexts.Commit);
+            }
+        }
+
+        /// <summary>
+        /// A committed check box value also tells of a tick.
+        /// </summary>
+        void WebApplicationListView_CellValueChanged(object sender, DataGridViewCellEventArgs e)
+        {
+            if (e.RowIndex >= 0 && e.ColumnIndex == 0)
+            {
+                this.OnItemChecked();
+            }
+        }
+
+        /// <summary>
+        /// Mono's grid keeps a clicked check box in edit mode without a dirty state change; ending
+        /// the edit commits the tick at once.
+        /// </summary>
+        void WebApplicationListView_CellContentClick(object sender, DataGridViewCellEventArgs e)
+        {
+            if (e.RowIndex >= 0 && e.ColumnIndex == 0)
+            {
+                this.EndEdit();
             }
         }
 
@@ -156,6 +181,9 @@ namespace IISConfigHelper
                     // RecalcInstanceId.
                     baseId += webGardenCount;
                     int rowIndex = this.Rows.Add(columnList.ToArray());
+                    // The check box holds a bool: Mono draws the text "True" unchecked, and
+                    // SelectedWebApps casts its formatted value to bool.
+                    this.Rows[rowIndex].Cells[0].Value = isEnabled;
 
                     // Set a Tag to be able to re-access the object later on.
                     this.Rows[rowIndex].Tag = String.Format("{0},{1},{2}", entry.AppRootPath, startBaseId, endBaseId); // <vdir name>,<start absolute id>,<end absolute id>
