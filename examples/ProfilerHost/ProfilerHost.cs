@@ -49,6 +49,7 @@ namespace ProfilerHost
 			bool opened = NetManager.WaitForSession(wait * 1000);
 			Console.WriteLine(opened ? "session opened" : "no session");
 			var job = new Job();
+			Microsoft.AspNetCore.Hosting.IWebHost web = null;
 			foreach (string work in args.Skip(2))
 			{
 				switch (work)
@@ -65,6 +66,11 @@ namespace ProfilerHost
 						break;
 					case "busy":
 						Busy(4000);
+						break;
+					case "web":
+						int port = int.Parse(Environment.GetEnvironmentVariable("ARIES_EXAMPLE_WEB_PORT") ?? "5080");
+						web = web ?? WebApp.Start(port);
+						WebApp.Requests(port);
 						break;
 					case "pause":
 						Thread.Sleep(3000);

@@ -191,6 +191,12 @@ namespace DataServer
 			return $"event={r.Long()} name={r.Text()} contents={r.Text().Length} chars modified={r.Long()} type={r.Long()} size={r.Long()}";
 		}
 
+		static string Decode_ARIES_FRONT_MEASURE(RawReader r)
+		{
+			r.Length();
+			return $"txid={r.Long()} dom={r.Long()} render={r.Long()} request={r.Long()} response={r.Long()} dns={r.Long()} app={r.Text(true)} pageLoad={r.Text(true)}";
+		}
+
 		/// <summary>One profile entry, as RawRecord.CreateFromPiData writes each kind.</summary>
 		static string ProfileEntry(byte type, RawReader d)
 		{

@@ -658,8 +658,8 @@ namespace aries
 		}
 
 		public static object AspNetCoreConfigure2_Preprocess([Annotations.NotNull]object thisObject, ref bool bEndProcess, object arg1){
-			AriesAspNetCoreProxy.AspNetCoreExceptionProxy.Initialize(arg1);
 			AriesAspNetCoreProxy.AspNetCoreProxy.Initialize(arg1);
+			AriesAspNetCoreProxy.AspNetCoreExceptionProxy.Initialize(arg1);
 			return null;
 		}
 		public static void AspNetCoreConfigure2_Postprocess([Annotations.NotNull] object thisObject, [Annotations.NotNull] Object context, [Annotations.CanBeNull] Object exception){}
@@ -4457,8 +4457,8 @@ namespace aries
 		}
 
 		public static object AspNetCoreConfigureBuilderInvoke3_Preprocess([Annotations.NotNull] object thisObject, ref bool bEndProcess, System.Object arg1, Object arg2){
-			AriesAspNetCoreProxy.AspNetCoreExceptionProxy.Initialize(arg2);
 			AriesAspNetCoreProxy.AspNetCoreProxy.Initialize(arg2);
+			AriesAspNetCoreProxy.AspNetCoreExceptionProxy.Initialize(arg2);
 			return null;
 		}
 

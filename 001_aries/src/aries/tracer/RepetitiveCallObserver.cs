@@ -100,9 +100,8 @@ namespace aries.tracer
             }
         }
 
-        public byte observe()
+        public byte observe(ActiveObject AO)
         {
-            ActiveObject AO = ActiveObjectMeter.CurrentActiveObject;
             if (AO == null)
             {
                 return RESULT_SKIPPED_BY_NULL_AO;

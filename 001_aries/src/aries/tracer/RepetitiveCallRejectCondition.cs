@@ -12,7 +12,7 @@ namespace aries.tracer
     {
         public bool isReject(ServiceContext serviceContext)
         {
-            return isRejectCondition(RepetitiveCallObserver.Instance.observe());
+            return isRejectCondition(RepetitiveCallObserver.Instance.observe(serviceContext.activeObject));
         }
         /// <summary>
         /// Only the two block results count; allowed, skipped and clear do not reject.
