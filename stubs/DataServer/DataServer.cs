@@ -1,12 +1,16 @@
 // Stand-in for the data collection server the agent reports to. It speaks the agent's own protocol
 // through the agent's own packet classes: it answers the handshake and the session request, sends
-// keep-alive echoes, prints every packet it receives decoded, and can send one command to the agent
-// and print the reply.
+// keep-alive echoes, prints every packet it receives decoded, and sends commands to the agent and
+// prints their replies.
 //
-//   mono DataServer.exe <port> [--id <assignedInstanceId>] [--keepalive <ms>] [<command> [key=value ...]]
+//   mono DataServer.exe <port> [--id <assignedInstanceId>] [--keepalive <ms>] [<command> [key=value ...]] ...
 //
-// <command> is a CmdDef name such as AgentTextControl_reset; a value is sent as a STRING, or as a
-// number with a prefix: L: LONG, I: INT, S: SHORT, B: BYTE (id=L:42).
+// <command> is a CmdDef name such as AgentTextControl_reset, or <cmd>/<sub> in numbers; its
+// arguments go as a TMAP, or as a TLIST of TMAPs when written "[ k=v ... , k=v ... ]". A value is
+// sent as a STRING, or with a prefix: L: LONG, I: INT, S: SHORT, B: BYTE (id=L:42), N: INTS
+// (N:0,2), T: STRINGS (T:a,b), F: LONG_BYTES read from a file (data=F:/tmp/a.zip). The commands go once the session is
+// open, each after the reply to the one before; lines typed on standard input are sent the same way.
+using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -27,7 +31,7 @@ namespace DataServer
 		{
 			if (args.Length == 0 || !int.TryParse(args[0], out int port))
 			{
-				Console.Error.WriteLine("usage: DataServer <port> [--id <n>] [--keepalive <ms>] [<command> [key=value ...]]");
+				Console.Error.WriteLine("usage: DataServer <port> [--id <n>] [--keepalive <ms>] [<command> [key=value ...]] ...");
 				return 2;
 			}
 			short assignedId = 1;
@@ -38,7 +42,8 @@ namespace DataServer
 				if (args[i] == "--id") assignedId = short.Parse(args[i + 1]);
 				else if (args[i] == "--keepalive") keepAlive = int.Parse(args[i + 1]);
 			}
-			InputPacketData command = i < args.Length ? CreateCommand(args[i], args.Skip(i + 1).ToArray()) : null;
+			List<InputPacketData> commands = CreateCommands(args.Skip(i).ToArray());
+			new Thread(ReadTypedCommands) { IsBackground = true }.Start();
 
 			var listener = new TcpListener(IPAddress.Loopback, port);
 			listener.Start();
@@ -46,29 +51,83 @@ namespace DataServer
 			while (true)
 			{
 				Socket socket = listener.AcceptSocket();
-				new Thread(() => Serve(socket, assignedId, keepAlive, command)) { IsBackground = true }.Start();
+				new Thread(() => Serve(socket, assignedId, keepAlive, commands)) { IsBackground = true }.Start();
 			}
 		}
 
-		/// <summary>A request for a CmdDef command, its arguments as a TMAP.</summary>
+		/// <summary>Commands typed on standard input, one a line, waiting to be sent.</summary>
+		static readonly BlockingCollection<InputPacketData> _typed = new BlockingCollection<InputPacketData>();
+
+		static void ReadTypedCommands()
+		{
+			string line;
+			while ((line = Console.In.ReadLine()) != null)
+			{
+				try
+				{
+					foreach (InputPacketData c in CreateCommands(line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries)))
+						_typed.Add(c);
+				}
+				catch (Exception e)
+				{
+					Print(e.Message);
+				}
+			}
+		}
+
+		/// <summary>The commands in the words: each starts with a word that is not an argument.</summary>
+		static List<InputPacketData> CreateCommands(string[] words)
+		{
+			var commands = new List<InputPacketData>();
+			for (int start = 0, end; start < words.Length; start = end)
+			{
+				for (end = start + 1; end < words.Length && (words[end].Contains("=") || words[end] == "[" || words[end] == "," || words[end] == "]"); end++) { }
+				commands.Add(CreateCommand(words[start], words.Skip(start + 1).Take(end - start - 1).ToArray()));
+			}
+			return commands;
+		}
+
+		/// <summary>A request for a CmdDef command, its arguments as a TMAP, or a TLIST of TMAPs.</summary>
 		internal static InputPacketData CreateCommand(string name, string[] arguments)
 		{
-			FieldInfo sub = typeof(CmdDef).GetField(name);
-			FieldInfo cmd = typeof(CmdDef).GetField(name.Substring(0, name.IndexOf('_') < 0 ? name.Length : name.IndexOf('_')));
-			if (sub == null || cmd == null || sub.FieldType != typeof(byte))
-				throw new ArgumentException("unknown command " + name);
-			var request = InputPacketData.CreateRequest((short)cmd.GetValue(null), (byte)sub.GetValue(null));
-			if (arguments.Length > 0)
+			InputPacketData request;
+			string[] keys = name.Split('/');
+			if (keys.Length == 2)
+				request = InputPacketData.CreateRequest(short.Parse(keys[0]), byte.Parse(keys[1]));
+			else
 			{
-				var map = new TMAP();
-				foreach (string a in arguments)
-				{
-					int eq = a.IndexOf('=');
-					map.put(a.Substring(0, eq), Value(a.Substring(eq + 1)));
-				}
-				request.Write(map);
+				FieldInfo sub = typeof(CmdDef).GetField(name);
+				FieldInfo cmd = typeof(CmdDef).GetField(name.Substring(0, name.IndexOf('_') < 0 ? name.Length : name.IndexOf('_')));
+				if (sub == null || cmd == null || sub.FieldType != typeof(byte))
+					throw new ArgumentException("unknown command " + name);
+				request = InputPacketData.CreateRequest((short)cmd.GetValue(null), (byte)sub.GetValue(null));
 			}
+			request.Tag = name;
+			if (arguments.Length > 0 && arguments[0] == "[")
+			{
+				var list = new TLIST();
+				string items = string.Join(" ", arguments.Skip(1).TakeWhile(a => a != "]"));
+				foreach (string item in items.Split(new[] { " , " }, StringSplitOptions.None))
+					if (item.Trim().Length > 0)
+						list.add(Map(item.Trim().Split(' ')));
+				var body = new MemoryStream();
+				list.writeBytesToStream(body);
+				request.Write(body.ToArray(), 0, (int)body.Length);
+			}
+			else if (arguments.Length > 0)
+				request.Write(Map(arguments));
 			return request;
+		}
+
+		static TMAP Map(string[] arguments)
+		{
+			var map = new TMAP();
+			foreach (string a in arguments)
+			{
+				int eq = a.IndexOf('=');
+				map.put(a.Substring(0, eq), Value(a.Substring(eq + 1)));
+			}
+			return map;
 		}
 
 		static TYPE Value(string text)
@@ -82,12 +141,15 @@ namespace DataServer
 					case 'I': return new INT(int.Parse(v));
 					case 'S': return new SHORT(short.Parse(v));
 					case 'B': return new BYTE(byte.Parse(v));
+					case 'N': return new INTS(v.Split(',').Select(int.Parse).ToArray());
+					case 'T': return new STRINGS(v.Split(','));
+					case 'F': return new LONG_BYTES(File.ReadAllBytes(v));
 				}
 			}
 			return new STRING(text);
 		}
 
-		static void Serve(Socket socket, short assignedId, int keepAlive, InputPacketData command)
+		static void Serve(Socket socket, short assignedId, int keepAlive, List<InputPacketData> commands)
 		{
 			var client = new TcpClientV1(socket);
 			Print($"agent connected from {socket.RemoteEndPoint}");
@@ -102,6 +164,8 @@ namespace DataServer
 			Print("handshake " + NetworkCommand.FaceId);
 
 			var incomplete = new Dictionary<int, InputPacketData>();
+			var sent = new Dictionary<int, string>();
+			var replied = new AutoResetEvent(false);
 			Timer echo = null;
 			while (client.IsConnected)
 			{
@@ -126,11 +190,17 @@ namespace DataServer
 					{
 						echo = new Timer(_ => Send(client, EchoFrame), null, keepAlive, keepAlive);
 					}
-					if (command != null)
-					{
-						Print($"command {CmdDef.GetCommandName(command.Cmdkey, command.Subkey)} sent");
-						Send(client, command);
-					}
+					new Thread(() => SendCommands(client, commands, sent, replied)) { IsBackground = true }.Start();
+				}
+				else if (p.Type == PacketType.Response)
+				{
+					string name;
+					lock (sent) sent.TryGetValue(p.RequestKey, out name);
+					// A reply carries no command key; the profiles of a running transaction are raw.
+					string reply = name == "ActiveService_getProfiles" && p.HasData
+						? $"Response to request {p.RequestKey}: {Profiles(p.GetWriteStream().ToArray())}" : Decode(p);
+					Print(name == null ? reply : reply.Insert(reply.IndexOf(':'), $" ({name})"));
+					replied.Set();
 				}
 				else
 				{
@@ -139,6 +209,25 @@ namespace DataServer
 			}
 			echo?.Dispose();
 			Print("agent disconnected");
+		}
+
+		/// <summary>
+		/// Sends the commands, then those typed on standard input while the agent stays connected,
+		/// each once the reply to the one before came (or 30 seconds passed).
+		/// </summary>
+		static void SendCommands(TcpClientV1 client, List<InputPacketData> commands, Dictionary<int, string> sent, AutoResetEvent replied)
+		{
+			IEnumerator<InputPacketData> next = commands.GetEnumerator();
+			while (client.IsConnected)
+			{
+				InputPacketData command;
+				if (next.MoveNext()) command = next.Current;
+				else if (!_typed.TryTake(out command, 500)) continue;
+				lock (sent) sent[command.RequestKey] = (string)command.Tag;
+				Print($"command {command.Tag} sent");
+				Send(client, command);
+				if (!replied.WaitOne(30000)) Print($"no reply to {command.Tag}");
+			}
 		}
 
 		/// <summary>An echo frame: length 1, one keep-alive byte.</summary>
@@ -169,7 +258,14 @@ namespace DataServer
 			if (p.Type == PacketType.Response)
 			{
 				sb.Append("to request ").Append(p.RequestKey).Append(':');
-				foreach (TYPE value in Values(p))
+				if (!p.HasData) sb.Append(" (empty)");
+				MemoryStream body = p.GetWriteStream();
+				List<TYPE> values = null;
+				try { values = Values(p).ToList(); } catch (Exception) { }
+				// A reply that is not made of tagged values (class code) is text.
+				if (values == null || body.Position != body.Length)
+					return sb.Append(" text \"").Append(Encoding.UTF8.GetString(body.ToArray())).Append('"').ToString();
+				foreach (TYPE value in values)
 					sb.Append(' ').Append(Describe(value));
 				return sb.ToString();
 			}
@@ -180,6 +276,21 @@ namespace DataServer
 				return sb.Append(Record(p)).ToString();
 			foreach (TYPE value in Values(p))
 				sb.Append(' ').Append(Describe(value));
+			return sb.ToString();
+		}
+
+		/// <summary>The profiles of a running transaction: a count, then the entries of a profile list.</summary>
+		static string Profiles(byte[] data)
+		{
+			var r = new RawReader(data, 0, data.Length);
+			var sb = new StringBuilder($"profiles({r.Length()})");
+			while (r.More)
+			{
+				RawReader entry = r.Record();
+				byte type = (byte)entry.Long();
+				RawReader index = entry.Record();
+				sb.Append($" | #{index.Long()}<{index.Long()} ").Append(ProfileEntry(type, entry.Record()));
+			}
 			return sb.ToString();
 		}
 
@@ -256,6 +367,10 @@ namespace DataServer
 					var items = new List<string>();
 					for (int i = 0; i < list.size(); i++) items.Add(Describe(list.get_Renamed(i)));
 					return "[" + string.Join(", ", items) + "]";
+				case LONG_BYTES bytes:
+					string text = Encoding.UTF8.GetString(bytes._value);
+					bool binary = text.Any(c => char.IsControl(c) && c != '\r' && c != '\n' && c != '\t');
+					return $"bytes({bytes._value.Length})" + (binary ? "" : $" \"{text}\"");
 				default:
 					return value.ToString();
 			}
