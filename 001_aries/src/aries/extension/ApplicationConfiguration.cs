@@ -24,6 +24,8 @@ namespace aries.@extension
 			{
 				string name = "Software\\Microsoft\\.NetFramework";
 				RegistryKey registryKey = Registry.LocalMachine.OpenSubKey(name, false);
+				// A runtime without the framework's registry key (Mono) names its own directory.
+				if (registryKey == null) return RuntimeEnvironment.GetRuntimeDirectory();
 				string path = registryKey.GetValue("InstallRoot").ToString();
 				string path2 = string.Format("v{0}.{1}.{2}\\", Environment.Version.Major, Environment.Version.Minor, Environment.Version.Build);
 				_netFrameworkDirectory = Path.Combine(path, path2);

@@ -505,7 +505,7 @@ class CodeBuilder
             // L_001a".
             if (eh.Flags == ExceptionHandlingClauseOptions.Clause)
             {
-                sb.Append(string.Format(".try L_{0:x4} to L_{1:x4} catch {2} handler L_{3:x4} to L_L{4:x4}",
+                sb.Append(string.Format(".try L_{0:x4} to L_{1:x4} catch {2} handler L_{3:x4} to L_{4:x4}",
                     eh.TryOffset,
                     eh.TryOffset + eh.TryLength,
                     eh.CatchType,

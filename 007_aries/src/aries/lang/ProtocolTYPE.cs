@@ -38,7 +38,8 @@ namespace aries.lang
 		DOUBLES = 62,
 
 		TLIST = 71,
-		TMAP = 72,
+		// ActiveService.Deserialize reads a TMAP's fields itself after checking its tag for 0x32.
+		TMAP = 0x32,
 		TABLE = 73,
 		TYPE_MAP = 74,
 	}

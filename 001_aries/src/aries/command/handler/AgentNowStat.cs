@@ -202,7 +202,7 @@ namespace aries.command.handler
 
         bool IsWellKnownOSFile(string filePath)
         {
-            return filePath.StartsWith(osPath, StringComparison.OrdinalIgnoreCase);
+            return ProfilerInterop.IsWindowsPlatform && filePath.StartsWith(osPath, StringComparison.OrdinalIgnoreCase);
         }
 
         #region Loaded Class IO

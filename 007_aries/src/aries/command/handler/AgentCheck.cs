@@ -198,7 +198,7 @@ namespace aries.command.handler
 		{
 			prop.AppendTinyString(key); //col0  
 			prop.AppendTinyString(category); //col1  
-			prop.AppendString(value); //col2  
+			prop.AppendString(value, true); //col2  
 		}
 
 		/// <summary>
