@@ -37,6 +37,8 @@ namespace ProfilerHost
 				var job = new Job();
 				Console.WriteLine("job: " + job.Run(3));
 				Console.WriteLine("job: " + job.Run(2));
+				// "longjob": a transaction that runs as long as the process stays.
+				if (args.Contains("longjob")) LongJob.Start(int.Parse(args[0]));
 			}
 			// Stays as long as a monitored process would, answering the server, when asked to.
 			if (args.Length > 0)
