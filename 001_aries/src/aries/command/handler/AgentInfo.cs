@@ -474,14 +474,14 @@ namespace aries.command.handler
 			if (string.IsNullOrEmpty(path)) return true;
 
 			path = Environment.ExpandEnvironmentVariables(path);
-			string curPath = Path.Combine(Environment.CurrentDirectory, path).ToUpper();
+			string curPath = Path.Combine(Environment.CurrentDirectory, path);
 			if (curPath.Length == 2 && curPath[1] == ':')
 				curPath += "\\";
 			absPath = Path.GetFullPath(curPath);
 			string root = Path.GetPathRoot(absPath);
 			if (root == absPath) return true; // C:\
 
-			string absPathFileName = Path.GetFileName(absPath);
+			string absPathFileName = Path.GetFileName(absPath).ToUpper();
 			if (absPathFileName == "WINDOWS" || absPathFileName == "PROGRAM FILES" ||
 				absPathFileName == "PROGRAM FILES (X86)" || absPathFileName == "USERS")
 				return true; // C:\Windows\* || C:\Program Files\*
