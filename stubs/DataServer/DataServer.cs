@@ -367,6 +367,8 @@ namespace DataServer
 					var items = new List<string>();
 					for (int i = 0; i < list.size(); i++) items.Add(Describe(list.get_Renamed(i)));
 					return "[" + string.Join(", ", items) + "]";
+				case LONGS longs:
+					return "long" + longs.StringValue;
 				case LONG_BYTES bytes:
 					string text = Encoding.UTF8.GetString(bytes._value);
 					bool binary = text.Any(c => char.IsControl(c) && c != '\r' && c != '\n' && c != '\t');
