@@ -80,9 +80,9 @@ namespace aries.extension
         public override SocketAddress Serialize()
         {
             byte[] bytes = Encoding.Default.GetBytes(filename);
-            // 110 bytes are the 2-byte family plus a 108-byte path area; path bytes start at
-            // offset 2, and a longer path would overflow the address.
-            SocketAddress saddr = new SocketAddress(AddressFamily, 110);
+            // The 2-byte family, the path bytes from offset 2, and their terminating NUL; the
+            // path area holds at most 108 bytes.
+            SocketAddress saddr = new SocketAddress(AddressFamily, 2 + bytes.Length + 1);
             for (int i = 0; i < bytes.Length; i++)
             {
                 saddr[2 + i] = bytes[i];
