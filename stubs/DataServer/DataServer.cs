@@ -213,7 +213,7 @@ namespace DataServer
 
 		/// <summary>
 		/// Sends the commands, then those typed on standard input while the agent stays connected,
-		/// each once the reply to the one before came (or 30 seconds passed).
+		/// each once the reply to the one before came (or 10 seconds passed).
 		/// </summary>
 		static void SendCommands(TcpClientV1 client, List<InputPacketData> commands, Dictionary<int, string> sent, AutoResetEvent replied)
 		{
@@ -226,7 +226,7 @@ namespace DataServer
 				lock (sent) sent[command.RequestKey] = (string)command.Tag;
 				Print($"command {command.Tag} sent");
 				Send(client, command);
-				if (!replied.WaitOne(30000)) Print($"no reply to {command.Tag}");
+				if (!replied.WaitOne(10000)) Print($"no reply to {command.Tag}");
 			}
 		}
 
@@ -367,12 +367,12 @@ namespace DataServer
 					var items = new List<string>();
 					for (int i = 0; i < list.size(); i++) items.Add(Describe(list.get_Renamed(i)));
 					return "[" + string.Join(", ", items) + "]";
-				case LONGS longs:
-					return "long" + longs.StringValue;
 				case LONG_BYTES bytes:
 					string text = Encoding.UTF8.GetString(bytes._value);
 					bool binary = text.Any(c => char.IsControl(c) && c != '\r' && c != '\n' && c != '\t');
 					return $"bytes({bytes._value.Length})" + (binary ? "" : $" \"{text}\"");
+				case NUMBERA array:
+					return array.StringValue;
 				default:
 					return value.ToString();
 			}
