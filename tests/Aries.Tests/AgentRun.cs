@@ -19,6 +19,7 @@ namespace Aries.Tests
 				UseShellExecute = false,
 				RedirectStandardOutput = true,
 				RedirectStandardError = true,
+				RedirectStandardInput = true,
 				WorkingDirectory = workingDirectory,
 			};
 			if (environment != null)
@@ -105,6 +106,13 @@ namespace Aries.Tests
 		}
 
 		internal bool Has(string text) => Lines.Any(l => l.Contains(text));
+
+		/// <summary>A line typed on the program's standard input.</summary>
+		internal void Type(string line)
+		{
+			_process.StandardInput.WriteLine(line);
+			_process.StandardInput.Flush();
+		}
 
 		public void Dispose()
 		{
