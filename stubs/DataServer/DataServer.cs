@@ -8,8 +8,9 @@
 // <command> is a CmdDef name such as AgentTextControl_reset, or <cmd>/<sub> in numbers; its
 // arguments go as a TMAP, or as a TLIST of TMAPs when written "[ k=v ... , k=v ... ]". A value is
 // sent as a STRING, or with a prefix: L: LONG, I: INT, S: SHORT, B: BYTE (id=L:42), N: INTS
-// (N:0,2), T: STRINGS (T:a,b), F: LONG_BYTES read from a file (data=F:/tmp/a.zip). The commands go once the session is
-// open, each after the reply to the one before; lines typed on standard input are sent the same way.
+// (N:0,2), T: STRINGS (T:a,b), F: LONG_BYTES read from a file (data=F:/tmp/a.zip). The commands
+// go once the session is open, each after the reply to the one before; lines typed on standard
+// input are sent the same way.
 using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Sockets;
