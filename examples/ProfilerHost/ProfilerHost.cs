@@ -72,6 +72,10 @@ namespace ProfilerHost
 						web = web ?? WebApp.Start(port);
 						WebApp.Requests(port);
 						break;
+					case "longjob":
+						// A transaction that runs as long as the process stays.
+						LongJob.Start(int.Parse(args[0]));
+						break;
 					case "pause":
 						Thread.Sleep(3000);
 						break;
