@@ -211,7 +211,6 @@ namespace DataServer
 				}
 			}
 			echo?.Dispose();
-			commandTimer?.Dispose();
 			Print("agent disconnected");
 		}
 
