@@ -1,3 +1,5 @@
+// Part of the DataServer stand-in for the data collection server: decodes the raw records the agent
+// sends, type by type, as the agent's RawRecord writes them.
 using System.Reflection;
 using System.Text;
 using aries.core;
