@@ -83,8 +83,11 @@ namespace aries.Base
 
         public static void newLine()
         {
-            // Does not check for null, unlike the other methods.
-            _instance.info(null, "");
+            // Checks for null, like the other methods.
+            if (_instance != null)
+            {
+                _instance.info(null, "");
+            }
         }
 
         /// <summary>
