@@ -19,7 +19,9 @@ namespace aries.Base
             // throw.
             if (args == null || args.Length == 0)
             {
-                return new Parameter(0);
+                Parameter empty = new Parameter(0);
+                empty._this = thisObject;
+                return empty;
             }
             Parameter p = new Parameter(args.Length);
             for (int i = 0; i < args.Length; i++)
