@@ -138,7 +138,7 @@ namespace aries.Base
             {
                 foreach(var kv in _lazyQueue)
                 {
-                    if (kv.Value == 0)
+                    if (kv.Value <= 0)
                     {
                         executableEvent.Add(kv.Key);
                     }
@@ -209,9 +209,9 @@ namespace aries.Base
                     // fetch.
                     if (_checkPerfCounter)
                     {
+                        _checkPerfCounter = false;
                         HeapDataFromExternalService();
                     }
-                    _checkPerfCounter = false;
 
                     // On a timeout nothing new was signalled, so the drain below is skipped; items
                     // queued without a signal wait for the next Set.
