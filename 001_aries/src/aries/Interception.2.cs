@@ -743,14 +743,17 @@ namespace aries
                         {
                             caughtException = cmdObj.Exception;
                         }
+                        else if (cmdObj.IsCanceled)
+                        {
+                            caughtException = new TaskCanceledException(cmdObj);
+                        }
 
                         // For a non-generic Task there is no Result property, so recordResult
-                        // stays null. On a faulted Task<T>, reading Result throws. That exception
-                        // is swallowed by the catch below, so MongoDBQueryEnd is skipped for that
-                        // call.
+                        // stays null. On a faulted or cancelled Task<T>, Result is not read, so
+                        // recordResult stays null and MongoDBQueryEnd still runs for that call.
                         PropertyInfo recordCountProp = cmdObj.GetType()
                             .GetProperty("Result");
-                        if (recordCountProp != null)
+                        if (recordCountProp != null && cmdObj.Status == TaskStatus.RanToCompletion)
                         {
                             recordResult = recordCountProp.GetValue(cmdObj, null);
                         }
