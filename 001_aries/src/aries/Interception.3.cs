@@ -39,7 +39,7 @@ public static object SystemXmlXmlDocumentLoadXml2000_Preprocess(object a, ref bo
 	ProfileMessageImpl.SetContext(activeObject, ProfileMessageContext.LoadXmlReader);
 
 	if(ConfValue.s_xmldoc_trace_content && !string.IsNullOrEmpty(arg1)) {
-		if(ConfValue.s_xmldoc_trace_content_max_length < arg1.Length) {
+		if(ConfValue.s_xmldoc_trace_content_max_length >= arg1.Length) {
 			bool capture = false;
 
 			// Without URL patterns the content is always captured. With patterns, it is captured
@@ -441,7 +441,7 @@ public static void SystemXmlXmlDocumentSaveToXmlWriter2000_Postprocess(object a,
 							// so an async service context is started instead; it is ended when the
 							// task completes, not when the method returns.
 							if(serviceNameWithParamInfo == null ||
-						  	  !serviceNameWithParamInfo.EndsWith(")System.Threading.Tasks.Task")) { 
+						  	  !serviceName.EndsWith(")System.Threading.Tasks.Task")) { 
 
 								ProfileServiceImpl.ServiceNonHttpContext txServerState = ProfileServiceProxy.ServiceImpl.startService(RemoteCallTypeDef.CUSTOM, serviceHash, serviceName, realServiceHash, realServiceName, null, null, null) as ProfileServiceImpl.ServiceNonHttpContext;
 								if(txServerState != null) {
@@ -581,7 +581,7 @@ public static void SystemXmlXmlDocumentSaveToXmlWriter2000_Postprocess(object a,
 			    }
 				#endregion
 
-				bool isOutboundMainServicePostProcessNeeded = (profileType & ~0x55BEEFAA) > 1;
+				bool isOutboundMainServicePostProcessNeeded = (uint)(profileType & ~0x55BEEFAA) > 1;
 
 				// Returning null tells the hook that no postprocess work is needed for this call.
 				if(!nested && !isOutboundMainServicePostProcessNeeded) return null;
@@ -965,7 +965,7 @@ public static void SystemXmlXmlDocumentSaveToXmlWriter2000_Postprocess(object a,
 						// ExecuteSynchronously runs the end of the service on the thread that
 						// completes the task, when possible.
 						task.ContinueWith((System.Threading.Tasks.Task connObj) => { 
-							MethodProfile_AsyncPostprocess_Task(objContext, ex, returnValue); 
+							MethodProfile_AsyncPostprocess_Task(objContext, connObj.IsFaulted ? connObj.Exception : ex, returnValue); 
 						}, System.Threading.Tasks.TaskContinuationOptions.ExecuteSynchronously);
 					} catch {
 					}
