@@ -62,13 +62,13 @@ namespace aries
                 IDataReader dataReaderAction = null;
                 try
                 {
-                    // Result is only read when the task did not fault, since reading it on a
-                    // faulted task throws.
+                    // Result is only read when the task did not fault and was not canceled, since
+                    // reading it on a faulted or canceled task throws.
                     if ((bool)returnValueType.GetProperty("IsFaulted").GetValue(returnValue, null))
                     {
                         exAction = returnValueType.GetProperty("Exception").GetValue(returnValue, null) as Exception;
                     }
-                    else
+                    else if (!(bool)returnValueType.GetProperty("IsCanceled").GetValue(returnValue, null))
                     {
                         // A result that is not an IDataReader gives null here, and queryEnd still
                         // runs.
