@@ -241,9 +241,12 @@ namespace aries.command.handler
             {
                 string key = iterator.Current as string;
                 TYPE val = _notSavedProfileInfo.get(key);
-                // Unsaved profile values overwrite the same keys in the incoming request, so the
-                // memory settings win over the client's values.
-                map.put(key, val);
+                // Unsaved profile values fill only keys missing from the incoming request, so the
+                // client's values win over the memory settings.
+                if (map.get(key) == null)
+                {
+                    map.put(key, val);
+                }
             }
         }
 
@@ -748,6 +751,10 @@ namespace aries.command.handler
                                         } //foreach
 
                                     }// foreach loaded module
+                                }
+                                catch
+                                {
+                                    // skip this assembly and continue with the others.
                                 }
                                 finally
                                 {
