@@ -332,10 +332,9 @@ namespace aries.command.handler
 			{
 				foreach (string fp in Directory.GetFiles(directoryOrFileName, "*.dll"))
 				{
-					string fileName = Path.GetFileName(fp);
 					try
 					{
-						searchClass(list, fileName, searchType, ref countLimit);
+						searchClass(list, fp, searchType, ref countLimit);
 					}
 					catch
 					{
