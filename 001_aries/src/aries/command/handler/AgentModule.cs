@@ -176,7 +176,7 @@ namespace aries.command.handler
             {
                 // cannot update it...
                 // try to rename it
-                if (RenameFile(targetFile) == false)
+                if (TryRenameFile(targetFile) == false)
                 {
                     if (File.Exists(targetFile))
                     {
@@ -186,11 +186,11 @@ namespace aries.command.handler
 
                         Logger.info("CM140", "Rename: " + targetFile + " to " + moveFileName, false);
 
-                        if (File.Exists(moveFileName))
-                            File.Delete(moveFileName);
-
                         try
                         {
+                            if (File.Exists(moveFileName))
+                                File.Delete(moveFileName);
+
                             File.Move(targetFile, moveFileName);
                         }
                         catch
@@ -257,6 +257,19 @@ namespace aries.command.handler
 
                 res = result.StartsWith("true", StringComparison.OrdinalIgnoreCase);
                 return res;
+            }
+        }
+
+        private bool TryRenameFile(string filePath)
+        {
+            try
+            {
+                return RenameFile(filePath);
+            }
+            catch (Exception ex)
+            {
+                Logger.debug("CM140", "RenameFile: " + ex.ToString(), true);
+                return false;
             }
         }
 
