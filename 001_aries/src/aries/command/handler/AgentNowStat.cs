@@ -57,6 +57,7 @@ namespace aries.command.handler
                 resultTable.AppendTinyString((fsInfo.Attributes & FileAttributes.ReadOnly) == FileAttributes.ReadOnly ? "RD" : "WR", false);
 
                 if (fsInfo is FileInfo) resultTable.AppendInt32((int)((FileInfo)fsInfo).Length, false);
+                else resultTable.AppendNull(false);
                 resultTable.AppendString("Native", true);
                 total++;
             }
