@@ -183,6 +183,7 @@ namespace aries.command.handler
                 StackDump = extension.ThreadDumper.Instance.GetCallStack(thread)
             };
 
+            stackParam.IsDumped = !string.IsNullOrEmpty(stackParam.StackDump);
             var stack = stackParam.StackDump;
             if (!string.IsNullOrEmpty(stack))
             {
