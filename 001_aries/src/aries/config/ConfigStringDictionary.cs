@@ -36,7 +36,7 @@ namespace aries.config
                     aries.@extension.StringTokenizer tokens = new aries.@extension.StringTokenizer(txt.Trim(), ",");
                     while (tokens.hasMoreTokens())
                     {
-                        string[] kv = tokens.nextToken().Trim().Split(':');
+                        string[] kv = tokens.nextToken().Trim().Split(new char[] { ':' }, 2);
                         _dict[kv[0]] = kv[1].Trim();
                     }
                 }
@@ -59,8 +59,7 @@ namespace aries.config
             {
                 sb.Append(kv.Key + ":" + kv.Value + ",");
             }
-            // Cached; Equals compares the dictionary contents, but GetHashCode uses this text,
-            // which is empty until ToString runs.
+            // Cached; Equals and GetHashCode both use the dictionary contents, not this text.
             _text = sb.ToString().TrimEnd(',');
             return _text;
         }
@@ -69,11 +68,12 @@ namespace aries.config
         #region compare hash code
         public override int GetHashCode()
         {
-            if (_text != null)
+            int hash = 0;
+            foreach (KeyValuePair<string, string> kv in _dict)
             {
-                return _text.GetHashCode();
+                hash += kv.Key.GetHashCode() ^ (kv.Value == null ? 0 : kv.Value.GetHashCode());
             }
-            return 0;
+            return hash;
         }
 
         public override bool Equals(object target) {
