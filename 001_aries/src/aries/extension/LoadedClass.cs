@@ -87,7 +87,7 @@ namespace aries.extension
 
         private static SearchCondition ConditionFromKeyword(string keyword)
         {
-            if (keyword.Length < 5)
+            if (keyword == null || keyword.Length < 5)
                 return SearchCondition.None;
 
             string prefix = keyword.Substring(0, 5);
@@ -497,9 +497,19 @@ namespace aries.extension
             List<LoadClassItem> list = new List<LoadClassItem>();
             foreach (Assembly asm in AppDomain.CurrentDomain.GetAssemblies())
             {
-                foreach (Type type in asm.GetTypes())
+                Type[] types;
+                try
                 {
-                    if (type.IsInterface)
+                    types = asm.GetTypes();
+                }
+                catch (ReflectionTypeLoadException e)
+                {
+                    types = e.Types;
+                }
+
+                foreach (Type type in types)
+                {
+                    if (type == null || type.IsInterface)
                         continue;
 
                     ModuleHandle moduleHandle = asm.ManifestModule.ModuleHandle;
