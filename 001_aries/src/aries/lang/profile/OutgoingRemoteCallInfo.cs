@@ -92,10 +92,10 @@ namespace aries.lang.profile {
 
 		public override bool Equals(object obj) {
 			OutgoingRemoteCallInfo o = obj as OutgoingRemoteCallInfo;
-			// The endpoint is compared by reference, not with IpPort.Equals. Two infos built from
-			// distinct but equal IpPort objects are unequal.
+			// The endpoint is compared with IpPort.Equals. Two infos built from
+			// distinct but equal IpPort objects are equal.
 			if (o == null || this.remoteCallType != o.remoteCallType ||
-				!object.ReferenceEquals(this.remoteIpPortOrNull, o.remoteIpPortOrNull) ||
+				!object.Equals(this.remoteIpPortOrNull, o.remoteIpPortOrNull) ||
 				this.httpRequestKeyOrZero != o.httpRequestKeyOrZero ||
 				this.receiverSidOrZero != o.receiverSidOrZero ||
 				this.receiverInstanceOidOrZero != o.receiverInstanceOidOrZero ||
