@@ -19,9 +19,9 @@ namespace aries.lang.record
 			recordType = 103;
 			oType = 1;
 			oid = id;
-			// Converts local ticks to milliseconds since 1970 (621355968000000000 is the tick
-			// count of the Unix epoch); DateTime.Now is local time, not UTC.
-			time = (DateTime.Now.Ticks-621355968000000000L)/TimeSpan.TicksPerMillisecond;
+			// Converts UTC ticks to milliseconds since 1970 (621355968000000000 is the tick
+			// count of the Unix epoch); DateTime.UtcNow is UTC time.
+			time = (DateTime.UtcNow.Ticks-621355968000000000L)/TimeSpan.TicksPerMillisecond;
 		}
 
 
