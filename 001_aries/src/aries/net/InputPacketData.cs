@@ -505,6 +505,7 @@ namespace aries.net
                 yield break;
             }
 
+            var lastChunkFull = false;
             do
             {
                 var memory = new MemoryStream();
@@ -551,6 +552,7 @@ namespace aries.net
 
                 // The subtraction reduces to left, the number of body bytes not yet sent.
                 var length = (int)Math.Min(remainPacketLegnth, _data.Length - (_data.Length - left));
+                lastChunkFull = length == remainPacketLegnth;
                 if (length != 0)
                 {
                     var data = new byte[length];
@@ -563,7 +565,7 @@ namespace aries.net
                 var lastBuffer = memory.ToArray();
                 LockDataSize(lastBuffer, lastBuffer.Length - 4);
                 yield return lastBuffer;
-            } while (left != 0);
+            } while (left != 0 || lastChunkFull);
         }
     }
 }
