@@ -305,12 +305,12 @@ namespace aries.net
         public string ReadLongString()
         {
             // Length prefix of 4 bytes. A negative length passes RangeCheck because pos plus a
-            // negative number is smaller than Length, so the value reaches getString unchanged.
+            // negative number is smaller than Length, so it is rejected separately.
             var byteLength = ReadInt32();
 
             var pos = Position;
 
-            if (RangeCheck(pos, byteLength) == false)
+            if (byteLength < 0 || RangeCheck(pos, byteLength) == false)
             {
                 return null;
             }
