@@ -177,12 +177,13 @@ namespace aries.runtime.tracer.impl
             {
                 if (o == null) return null;
                 Object externalCall = null;
-                // If an ASMX or WCF call already set the type, it is kept so that the HTTP layer
+                // If an ASMX, SOAP or WCF call already set the type, it is kept so that the HTTP layer
                 // underneath does not relabel it. Every other type is replaced with HTTP or HTTPS,
                 // chosen by the URI scheme.
                 switch (o.ExternalCallType)
                 {
                     case RemoteCallTypeDef.ASMX:
+                    case RemoteCallTypeDef.SOAP:
                     case RemoteCallTypeDef.WCF:
                         break;
                     default:
@@ -608,11 +609,8 @@ namespace aries.runtime.tracer.impl
                         {
                             typeName = mssg.Properties[InterceptionIndirect.TypeNameKey] as String;
                         }
-                        // The external call is closed only when the reply carries a type name.
-                        if (!String.IsNullOrEmpty(typeName))
-                        {
-                            _impl.endExternalCall(null, objContext, operationException);
-                        }
+                        // The external call is closed whether or not the reply carries a type name.
+                        _impl.endExternalCall(null, objContext, operationException);
 
                         // The constructor is counted after it has returned, and only once per
                         // proxy.
