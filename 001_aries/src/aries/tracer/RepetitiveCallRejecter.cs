@@ -58,6 +58,9 @@ namespace aries.tracer
 				response.Output.WriteLine(aries.control.ConfValue.s_repetitive_call_reject_message);
 				return true;
 			case SERVICE_REJECT_TYPE_REDIRECT:
+				if (response == null) {
+					return true;
+				}
 				// Passing false leaves the request running instead of ending it through a thread
 				// abort.
 				response.Redirect(aries.control.ConfValue.s_repetitive_call_reject_redirect_url, 
