@@ -159,9 +159,9 @@ namespace aries.util
         
         private static int compare(int i, int j)
         {
-            // Subtraction can overflow for values far apart, e.g. int.MinValue minus 1, and flip
-            // the sign.
-            return i - j;
+            // Compares directly, so values far apart, e.g. int.MinValue and 1, keep the right
+            // sign.
+            return i < j ? -1 : (i > j ? 1 : 0);
         }
     }
 }
