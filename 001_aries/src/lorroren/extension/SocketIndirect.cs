@@ -123,9 +123,18 @@ namespace lorroren.@extension
             int length = ReadInt32(socket);
             byte[] textBytes = new byte[length];
 
-            // A single Receive may return fewer bytes than requested, and the rest of the buffer
-            // then stays zero.
-            socket.Receive(textBytes, textBytes.Length, SocketFlags.None);
+            // A single Receive may return fewer bytes than requested, so keep reading until the
+            // buffer is full or the peer closes the connection.
+            int offset = 0;
+            while (offset < textBytes.Length)
+            {
+                int received = socket.Receive(textBytes, offset, textBytes.Length - offset, SocketFlags.None);
+                if (received == 0)
+                {
+                    break;
+                }
+                offset += received;
+            }
 
             return Encoding.UTF8.GetString(textBytes, 0, textBytes.Length);
         }
