@@ -115,8 +115,8 @@ namespace AriesAspNetCoreProxy
             {
                 HttpServiceTrace.profileHttpHeader((string headerKey) => { return req.Headers[headerKey]; }, activeObject);
             }
-            // Parameters are profiled only when some are configured and the body may be read.
-            if (isAbleGetPostParameter == true && ConfValue.s_profile_http_parameter != null && ConfValue.s_profile_http_parameter.Length > 0)
+            // Parameters are profiled only when some are configured.
+            if (ConfValue.s_profile_http_parameter != null && ConfValue.s_profile_http_parameter.Length > 0)
             {
                 HttpServiceTrace.profileParameter((string paramKey) => { return GetParamValue(req, paramKey); }
                     , activeObject, isAbleGetPostParameter, activeObject.http_query);
