@@ -32,7 +32,7 @@ namespace aries.extension
                 Assembly? aspnet = null;
                 // When the Microsoft.AspNetCore.Http reference path is not found, the non-web
                 // lookup is used instead of the ASP.NET Core context one.
-                var microsoftAspNetCoreHttpPath = Interception.GetReferencePath("'Microsoft.AspNetCore.Http", out _, out aspnet);
+                var microsoftAspNetCoreHttpPath = Interception.GetReferencePath("Microsoft.AspNetCore.Http", out _, out aspnet);
                 if (microsoftAspNetCoreHttpPath is null)
                 {
                     InterceptionIndirect.GetActiveObjectInstance = AsyncLocalFacade.GetAsyncCurrentActiveObject;
