@@ -160,10 +160,9 @@ namespace aries.extension
             while (remaining > 0)
             {
                 int read = socket.Receive(chunk, 0, Math.Min(chunk.Length, remaining), SocketFlags.None);
-                // A zero-byte receive means the peer closed; the loop stops and the bytes received
-                // so far are decoded.
+                // A zero-byte receive means the peer closed before the declared length arrived.
                 if (read == 0)
-                    break;
+                    throw new EndOfStreamException();
                 received.Write(chunk, 0, read);
                 remaining -= read;
             }
@@ -196,8 +195,8 @@ namespace aries.extension
         }
 
         /// <summary>
-        /// Loops because Receive may return fewer bytes than asked; on close it stops early and
-        /// leaves the rest zero.
+        /// Loops because Receive may return fewer bytes than asked; on close it throws
+        /// EndOfStreamException.
         /// </summary>
         private static void ReceiveAll(Socket socket, byte[] bytes)
         {
@@ -206,7 +205,7 @@ namespace aries.extension
             {
                 int read = socket.Receive(bytes, offset, bytes.Length - offset, SocketFlags.None);
                 if (read == 0)
-                    break;
+                    throw new EndOfStreamException();
                 offset += read;
             }
         }

@@ -39,7 +39,7 @@ namespace AriesService.Tests
 				Assert.Equal("True:-1:-1", ServiceRun.Ask("get_perf:" + System.Diagnostics.Process.GetCurrentProcess().Id));
 				Assert.Equal("True:0:0", ServiceRun.Ask("get_perf:abc"));
 				Assert.Equal("False:", ServiceRun.Ask("unknown:x"));
-				Assert.Equal("", ServiceRun.Ask("no_colon"));
+				Assert.Throws<EndOfStreamException>(() => ServiceRun.Ask("no_colon"));
 
 				Match reply = Regex.Match(ServiceRun.Ask("install:1.0.0.0"), @"^True:Installer\.exe\.(\d{8}_\d{6})_upgrade\.log$");
 				Assert.True(reply.Success, run.Output);
