@@ -295,8 +295,8 @@ namespace aries.Base
                 if (ep == null)
                     return;
 
-                pipe.ReceiveTimeout = send_recv_timeout_msec;
-                pipe.SendTimeout = send_recv_timeout_msec_for_heap;
+                pipe.ReceiveTimeout = send_recv_timeout_msec_for_heap;
+                pipe.SendTimeout = send_recv_timeout_msec;
                 try
                 {
                     pipe.Connect(ep);
