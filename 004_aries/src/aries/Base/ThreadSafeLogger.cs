@@ -71,6 +71,7 @@ namespace aries.Base
         /// </summary>
         public void close()
         {
+            lock (_lock) {
             if (_fsLog != null)
             {
                 try
@@ -96,6 +97,7 @@ namespace aries.Base
             }
             _out = null;
             _totalWrittenBytes = 0;
+            }
         }
 
         /// <summary>
@@ -233,6 +235,9 @@ namespace aries.Base
                         NativeFileMode.OPEN_ALWAYS,
                         flags,
                         IntPtr.Zero);
+                    if (hFile.IsInvalid) {
+                        throw new IOException("CreateFile failed", Marshal.GetHRForLastWin32Error());
+                    }
 	            } else {
 	            	// Get already exist file size before opening
 	            	try {
@@ -313,6 +318,7 @@ namespace aries.Base
 				    Environment.NewLine);
             }
 
+            lock (_lock) {
             if(_fsLog != null || _out != null) {
                 try {
                     byte[] line = _enc.GetBytes(str);
@@ -345,8 +351,10 @@ namespace aries.Base
             } else {
                 LogImpl.TraceOutput(str);
             }
+            }
         }
 
+        private readonly object _lock = new object();
         private Encoding _enc = Encoding.UTF8;
         private string _fileName;
 
