@@ -39,10 +39,10 @@ namespace aries
                         var e = exception as Exception;
                         System.Net.Http.HttpResponseMessage httpResponse = null;
                         // A faulted task's AggregateException replaces any exception passed in;
-                        // Result is read only when the task did not fault.
+                        // Result is read only when the task neither faulted nor was canceled.
                         if (task.IsFaulted)
                         { e = task.Exception; }
-                        else
+                        else if (!task.IsCanceled)
                         { httpResponse = task.Result; }
     
                         if (httpResponse == null)
