@@ -714,6 +714,11 @@ namespace aries.command.handler
                                     }
                                 }
                             }
+                            catch (Exception e)
+                            {
+                                // Only the rest of this assembly is skipped; the loop continues.
+                                Logger.info("ANF001", "Rejit-skipped: " + asm.FullName + " " + e.Message, false);
+                            }
                             finally
                             {
                                 if (mdImp != null)
