@@ -311,6 +311,11 @@ namespace aries.command.handler
                     return loadedAssembly;
                 }
 
+                if (string.IsNullOrEmpty(loadedAssembly.Location))
+                {
+                    continue;
+                }
+
                 var fileName = Path.GetFileName(loadedAssembly.Location);
                 if (directoryOrFileName.EndsWith(fileName, StringComparison.OrdinalIgnoreCase))
                 {
@@ -349,7 +354,7 @@ namespace aries.command.handler
 
                     try
                     {
-                        searchClass(list, targetFileName, searchType, ref countLimit);
+                        searchClass(list, targetFile, searchType, ref countLimit);
                     }
                     catch
                     {
@@ -495,7 +500,7 @@ namespace aries.command.handler
             path = Environment.ExpandEnvironmentVariables(path);
 
             var cwd = Environment.CurrentDirectory;
-            string str = Path.Combine(cwd, path).ToUpper();
+            string str = Path.Combine(cwd, path);
             if (str.Length == 2 && str[1] == ':')
               str += "\\";
 
@@ -504,7 +509,7 @@ namespace aries.command.handler
             if (Path.GetPathRoot(absPath) == absPath)
               return true;
 
-            string fileName = Path.GetFileName(absPath);
+            string fileName = Path.GetFileName(absPath).ToUpper();
             if (fileName == "WINDOWS" || fileName == "PROGRAM FILES" || fileName == "PROGRAM FILES (X86)" || fileName == "USERS")
                 return true;
 
