@@ -158,6 +158,7 @@ namespace aries.command.handler
             Logger.info("CM140", "zipFile: " + exportFilePath);
             try
             {
+                Directory.CreateDirectory(Path.GetDirectoryName(exportFilePath));
                 zipEntry.ExtractToFile(exportFilePath, overwrite: true);
 
                 fileExtracted = true;
