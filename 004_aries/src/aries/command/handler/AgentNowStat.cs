@@ -55,6 +55,8 @@ namespace aries.command.handler
                 var fis = fileInfo as FileInfo;
                 if (fis != null)
                     table.AppendInt32((Int32)fis.Length);
+                else
+                    table.AppendNull();
                 table.AppendString("Native", addSeparator: true);
 
                 tot++;
