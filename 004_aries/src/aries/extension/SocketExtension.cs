@@ -104,9 +104,16 @@ namespace aries.@extension
 			var textLength = socket.ReadInt32();
 
 			byte[] rawData = new byte[textLength];
-			// A single Receive can return fewer bytes than asked; the rest of the buffer then
-			// stays zero.
-			socket.Receive(rawData, rawData.Length, SocketFlags.None);
+			// A single Receive can return fewer bytes than asked, so receive until the buffer
+			// is full.
+			int received = 0;
+			while( received < rawData.Length )
+			{
+				int count = socket.Receive(rawData, received, rawData.Length - received, SocketFlags.None);
+				if( count == 0 )
+					break;
+				received += count;
+			}
 			string text = Encoding.UTF8.GetString(rawData, 0, rawData.Length);
 			return text;
 		}
