@@ -459,9 +459,10 @@ namespace aries.net
     {
       bool firstLoop = true;
       int pos = 0;
+      bool lastFrameFull = false;
 
       // firstLoop guarantees one frame even when the body is empty.
-      while (firstLoop == true || (pos != _data.Length))
+      while (firstLoop == true || (pos != _data.Length) || lastFrameFull)
       {
         MemoryStream s = new MemoryStream();
 
@@ -526,6 +527,7 @@ namespace aries.net
         // Example: a request header takes 12 bytes, so a 10,000-byte body goes out as 8180 bytes
         // and then 1820 bytes.
         int todo = (int)Math.Min(remainBytes, _data.Length - pos);
+        lastFrameFull = (todo == remainBytes);
         if (todo != 0)
         {
           buf = new byte[todo];
