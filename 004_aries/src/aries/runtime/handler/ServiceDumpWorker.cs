@@ -289,9 +289,9 @@ namespace aries.runtime.handler
                                         // before each use.
                                         formatter.Remove(0, formatter.Length);
                                         formatter.Append("{ param1 : ");
-                                        // The bound branch reads inlineParameters without a null
-                                        // check.
-                                        for (int j = 0, len = ao.inlineParameters.Count; j < len; j++)
+                                        // The bound branch treats missing inlineParameters as an
+                                        // empty list.
+                                        for (int j = 0, len = ao.inlineParameters != null ? ao.inlineParameters.Count : 0; j < len; j++)
                                         {
                                             formatter.Append(formatParameter(ao.inlineParameters[j]));
                                             if (j < len - 1)
