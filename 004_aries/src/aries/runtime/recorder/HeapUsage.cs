@@ -61,7 +61,7 @@ namespace aries.runtime.recorder
             #endregion
             // Memory that is private to the process but outside the managed heap, never negative.
             // For example, 300 MB private and 120 MB heap gives 180.
-            float foreigenUsed = Math.Max(0, sysMemUsed - heapTotal);
+            float foreigenUsed = Math.Max(0, sysMemUsed - heapUsed);
 
             _heap_total = heapTotal;
             _heap_used = heapUsed;
