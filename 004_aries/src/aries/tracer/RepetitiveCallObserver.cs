@@ -263,7 +263,7 @@ namespace aries.tracer
           }
           response.ContentType = "text/html";
           byte[] data = Encoding.UTF8.GetBytes(ConfValue.s_repetitive_call_reject_message);
-          response.Body.Write(data, 0, data.Length);
+          response.Body.WriteAsync(data, 0, data.Length).GetAwaiter().GetResult();
           return true;
         case 2://RejectType.REDIRECT:
           response.Redirect(ConfValue.s_repetitive_call_reject_redirect_url, false);
