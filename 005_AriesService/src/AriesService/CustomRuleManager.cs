@@ -64,23 +64,30 @@ namespace AriesService
         {
             try
             {
-                // Any error here, including a bad number in one file, ends the whole scan silently
-                // and leaves later files untouched.
+                // An error listing the folder ends the scan; an error in one file, such as a bad
+                // number, is logged and later files are still processed.
                 var confPaths = Directory.GetFiles(_confFolderPath, "*.conf", SearchOption.AllDirectories);
 
                 foreach (var confPath in confPaths)
                 {
-                    var props = GetCustomRuleConf(confPath);
-                    if (props != null)
+                    try
                     {
-                        Logger.LogIf(LogType.CustomRule, "[conf] " + confPath);
-                        UpdateId(props, confPath);
+                        var props = GetCustomRuleConf(confPath);
+                        if (props != null)
+                        {
+                            Logger.LogIf(LogType.CustomRule, "[conf] " + confPath);
+                            UpdateId(props, confPath);
+                        }
+                    }
+                    catch (Exception e)
+                    {
+                        Logger.LogIf(LogType.CustomRule, "[custom rule error] " + confPath + " : " + e.Message);
                     }
                 }
             }
-            catch
+            catch (Exception e)
             {
-                // ignore
+                Logger.LogIf(LogType.CustomRule, "[custom rule error] " + e.Message);
             }
         }
 
