@@ -620,6 +620,14 @@ namespace AriesService
             outResult = "";
             try
             {
+                string fullPath = Path.GetFullPath(filePath);
+                string basePath = string.IsNullOrEmpty(_appPath) ? "" : Path.GetFullPath(_appPath).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+                if (basePath.Length <= 1 || !fullPath.StartsWith(basePath, StringComparison.OrdinalIgnoreCase))
+                {
+                    return false;
+                }
+                filePath = fullPath;
+
                 string postfix = GetDateTimeText();
                 string ext = Path.GetExtension(filePath);
                 string newPath = Path.Combine(Path.GetDirectoryName(filePath) ?? "", Path.GetFileNameWithoutExtension(filePath) + "." + postfix + ext);
