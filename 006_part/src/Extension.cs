@@ -14,9 +14,14 @@ internal static class Extension
         }
         
         using ZipArchive archive = ZipFile.OpenRead(archiveFileName);
+        var destinationFullPath = Path.GetFullPath(destinationDirectoryName);
+        if (!destinationFullPath.EndsWith(Path.DirectorySeparatorChar.ToString()))
+            destinationFullPath += Path.DirectorySeparatorChar;
         foreach (ZipArchiveEntry file in archive.Entries)
         {
-            var completeFileName= Path.Combine(destinationDirectoryName, file.FullName);
+            var completeFileName= Path.GetFullPath(Path.Combine(destinationDirectoryName, file.FullName));
+            if (!completeFileName.StartsWith(destinationFullPath, StringComparison.OrdinalIgnoreCase))
+                throw new IOException($"Entry is outside the destination directory: {file.FullName}");
             
             var directoryName = Path.GetDirectoryName(completeFileName) ?? "";
             if (!Directory.Exists(directoryName) && !string.IsNullOrEmpty(directoryName))
