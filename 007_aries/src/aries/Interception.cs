@@ -257,8 +257,7 @@ namespace aries
 		
 		
 		/// <summary>
-		/// The synchronous path ends at once. The async path reuses the Npgsql task handler, which
-		/// waits for the returned task.
+		/// The synchronous path ends at once. The async path waits for the returned task.
 		/// </summary>
 		public static void MySqlConnectorMySqlConnectionOpenAsync1000_Postprocess([Annotations.NotNull]object thisObject, [Annotations.NotNull]Object context, Object exception, Object returnValue)
 		{
@@ -269,7 +268,21 @@ namespace aries
 			if(objContext.IsSync) {
 				ProfileSQLImpl.connOpenEnd(context, exception as Exception, processMySqlConnectorConnectionTopologyInfo);
 			} else {
-				NpgsqlConnectionOpenAsync2000_Postprocess(thisObject,context,exception,returnValue);
+				Task task=returnValue as Task;
+				if(task==null){
+					return;
+				}
+				try {
+					Exception activeException=exception as Exception;
+					task.ContinueWith(delegate(Task connObj) {
+						try {
+							if(task.IsFaulted) {
+								activeException=task.Exception;
+							}
+							ProfileSQLImpl.connOpenEnd(context,activeException,processMySqlConnectorConnectionTopologyInfo);
+						} catch {}
+					},TaskContinuationOptions.ExecuteSynchronously);
+				} catch {}
 			}
 		}
 
@@ -1996,7 +2009,7 @@ namespace aries
 		/// </summary>
 		public static void DbConnectionPoolTryGetConnection4000_Postprocess([Annotations.NotNull] object thisObject, [Annotations.NotNull] Object a, Object exception, System.Boolean _)
 		{
-			if (ConfValue.s_enable_db_pool_trace && exception == null)
+			if (ConfValue.s_enable_db_pool_trace && exception == null && _)
 				DBCManager.updateConnectionInPool(thisObject,true);
 		}
 
@@ -2374,7 +2387,7 @@ namespace aries
 			}
 			ProfileMessageImpl.SetContext(o, ProfileMessageContext.LoadXmlReader);
 			if(ConfValue.s_xmldoc_trace_content && (!String.IsNullOrEmpty(arg1))) {
-				if (ConfValue.s_xmldoc_trace_content_max_length < arg1.Length)
+				if (arg1.Length <= ConfValue.s_xmldoc_trace_content_max_length)
 				{
 					Boolean isMatch = false;
 					// With no URL patterns configured, every service matches.
@@ -2801,7 +2814,7 @@ namespace aries
 				// Even if nothing was started, the context is still returned when any of the
 				// masked info bits are set. Profile_Postprocess needs the context to apply
 				// return-value naming.
-				bool infoTextNeeded=(profileType&-1438576555)>1;
+				bool infoTextNeeded=(profileType&-1438576555&~1)!=0;
 				if(!profileStarted && (!infoTextNeeded)) 
 				{
 					return null;
@@ -3178,7 +3191,7 @@ namespace aries
 					// ExecuteSynchronously runs the end-of-service code on the thread that
 					// completes the task.
 					task.ContinueWith(delegate(Task connObj) {
-						MethodProfile_AsyncPostprocess_Task(objContext, ex, returnValue);
+						MethodProfile_AsyncPostprocess_Task(objContext, connObj.IsFaulted ? connObj.Exception : ex, returnValue);
 					},TaskContinuationOptions.ExecuteSynchronously);
 				} catch{}
 			} catch(ObjectDisposedException) {
@@ -3493,7 +3506,7 @@ namespace aries
 						}
 					}catch{}
 					task.ContinueWith(delegate(Task connObj) {
-						EventCallbackWorkItemInvokeAsync_Postprocess_Task(objContext, ex, returnValue);
+						EventCallbackWorkItemInvokeAsync_Postprocess_Task(objContext, connObj.IsFaulted ? connObj.Exception : ex, returnValue);
 					},TaskContinuationOptions.ExecuteSynchronously);
 				} catch{}
 			} catch(ObjectDisposedException) {
