@@ -68,7 +68,7 @@ namespace aries
                     }
                     else if (recievedKeys != null && currentKeys == null)
                     {
-                        removed.Add(keyType, currentProfile[keyType]);
+                        removed.Add(keyType, recievedKeys);
                         isUpdated = true;
                     }
                     else
