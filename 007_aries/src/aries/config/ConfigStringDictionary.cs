@@ -41,7 +41,7 @@ namespace aries.config
                     int count = 0;
                     while (stk.hasMoreTokens())
                     {
-                        string[] kvp = stk.nextToken().Trim().Split(':');
+                        string[] kvp = stk.nextToken().Trim().Split(new[] { ':' }, 2);
                         _dict[kvp[0]] = kvp[1].Trim();
                         count++;
                     }
@@ -84,11 +84,12 @@ namespace aries.config
 
         public override int GetHashCode()
         {
-            if (_text != null)
+            int hash = 0;
+            foreach (KeyValuePair<string, string> item in _dict)
             {
-                return _text.GetHashCode();
+                hash = unchecked(hash + item.Key.GetHashCode() * 31 + item.Value.GetHashCode());
             }
-            return 0;
+            return hash;
         }
 
         /// <summary>
