@@ -592,6 +592,13 @@ namespace aries.control
                     // covers only our own settings and the rest of the shared file can be written
                     // back unchanged.
                     string baseText = ReadAgentConfFile(Kind, fileName, out otherConfigs);
+                    // The server section read back starts with the timestamp line and has no
+                    // trailing newline; drop the former and restore the latter before comparing.
+                    if (Kind == ConfFileType.Server && baseText.StartsWith("# ", StringComparison.Ordinal))
+                    {
+                        int eol = baseText.IndexOf(Environment.NewLine, StringComparison.Ordinal);
+                        baseText = eol == -1 ? "" : baseText.Substring(eol + Environment.NewLine.Length) + Environment.NewLine;
+                    }
                     // An equal text means nothing changed, so the file is not rewritten and
                     // fileChanged stays false.
                     if (baseText == newText)
