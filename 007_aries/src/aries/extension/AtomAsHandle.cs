@@ -65,6 +65,12 @@ namespace aries.extension
                             createNew = true;
                         }
                     }
+                    // Only a lock file that could not be created (directory not writable) goes to
+                    // the outer handler; an existing lock file we may not open stays taken.
+                    catch (UnauthorizedAccessException) when (!File.Exists(lockFileName))
+                    {
+                        throw;
+                    }
                     catch (Exception ex)
                     {
                         // A sharing violation lands here and leaves createNew false, so the method
