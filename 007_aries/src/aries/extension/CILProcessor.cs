@@ -81,7 +81,7 @@ namespace aries.@extension {
                 case MemberTypes.Method:
                     MethodInfo mi0 = mi as MethodInfo;
                     isStatic = ((mi0.Attributes & MethodAttributes.Static) == MethodAttributes.Static);
-                    genericTypeArguments = mi0.DeclaringType.GetGenericArguments();
+                    genericTypeArguments = mi0.DeclaringType?.GetGenericArguments();
                     genericMethodArguments = mi0.GetGenericArguments();
                     MethodBody mb = mi0.GetMethodBody();
                     if(mb != null) {
