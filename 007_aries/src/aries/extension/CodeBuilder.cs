@@ -268,7 +268,7 @@ class CodeBuilder
     /// <summary>
     /// Picks the accessor whose access the property shows. With one accessor, or two with the same
     /// access, the first is used. Otherwise the wider one wins, in the order public, protected
-    /// internal, internal, protected. Returns null when none of these apply.
+    /// internal, internal, protected. When none of these apply, the first non-private one is used.
     /// </summary>
     private MethodInfo RepresntativeAccessor(StringBuilder sb, PropertyInfo mi)
     {
@@ -331,7 +331,9 @@ class CodeBuilder
             return methodInfos[1];
         }
 
-        return null;
+        var fallback = methodInfos[0].IsPrivate ? methodInfos[1] : methodInfos[0];
+        OutputPropertyMethod(sb, null, string.Empty, 0, null, fallback, false);
+        return fallback;
     }
 
     private bool IsSamePropertyAccessModifier(MethodInfo[] mis)
