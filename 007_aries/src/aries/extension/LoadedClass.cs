@@ -218,7 +218,7 @@ namespace aries.extension
                                 break;
                         }
 
-                        shouldAdd = match;
+                        shouldAdd = match && (isVisible || !onlyProfilable);
                     }
                     else
                     {
@@ -563,9 +563,25 @@ namespace aries.extension
             Assembly[] asms = AppDomain.CurrentDomain.GetAssemblies();
             foreach (Assembly asm in asms)
             {
-                Type[] types = asm.GetTypes();
+                Type[] types;
+                try
+                {
+                    types = asm.GetTypes();
+                }
+                catch (ReflectionTypeLoadException ex)
+                {
+                    types = ex.Types;
+                }
+                catch
+                {
+                    continue;
+                }
                 foreach (Type type in types)
                 {
+                    if (type == null)
+                    {
+                        continue;
+                    }
                     ModuleHandle moduleHandle = asm.ManifestModule.ModuleHandle;
 
                     // interfaceは除外
