@@ -87,7 +87,7 @@ namespace aries.extension
         {
             ppIUnk = null;
 
-            if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
+            if (!RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
             {
                 return false;
             }
