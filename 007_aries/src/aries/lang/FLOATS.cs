@@ -91,16 +91,23 @@ namespace aries.lang
 
         
         /// <summary>
-        /// Hashes the array reference while Equals compares contents, so two equal instances can
-        /// hash differently.
+        /// Hashes the array contents, matching the element comparison in Equals.
         /// </summary>
         public override int GetHashCode()
         {
+            int h = 0;
             if (_value != null)
             {
-                return _value.GetHashCode();
+                for (int i = 0; i < _value.Length; i++)
+                {
+                    float f = _value[i];
+                    unchecked
+                    {
+                        h = h * 31 + (f == 0 ? 0 : f.GetHashCode());
+                    }
+                }
             }
-            return 0;
+            return h;
         }
         /// <summary>
         /// Throws if this instance holds a null array; the other side's null gives Length 0.
