@@ -102,14 +102,18 @@ namespace aries.lang
 
         
         /// <summary>
-        /// Hashes the array reference while Equals compares contents, so two equal instances can
-        /// hash differently.
+        /// Hashes the array contents, so it agrees with Equals.
         /// </summary>
         public override int GetHashCode()
         {
             if (_value != null)
             {
-                return _value.GetHashCode();
+                int h = 1;
+                for (int i = 0; i < _value.Length; i++)
+                {
+                    h = unchecked(31 * h + _value[i].GetHashCode());
+                }
+                return h;
             }
             return 0;
         }
