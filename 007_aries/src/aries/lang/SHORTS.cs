@@ -105,14 +105,18 @@ namespace aries.lang
         }
         
         /// <summary>
-        /// Hashes the array reference while Equals compares contents, so two equal instances can
-        /// hash differently.
+        /// Hashes the array contents, matching Equals, so two equal instances hash the same.
         /// </summary>
         public override int GetHashCode()
         {
             if (_value != null)
             {
-                return _value.GetHashCode();
+                int h = 17;
+                for (int i = 0; i < _value.Length; i++)
+                {
+                    h = unchecked(h * 31 + _value[i]);
+                }
+                return h;
             }
             return 0;
         }
