@@ -792,13 +792,12 @@ namespace aries.lang
 			IEnumerator M2_It=target.getEnumeration(choose);
 			while(true)
 			{
-				bool hasMoreElements=M1_It.MoveNext();M2_It.MoveNext();
+				bool hasMoreElements=M1_It.MoveNext();
 				if(!hasMoreElements) return true;
-				if(M1_It.Current==null){if(M2_It.Current==null)continue;return false;}
-				else if(M2_It.Current==null)return false;
-				TMAP.Entry e1=(TMAP.Entry)M1_It.Current,e2=(TMAP.Entry)M2_It.Current;
-				if(e1._key!=e2._key){return false;}
-				if(!e1._value.Equals(e2._value)){
+				if(M1_It.Current==null)continue;
+				TMAP.Entry e1=(TMAP.Entry)M1_It.Current;
+				if(!target.containsKey(e1._key)){return false;}
+				if(!object.Equals(e1._value,target.get(e1._key))){
 					return false;
 				}
 			}
