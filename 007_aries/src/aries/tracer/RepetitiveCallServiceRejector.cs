@@ -39,7 +39,7 @@ public class RepetitiveCallServiceRejector : IServiceRejector
 
                 response.ContentType = "text/html";
                 var encoded = Encoding.UTF8.GetBytes(ConfValue.s_repetitive_call_reject_message);
-                response.Body.Write(encoded, 0, encoded.Length);
+                response.Body.WriteAsync(encoded, 0, encoded.Length).GetAwaiter().GetResult();
                 return true;
             case 2:
                 // The second argument false makes this a temporary redirect, not a permanent one.
