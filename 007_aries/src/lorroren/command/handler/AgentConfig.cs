@@ -698,7 +698,7 @@ namespace lorroren.command.handler
                             {
                                 foreach (var module in item.GetLoadedModules(false))
                                 {
-                                    foreach (var type in module.GetTypes())
+                                    foreach (var type in GetLoadableTypes(module))
                                     {
                                         // Only types the profiler reports as already loaded in
                                         // this app domain are considered.
@@ -887,6 +887,18 @@ namespace lorroren.command.handler
         {
             long typeHandle = type.TypeHandle.Value.ToInt64();
             return ProfilerInterop.IsLoadedClass(appDomainID, typeHandle);
+        }
+
+        private static Type[] GetLoadableTypes(Module module)
+        {
+            try
+            {
+                return module.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                return Array.FindAll(e.Types, t => t != null);
+            }
         }
 
         /// <summary>
