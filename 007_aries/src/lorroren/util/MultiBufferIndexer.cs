@@ -96,7 +96,8 @@ namespace aries.util
         }
 
         /// <summary>
-        /// Returns the position in the current buffer just after the first match, or -1. With
+        /// Returns the position in the current buffer just after the first match that ends in the
+        /// current buffer, or -1. With
         /// prefix 3, offset 0 and a 2-byte mark matching at logical 2, the result is 2+2-3+0=1.
         /// </summary>
         public int FindAndGetNextStartPos(byte[] markBytes)
@@ -104,7 +105,7 @@ namespace aries.util
             // Bounds the start so the full mark fits within prefix plus buffer.
             int lastSourcePos = this.Length - markBytes.Length;
 
-            for (int pos = 0; pos <= lastSourcePos; pos++)
+            for (int pos = System.Math.Max(0, _prefixCount - markBytes.Length + 1); pos <= lastSourcePos; pos++)
             {
                 bool isFind = true;
 
