@@ -167,12 +167,11 @@ namespace lorroren.util
         #endregion
 
         /// <summary>
-        /// Subtraction can overflow for values far apart, e.g. int.MinValue - 1 wraps to a positive
-        /// result.
+        /// Uses CompareTo because subtracting ints could overflow for values far apart.
         /// </summary>
         private static int compare(int i, int j)
         {
-            return i - j;
+            return i.CompareTo(j);
         }
 
         /// <summary>
