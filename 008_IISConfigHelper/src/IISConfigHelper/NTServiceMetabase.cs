@@ -77,7 +77,10 @@ namespace IISConfigHelper
                         {
                             s.Start();
                         }
-                        catch { }
+                        catch (Exception e)
+                        {
+                            MessageBox.Show($"Service can't be started. {e.Message}");
+                        }
                     }
                     else
                     {
