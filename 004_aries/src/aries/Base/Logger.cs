@@ -67,8 +67,9 @@ namespace aries.Base
 
         public static void newLine()
         {
-            // Goes straight to the instance with no null check, unlike info, error and debug.
-            _instance.info(null, "");
+            // Checks for null, like info, error and debug.
+            if (_instance != null)
+                _instance.info(null, "");
         }
 
         private static DateTime _lastMessageWritten;
