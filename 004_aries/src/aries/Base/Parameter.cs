@@ -20,14 +20,15 @@ namespace aries.Base
         private string paramOrder;
 
         /// <summary>
-        /// Empty or null args give an empty parameter with no receiver; _this is set only when
-        /// there are arguments.
+        /// Empty or null args give an empty parameter that still keeps the receiver.
         /// </summary>
         internal static Parameter FromArgObjectList(object thisObject, object[] args)
         {
             if (args == null || args.Length == 0)
             {
-                return new Parameter(0);
+                Parameter empty = new Parameter(0);
+                empty._this = thisObject;
+                return empty;
             }
 
             Parameter param = new Parameter(args.Length);
