@@ -110,7 +110,7 @@ namespace aries.Base
         /// <summary>
         /// Stored as delaySeconds - 1 because promotion runs the job once the count reaches 0. With
         /// ticks about one second apart, delay 3 runs on about the third tick. A delay of 0 or less
-        /// is never promoted, since it is decremented past 0 and never equals 0.
+        /// runs on the next tick.
         /// </summary>
         public void addDelayEvent(ScheduleProcedure objParam, int delaySeconds)
         {
@@ -137,7 +137,7 @@ namespace aries.Base
             {
                 foreach (KeyValuePair<ScheduleProcedure, int> keyValuePair in _lazyQueue)
                 {
-                    if (keyValuePair.Value == 0)
+                    if (keyValuePair.Value <= 0)
                     {
                         procList.Add(keyValuePair.Key);
                     }
@@ -202,13 +202,13 @@ namespace aries.Base
                     CleanMaxAgedLogFiles();
                     PromoteDelayEvent();
 
+                    // One-shot: the flag is cleared before each check, also when the check throws,
+                    // so it must be set again for another poll.
                     if (this._checkPerfCounter)
                     {
+                        this._checkPerfCounter = false;
                         HeapDataFromExternalService();
                     }
-                    // One-shot: the flag is cleared after each check, so it must be set again for
-                    // another poll.
-                    this._checkPerfCounter = false;
 
                     // Timeout still falls through to draining; the continue sits inside try, so
                     // this skip applies only when no exception occurred.
