@@ -273,8 +273,8 @@ namespace aries.Base
 
         private void HeapDataFromExternalService()
         {
-            int receiveTimeout = 1000;
-            int sendTimeout = 2000;
+            int receiveTimeout = 2000;
+            int sendTimeout = 1000;
             String readLine = null;
             bool isUnixDomainSocket;
 
