@@ -3726,9 +3726,11 @@ namespace aries
 					try {
 						if(cmdObj.IsFaulted) {
 							activeException=cmdObj.Exception;
+						} else if(cmdObj.IsCanceled) {
+							activeException=new TaskCanceledException(cmdObj);
 						}
 						PropertyInfo resultProperty=cmdObj.GetType().GetProperty("Result");
-						if(resultProperty!=null) {
+						if(resultProperty!=null && cmdObj.Status==TaskStatus.RanToCompletion) {
 							recordResult=resultProperty.GetValue(cmdObj,null);
 						}
 						ProfileDocumentDbImpl.MongoDBQueryEnd(objContext, QueryType.ExecuteScalar | QueryType.Async, activeException, recordResult);
