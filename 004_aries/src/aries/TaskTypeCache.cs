@@ -33,7 +33,7 @@ namespace aries
                     // A faulted task reports its exception and no reader; otherwise Result is read
                     // from the continuation's argument task.
                     if ((bool)returnValueType.GetProperty("IsFaulted").GetValue(returnValue, null)) e = returnValueType.GetProperty("Exception").GetValue(returnValue, null) as Exception;
-                    else reader = readerArg.GetType().GetProperty("Result").GetValue(readerArg, null) as System.Data.IDataReader;
+                    else if (!(bool)returnValueType.GetProperty("IsCanceled").GetValue(returnValue, null)) reader = readerArg.GetType().GetProperty("Result").GetValue(readerArg, null) as System.Data.IDataReader;
                     ProfileSQLImpl.queryEnd(objContext, thisObject, e, QueryType.ExecuteReader | QueryType.Async, reader);
                 }
                 catch

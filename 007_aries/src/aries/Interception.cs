@@ -2125,7 +2125,7 @@ namespace aries
 					try {
 						if(task.IsFaulted) {
 							activeException=task.Exception;
-						} else {
+						} else if(!task.IsCanceled) {
 							queryResult=cmdObj.Result;
 						}
 						ProfileSQLImpl.queryEnd(objContext, thisObject, activeException,
@@ -2164,7 +2164,7 @@ namespace aries
 					try {
 						if(task.IsFaulted) {
 							activeException=task.Exception;
-						} else {
+						} else if(!task.IsCanceled) {
 							scalarResult=cmdObj.Result;
 						}
 						ProfileSQLImpl.queryEnd(objContext, thisObject, activeException,
