@@ -223,7 +223,7 @@ namespace aries.command.handler
 
         /// <summary>
         /// Copies the unsaved in-memory profile entries over the incoming map, so a saving call
-        /// does not drop them. Where keys overlap, the in-memory entries win.
+        /// does not drop them. Where keys overlap, the incoming entries win.
         /// </summary>
         internal static void MergeMemoryProfileSet(TMAP map)
         {
@@ -236,7 +236,8 @@ namespace aries.command.handler
             {
                 string key = names.Current as string;
                 TYPE value = _notSavedProfileInfo.get(key);
-                map.put(key, value);
+                if (map.get(key) == null)
+                    map.put(key, value);
             }
         }
 
