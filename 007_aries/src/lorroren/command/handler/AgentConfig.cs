@@ -240,7 +240,7 @@ namespace lorroren.command.handler
 
         /// <summary>
         /// Copies the unsaved profile entries into the incoming map. Any incoming value for the
-        /// same key is overwritten.
+        /// same key is kept.
         /// </summary>
         internal static void MergeMemoryProfileSet(TMAP map)
         {
@@ -253,7 +253,8 @@ namespace lorroren.command.handler
             {
                 string key = iter.Current as string;
                 TYPE val = _notSavedProfileInfo.get(key);
-                map.put(key, val);
+                if (map.get(key) == null)
+                    map.put(key, val);
             }
 
         }
