@@ -305,6 +305,8 @@ namespace aries.command.handler
 				{
 					return assembly;
 				}
+				if (string.IsNullOrEmpty(assembly.Location)) continue;
+
 				string fileName = Path.GetFileName(assembly.Location);
 				if (directoryOrFileName.EndsWith(fileName, StringComparison.OrdinalIgnoreCase)) // filename path candidate!
 				{
