@@ -165,7 +165,16 @@ namespace aries.command.handler
             }
             catch (UnauthorizedAccessException)
             {
-                if (!this.RenameFile(exportFilePath))
+                bool renamed = false;
+                try
+                {
+                    renamed = this.RenameFile(exportFilePath);
+                }
+                catch (Exception ex)
+                {
+                    Logger.debug("CM140", "RenameFile: " + ex.ToString(), true);
+                }
+                if (!renamed)
                 {
                     if (File.Exists(exportFilePath))
                     {
@@ -175,11 +184,11 @@ namespace aries.command.handler
                         var oldFilePath = Path.Combine(Path.GetDirectoryName(exportFilePath), Path.GetFileNameWithoutExtension(exportFilePath) + "." + currentDateTimeText + ext);
 
                         Logger.info("CM140", "Rename: " + exportFilePath + " to " + oldFilePath);
-                        if (File.Exists(oldFilePath))
-                            File.Delete(oldFilePath);
-
                         try
                         {
+                            if (File.Exists(oldFilePath))
+                                File.Delete(oldFilePath);
+
                             File.Move(exportFilePath, oldFilePath);
                         }
                         catch
