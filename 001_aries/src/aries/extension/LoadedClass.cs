@@ -190,7 +190,7 @@ namespace aries.extension
                                 break;
                         }
 
-                        isSearchTarget = isMatch;
+                        isSearchTarget = isMatch && (intentProfilable || !onlyProfilable);
                     }
                     else
                     {
