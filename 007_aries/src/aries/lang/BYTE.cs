@@ -153,7 +153,10 @@ namespace aries.lang
 
 		public override int GetHashCode()
 		{
-			return _value.GetHashCode();
+			int h = 0;
+			for (int i = 0; i < _value.Length; i++)
+				h = unchecked(h * 31 + _value[i]);
+			return h;
 		}
 
 		public override bool Equals(Object obj)

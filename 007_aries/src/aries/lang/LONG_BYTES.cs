@@ -92,16 +92,19 @@ namespace aries.lang
 
         
         /// <summary>
-        /// Hashes the array reference while Equals compares contents, so two equal instances can
-        /// hash differently.
+        /// Hashes the array contents, as Equals compares contents.
         /// </summary>
         public override int GetHashCode()
         {
+            int h = 0;
             if (_value != null)
             {
-                return _value.GetHashCode();
+                for (int i = 0; i < _value.Length; i++)
+                {
+                    h = unchecked(h * 31 + _value[i]);
+                }
             }
-            return 0;
+            return h;
         }
         public override bool Equals(Object obj)
         {

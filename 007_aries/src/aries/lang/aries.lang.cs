@@ -60,7 +60,10 @@ namespace aries.lang
 		{ ByteUtil.writeShort(outStream,(short)0); }
 	
 		public override int GetHashCode () {
-			return this._value.GetHashCode ();
+			int h=0;
+			for (int i=0; i<this._value.Length; i++)
+				h=unchecked(h*31+(this._value[i]==null?0:this._value[i].GetHashCode()));
+			return h;
 		}
 		public override bool Equals (Object obj) {
 			STRINGS target=obj as STRINGS;
@@ -231,9 +234,7 @@ namespace aries.lang
 				throw new IndexOutOfRangeException("index: "+index+", size: "+_size);
 		}
 		public override Int32 GetHashCode () {
-			if (this._data != null)
-				return this._data.GetHashCode ();
-			return 0;
+			return _size;
 		}
 		public override Boolean Equals (Object obj) {
 			TABLE target=obj as TABLE;
@@ -336,7 +337,12 @@ namespace aries.lang
 		protected override void writeEmpty(MemoryStream outStream)
 		{outStream.WriteByte((byte)0);}
 		
-		public override Int32 GetHashCode () {return this._value.GetHashCode ();}
+		public override Int32 GetHashCode () {
+			int h=0;
+			for (int i=0; i<this._value.Length; i++)
+				h=unchecked(h*31+this._value[i]);
+			return h;
+		}
 		public override Boolean Equals (Object obj) {
 			TINY_BYTES target=obj as TINY_BYTES;
 			if(target==null) return false;
@@ -450,7 +456,12 @@ namespace aries.lang
 		protected override void writeEmpty(MemoryStream outStream)
 		{ByteUtil.writeShort(outStream,0);}
 	
-		public override Int32 GetHashCode () { return this._value.GetHashCode ();}
+		public override Int32 GetHashCode () {
+			int h=0;
+			for (int i=0; i<this._value.Length; i++)
+				h=unchecked(h*31+(this._value[i]==null?0:this._value[i].GetHashCode()));
+			return h;
+		}
 		
 		public override Boolean Equals (Object obj) {
 			TINY_STRINGS target=obj as TINY_STRINGS;
@@ -573,9 +584,7 @@ namespace aries.lang
 				throw new IndexOutOfRangeException("index: "+index+", size: "+_size);
 		}
 		public override Int32 GetHashCode () {
-			if (this._data != null)
-				return this._data.GetHashCode ();
-			return 0;
+			return _size;
 		}
 		public override Boolean Equals (Object obj) {
 			TLIST target=obj as TLIST;
@@ -776,9 +785,7 @@ namespace aries.lang
 		public int Count {get { return _count;}}
 		public override Int32 GetHashCode ()
 		{
-			if (this._table != null)
-				return this._table.GetHashCode ();
-			return 0;
+			return _count;
 		}
 		public override Boolean Equals (Object obj) {
 			TMAP target=obj as TMAP;
