@@ -61,6 +61,30 @@ namespace ProfilerHost
 			});
 		}
 
+		/// <summary>An HttpClient request that ends cancelled, in one transaction.</summary>
+		public int CancelledCall()
+		{
+			return Transaction("ProfilerHost.Job.CancelledCall()System.Int32", new object[0], () =>
+			{
+				new Outgoing().HttpCancelled();
+				return 1;
+			});
+		}
+
+		/// <summary>An async reader query that ends cancelled, in one transaction.</summary>
+		public int CancelledQuery()
+		{
+			return Transaction("ProfilerHost.Job.CancelledQuery()System.Int32", new object[0], () =>
+			{
+				var command = new Npgsql.NpgsqlCommand("select pg_sleep(10)", new Npgsql.NpgsqlConnection("Host=127.0.0.1;Username=aries;Database=aries"));
+				var read = new TaskCompletionSource<System.Data.Common.DbDataReader>();
+				Hooked.Call((ref bool e) => Interception.MicrosoftDataSqlClientExecuteReaderAsync2000_Preprocess(command, ref e, System.Data.CommandBehavior.Default, CancellationToken.None),
+					(c, ex, r) => Interception.MicrosoftDataSqlClientExecuteReaderAsync2000_Postprocess(command, c, ex, r), () => read.Task);
+				read.SetCanceled();
+				return 1;
+			});
+		}
+
 		/// <summary>Messages recorded in one transaction.</summary>
 		public int Notes()
 		{

@@ -36,6 +36,17 @@ namespace ProfilerHost
 			listener.Stop();
 		}
 
+		/// <summary>HttpClientHandler.SendAsync hooked, its task ending cancelled (a timeout).</summary>
+		public void HttpCancelled()
+		{
+			var handler = new System.Net.Http.HttpClientHandler();
+			var request = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Get, "http://127.0.0.1:9/slow");
+			var sent = new TaskCompletionSource<System.Net.Http.HttpResponseMessage>();
+			Hooked.Call((ref bool e) => Interception.HttpClientHandlerSendAsync4000_Preprocess(handler, ref e, request, CancellationToken.None),
+				(c, ex, r) => Interception.HttpClientHandlerSendAsync4000_Postprocess(handler, c, ex, r), () => sent.Task);
+			sent.SetCanceled();
+		}
+
 		public void Mail()
 		{
 			var listener = new TcpListener(IPAddress.Loopback, 0);

@@ -61,6 +61,12 @@ namespace ProfilerHost
 					case "sql":
 						Console.WriteLine("orders read: " + job.Orders());
 						break;
+					case "httpcancel":
+						job.CancelledCall();
+						break;
+					case "sqlcancel":
+						job.CancelledQuery();
+						break;
 					case "calls":
 						job.Calls();
 						break;

@@ -175,6 +175,8 @@ namespace Aries.Tests
 			using (var archive = new Ionic.Zip.ZipFile())
 			{
 				archive.AddFile(Path.Combine(folder, "Installer.exe"), "");
+				File.WriteAllText(Path.Combine(folder, "notes.txt"), "x");
+				archive.AddFile(Path.Combine(folder, "notes.txt"), "docs");
 				archive.Save(zip);
 			}
 			return zip;
@@ -192,6 +194,8 @@ namespace Aries.Tests
 					Assert.Equal("1", Value(agent.Reply("AgentModule_upload")));
 					Assert.Equal(File.ReadAllBytes(zip), File.ReadAllBytes(Path.Combine(agent.Home, "upgrade.zip")));
 					Assert.True(File.Exists(Path.Combine(agent.Home, "Installer.exe")));
+					// An entry in a folder the install folder does not have yet lands too.
+					Assert.True(File.Exists(Path.Combine(agent.Home, "docs", "notes.txt")));
 					Assert.Same(service, await Task.WhenAny(service, Task.Delay(10000)));
 					Assert.Equal("install:9.1.2.3", await service);
 					string pending = agent.Reply("AgentInfo_getPendingUpgradeInfo");
@@ -281,13 +285,23 @@ namespace Aries.Tests
 				Assert.Contains($"name=aries.conf, length=", agent.Reply("AgentInfo_getConfigFileList"));
 				Assert.Contains("server_address = 127.0.0.1", agent.Reply("AgentInfo_getConfigFile"));
 
+				// A folder holding an assembly the process has not loaded.
+				string folder = Directory.CreateDirectory(Path.Combine(agent.Home, "probe")).FullName;
+				var probe = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("Probe"), AssemblyBuilderAccess.Save, folder);
+				probe.DefineDynamicModule("Probe", "Probe.dll").DefineType("Probe.Unloaded", TypeAttributes.Public).CreateType();
+				probe.Save("Probe.dll");
 				agent.Server.Type($"AgentInfo_getLog fileName={log} AgentInfo_getLog fileName=../aries.conf"
-					+ $" AgentInfo_searchModifiedFile stime=L:{now - 600000} etime=L:{now + 600000} countLimit=I:10 directoryName={agent.Home}");
+					+ $" AgentInfo_searchModifiedFile stime=L:{now - 600000} etime=L:{now + 600000} countLimit=I:10 directoryName={agent.Home}"
+					+ $" AgentInfo_searchClassFromDirectoryOrFile searchType=B:0 countLimit=I:10 directoryOrFileName={folder}"
+					+ " AgentInfo_searchLoadedClassAsList searchType=B:1 countLimit=I:10 onlyProfilable=B:1 keyword=aries.extension.LoadedClass");
 				Assert.Contains("[Session - Established]", agent.Reply("AgentInfo_getLog"));
 				Assert.Equal("(empty)", Value(agent.Reply("AgentInfo_getLog", 1)));
 				string modified = agent.Reply("AgentInfo_searchModifiedFile", 1);
 				Assert.Contains($"directory={agent.Home}, size=", modified);
 				Assert.Contains("fileName=aries.conf", modified);
+				Assert.Matches(@"jarFileName=Probe\.dll, directory=\S+/probe, used=\d, lastModified=\d+, className=Probe\.Unloaded}", agent.Reply("AgentInfo_searchClassFromDirectoryOrFile", 1));
+				// The agent's own types are not profilable.
+				Assert.Equal("{limitedList=[], count=0}", Value(agent.Reply("AgentInfo_searchLoadedClassAsList", 1)));
 			}
 		}
 
@@ -354,6 +368,17 @@ namespace Aries.Tests
 				// getLog reads its file name outside any guard: without one it throws and is not answered.
 				Assert.Contains("at aries.command.handler.AgentInfo.getLog", agent.Log("[COM012] System."));
 			}
+		}
+
+		private class NarrowProperty
+		{
+			private protected int Count { get; private set; }
+		}
+
+		[Fact]
+		public void CodeBuilderWritesPropertyWithPrivateAndPrivateProtectedAccessors()
+		{
+			Assert.Contains("Int32 Count", new CodeBuilder(typeof(NarrowProperty)).Build(false, 0, false));
 		}
 	}
 }

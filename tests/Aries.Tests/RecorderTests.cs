@@ -44,6 +44,24 @@ namespace Aries.Tests
 			}
 		}
 
+		/// <summary>The realtime record carries UTC epoch milliseconds, also on a host whose time zone is not UTC.</summary>
+		[Fact]
+		public void RealtimeRecordTimeIsUtcInAnotherTimeZone()
+		{
+			int port = AgentRun.FreePort();
+			using (var server = AgentRun.DataServer(port))
+			using (AgentRun.ProfilerHost(Home(port), "30", new Dictionary<string, string> { ["TZ"] = "Asia/Tokyo" }))
+			{
+				string line = server.WaitFor(" realtime ", 30000);
+				long time = long.Parse(Regex.Match(line, @"realtime time=(-?[0-9]+)").Groups[1].Value);
+				long now = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+				Assert.InRange(time, now - 60000, now + 5000);
+				// Private memory outside the managed heap is more than nothing.
+				server.WaitFor(" realtime ", 20000, skip: 3);
+				Assert.True(Values(server.Lines, 409).Max() > 0, "non-heap MB: " + string.Join(",", Values(server.Lines, 409)));
+			}
+		}
+
 		[Fact]
 		public void SelfMonitoringReportsAndDisabledRecordersStaySilent()
 		{

@@ -59,6 +59,22 @@ namespace Aries.Tests
 		}
 
 		[Fact]
+		public void CancelledHttpClientCallIsStillEnded()
+		{
+			string[] lines = Trace("httpcancel", "raw TRANSACTION", 0, "", null, "webrequest_trace = true");
+			Assert.Contains("external start=", Line(lines, "raw PROFILE_LIST"));
+			Assert.Contains("external=1/", Line(lines, "raw TRANSACTION"));
+		}
+
+		[Fact]
+		public void CancelledAsyncQueryIsStillEnded()
+		{
+			string[] lines = Trace("sqlcancel", "raw TRANSACTION", 0, "", null);
+			Assert.Contains("sql start=", Line(lines, "raw PROFILE_LIST"));
+			Assert.Contains("sql=1/", Line(lines, "raw TRANSACTION"));
+		}
+
+		[Fact]
 		public void OutgoingCallsAreExternalCallsWithTheTopologyHeader()
 		{
 			int port = AgentRun.FreePort();
