@@ -60,7 +60,10 @@ namespace aries.lang
 		{ ByteUtil.writeShort(outStream,(short)0); }
 	
 		public override int GetHashCode () {
-			return this._value.GetHashCode ();
+			int h=0;
+			for (int i=0; i<this._value.Length; i++)
+				h=unchecked(h*31+(this._value[i]==null?0:this._value[i].GetHashCode()));
+			return h;
 		}
 		public override bool Equals (Object obj) {
 			STRINGS target=obj as STRINGS;
@@ -231,9 +234,7 @@ namespace aries.lang
 				throw new IndexOutOfRangeException("index: "+index+", size: "+_size);
 		}
 		public override Int32 GetHashCode () {
-			if (this._data != null)
-				return this._data.GetHashCode ();
-			return 0;
+			return _size;
 		}
 		public override Boolean Equals (Object obj) {
 			TABLE target=obj as TABLE;
@@ -336,7 +337,12 @@ namespace aries.lang
 		protected override void writeEmpty(MemoryStream outStream)
 		{outStream.WriteByte((byte)0);}
 		
-		public override Int32 GetHashCode () {return this._value.GetHashCode ();}
+		public override Int32 GetHashCode () {
+			int h=0;
+			for (int i=0; i<this._value.Length; i++)
+				h=unchecked(h*31+this._value[i]);
+			return h;
+		}
 		public override Boolean Equals (Object obj) {
 			TINY_BYTES target=obj as TINY_BYTES;
 			if(target==null) return false;
@@ -450,7 +456,12 @@ namespace aries.lang
 		protected override void writeEmpty(MemoryStream outStream)
 		{ByteUtil.writeShort(outStream,0);}
 	
-		public override Int32 GetHashCode () { return this._value.GetHashCode ();}
+		public override Int32 GetHashCode () {
+			int h=0;
+			for (int i=0; i<this._value.Length; i++)
+				h=unchecked(h*31+(this._value[i]==null?0:this._value[i].GetHashCode()));
+			return h;
+		}
 		
 		public override Boolean Equals (Object obj) {
 			TINY_STRINGS target=obj as TINY_STRINGS;
@@ -573,9 +584,7 @@ namespace aries.lang
 				throw new IndexOutOfRangeException("index: "+index+", size: "+_size);
 		}
 		public override Int32 GetHashCode () {
-			if (this._data != null)
-				return this._data.GetHashCode ();
-			return 0;
+			return _size;
 		}
 		public override Boolean Equals (Object obj) {
 			TLIST target=obj as TLIST;
@@ -776,9 +785,7 @@ namespace aries.lang
 		public int Count {get { return _count;}}
 		public override Int32 GetHashCode ()
 		{
-			if (this._table != null)
-				return this._table.GetHashCode ();
-			return 0;
+			return _count;
 		}
 		public override Boolean Equals (Object obj) {
 			TMAP target=obj as TMAP;
@@ -792,13 +799,12 @@ namespace aries.lang
 			IEnumerator M2_It=target.getEnumeration(choose);
 			while(true)
 			{
-				bool hasMoreElements=M1_It.MoveNext();M2_It.MoveNext();
+				bool hasMoreElements=M1_It.MoveNext();
 				if(!hasMoreElements) return true;
-				if(M1_It.Current==null){if(M2_It.Current==null)continue;return false;}
-				else if(M2_It.Current==null)return false;
-				TMAP.Entry e1=(TMAP.Entry)M1_It.Current,e2=(TMAP.Entry)M2_It.Current;
-				if(e1._key!=e2._key){return false;}
-				if(!e1._value.Equals(e2._value)){
+				if(M1_It.Current==null)continue;
+				TMAP.Entry e1=(TMAP.Entry)M1_It.Current;
+				if(!target.containsKey(e1._key)){return false;}
+				if(!object.Equals(e1._value,target.get(e1._key))){
 					return false;
 				}
 			}

@@ -305,6 +305,8 @@ namespace aries.command.handler
 				{
 					return assembly;
 				}
+				if (string.IsNullOrEmpty(assembly.Location)) continue;
+
 				string fileName = Path.GetFileName(assembly.Location);
 				if (directoryOrFileName.EndsWith(fileName, StringComparison.OrdinalIgnoreCase)) // filename path candidate!
 				{
@@ -332,10 +334,9 @@ namespace aries.command.handler
 			{
 				foreach (string fp in Directory.GetFiles(directoryOrFileName, "*.dll"))
 				{
-					string fileName = Path.GetFileName(fp);
 					try
 					{
-						searchClass(list, fileName, searchType, ref countLimit);
+						searchClass(list, fp, searchType, ref countLimit);
 					}
 					catch
 					{

@@ -240,7 +240,7 @@ namespace lorroren.command.handler
 
         /// <summary>
         /// Copies the unsaved profile entries into the incoming map. Any incoming value for the
-        /// same key is overwritten.
+        /// same key is kept.
         /// </summary>
         internal static void MergeMemoryProfileSet(TMAP map)
         {
@@ -253,7 +253,8 @@ namespace lorroren.command.handler
             {
                 string key = iter.Current as string;
                 TYPE val = _notSavedProfileInfo.get(key);
-                map.put(key, val);
+                if (map.get(key) == null)
+                    map.put(key, val);
             }
 
         }
@@ -698,7 +699,7 @@ namespace lorroren.command.handler
                             {
                                 foreach (var module in item.GetLoadedModules(false))
                                 {
-                                    foreach (var type in module.GetTypes())
+                                    foreach (var type in GetLoadableTypes(module))
                                     {
                                         // Only types the profiler reports as already loaded in
                                         // this app domain are considered.
@@ -887,6 +888,18 @@ namespace lorroren.command.handler
         {
             long typeHandle = type.TypeHandle.Value.ToInt64();
             return ProfilerInterop.IsLoadedClass(appDomainID, typeHandle);
+        }
+
+        private static Type[] GetLoadableTypes(Module module)
+        {
+            try
+            {
+                return module.GetTypes();
+            }
+            catch (ReflectionTypeLoadException e)
+            {
+                return Array.FindAll(e.Types, t => t != null);
+            }
         }
 
         /// <summary>
