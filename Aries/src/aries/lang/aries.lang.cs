@@ -796,7 +796,6 @@ namespace aries.lang
 		}
 		bool IsEquals(TMAP target,CollectionEnumMode choose){
 			IEnumerator M1_It=getEnumeration(choose);
-			IEnumerator M2_It=target.getEnumeration(choose);
 			while(true)
 			{
 				bool hasMoreElements=M1_It.MoveNext();
