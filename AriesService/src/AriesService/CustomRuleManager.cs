@@ -125,8 +125,7 @@ namespace AriesService
             }
 
             var debugText = new StringBuilder();
-            var status = GetStatus(values, modified, _oldConfig);
-            debugText.AppendLine(status);
+            debugText.AppendLine(GetStatus(values, modified, _oldConfig));
             if (modified.Count > 0)
             {
                 var orgContents = File.ReadAllText(filePath);
@@ -210,8 +209,7 @@ namespace AriesService
                 var line = line0.Trim(' ');
                 if (line.IndexOf("appList_webApp") == 0)
                 {
-                    var lineModified = GetModifiedValue(line, modified);
-                    text.AppendLine(lineModified);
+                    text.AppendLine(GetModifiedValue(line, modified));
                 }
                 else
                 {

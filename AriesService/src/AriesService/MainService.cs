@@ -20,7 +20,7 @@ namespace AriesService
         private Thread _pipeThread;
         private Thread _callThread;
         private Thread _perfThread;
-        private Thread _customIdRulThread;
+        private Thread _customIdRuleThread;
         private const string SERVICENAME = "AriesService";
         private DateTime _lastChanged = DateTime.MinValue;
         private CustomRuleManager _ruleManager;
@@ -94,19 +94,19 @@ namespace AriesService
 
             try
             {
-                IntializeService();
+                InitializeService();
             }
             catch (Exception ex)
             {
                 Trace.WriteLine(ex.ToString());
             }
 
-            _customIdRulThread = new Thread(CustomIdRuleMain)
+            _customIdRuleThread = new Thread(CustomIdRuleMain)
             {
                 Name = "CustomIdRuleMain_Call",
                 IsBackground = true
             };
-            _customIdRulThread.Start();
+            _customIdRuleThread.Start();
         }
 
         private System.Net.Sockets.Socket CreateServer(int port)
@@ -290,14 +290,13 @@ namespace AriesService
                 items.InstanceName = instanceName;
 
                 // GC
-                var GC_Finalizer = new PerformanceCounter
+                items.GcFinalizer = new PerformanceCounter
                 {
                     CategoryName = ".NET CLR Memory",
                     CounterName = "Finalization Survivors",
                     ReadOnly = true,
                     InstanceName = instanceName
                 };
-                items.GcFinalizer = GC_Finalizer;
                 
             }
             catch
@@ -433,17 +432,16 @@ namespace AriesService
                 //Event 를 사용한 방식을 사용할 경우
                 //접근 가능한 권한 관련 설정이 필요하다.
                 var ews = new System.Security.AccessControl.EventWaitHandleSecurity();
-                var ewra = new System.Security.AccessControl.EventWaitHandleAccessRule(
+                ews.AddAccessRule(new System.Security.AccessControl.EventWaitHandleAccessRule(
                     new System.Security.Principal.SecurityIdentifier(
                         System.Security.Principal.WellKnownSidType.WorldSid, null),
                     System.Security.AccessControl.EventWaitHandleRights.Modify |
                     System.Security.AccessControl.EventWaitHandleRights.Synchronize,
-                    System.Security.AccessControl.AccessControlType.Allow);
-                ews.AddAccessRule(ewra);
+                    System.Security.AccessControl.AccessControlType.Allow));
                 bool bResult;
                 var strEventName = string.Format(@"Global\{0}", Guid.NewGuid());
 
-                var gcEvent = new EventWaitHandle(true, EventResetMode.ManualReset, strEventName, out bResult, ews);
+                var waitEvent = new EventWaitHandle(true, EventResetMode.ManualReset, strEventName, out bResult, ews);
                 Logger.OutputDebugText("event created == " + strEventName);
                 while (_serverSocket != null)
                 {
@@ -521,7 +519,7 @@ namespace AriesService
                 {
                     _serverSocket.Close();
                 }
-                gcEvent.Set();
+                waitEvent.Set();
             }
             catch
             {
@@ -813,7 +811,7 @@ namespace AriesService
             _exitEvent = null;
         }
 
-        private void IntializeService()
+        private void InitializeService()
         {
             string corProfiler = Environment.GetEnvironmentVariable("COR_PROFILER");
             Logger.OutputDebugText(string.Format("COR_PROFILER={0}", corProfiler));
