@@ -121,14 +121,14 @@ namespace IISConfigHelper
                     string registryPath = $"SYSTEM\\CurrentControlSet\\services\\{appEntry.Name}";
                     try
                     {
-                        using (RegistryKey rkpeKey = Registry.LocalMachine.OpenSubKey(registryPath, false))
+                        using (RegistryKey serviceKey = Registry.LocalMachine.OpenSubKey(registryPath, false))
                         {
                             // A continue inside the using still disposes the key before moving to
                             // the next service.
-                            if (rkpeKey == null)
+                            if (serviceKey == null)
                                 continue;
 
-                            if (!(rkpeKey.GetValue("ImagePath") is string imagePath))
+                            if (!(serviceKey.GetValue("ImagePath") is string imagePath))
                                 continue;
 
                             if (string.IsNullOrEmpty(imagePath))
@@ -262,8 +262,7 @@ namespace IISConfigHelper
 
         private string GetExecutableImagePath(string imagePath)
         {
-            string path = Environment.ExpandEnvironmentVariables(imagePath);
-            return ExtractFilePath(path);
+            return ExtractFilePath(Environment.ExpandEnvironmentVariables(imagePath));
         }
     }
 }

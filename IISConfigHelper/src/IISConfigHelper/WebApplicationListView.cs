@@ -14,7 +14,7 @@ namespace IISConfigHelper
     /// </summary>
     public class WebApplicationListView : DataGridView
     {
-        private int _startIndex;
+        private int _startIdIndex;
         private int _endIdIndex;
         private int _nameIndex;
 
@@ -39,7 +39,7 @@ namespace IISConfigHelper
             this.Columns[1].Name = "Start Id";
             this.Columns[1].Width = 50;
             this.Columns[1].ReadOnly = true;
-            _startIndex = 1;
+            _startIdIndex = 1;
             this.Columns[2].Name = "End Id";
             this.Columns[2].Width = 50;
             this.Columns[2].ReadOnly = true;
@@ -108,8 +108,7 @@ namespace IISConfigHelper
                             name = "";
                         }
 
-                        string selectedString = String.Format("{0},{1}", row.Tag, name);
-                        stringList.Add(selectedString);
+                        stringList.Add(String.Format("{0},{1}", row.Tag, name));
                     }
                 }
                 return stringList;
@@ -231,12 +230,12 @@ namespace IISConfigHelper
 
             foreach (string str in webAppList)
             {
-                string[] tempString = str.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
-                if (tempString.Length >= 4)
+                string[] fields = str.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
+                if (fields.Length >= 4)
                 {
-                    if (tempString[0] != appPath)
+                    if (fields[0] != appPath)
                         continue;
-                    return tempString[3];
+                    return fields[3];
                 }
             }
             return "";
@@ -257,7 +256,7 @@ namespace IISConfigHelper
                 // An unset check box cell is treated as unchecked.
                 bool isEnabled = (cellValue == null) ? false : bool.Parse(cellValue.ToString());
                 string startBaseId = (isEnabled) ? startId.ToString() : "";
-                row.Cells[this._startIndex].Value = startBaseId;
+                row.Cells[this._startIdIndex].Value = startBaseId;
                 string endBaseId = (isEnabled) ? (startId + webGardenCount - 1).ToString() : "";
                 row.Cells[this._endIdIndex].Value = endBaseId;
                 
