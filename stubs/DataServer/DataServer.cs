@@ -19,6 +19,7 @@ using System.Text;
 using aries.@extension;
 using aries.core;
 using aries.lang;
+using aries.lang.@record;
 using aries.net;
 using aries.runtime;
 
@@ -320,12 +321,12 @@ namespace DataServer
 			var sb = new StringBuilder();
 			switch (type)
 			{
-				case 302:
+				case RecordFields.TYPE_TEXT:
 					byte div = r.ReadByte();
 					int key = r.ReadInt32();
-					string text = div == 2 ? r.ReadLongString() : div == 9 ? r.ReadTinyString() : r.ReadString();
+					string text = div == TextTypeDef.SQL ? r.ReadLongString() : div == TextTypeDef.USER_ID ? r.ReadTinyString() : r.ReadString();
 					return $"text {TextKind(div)} key={key} \"{text}\"";
-				case 103:
+				case RecordFields.TYPE_REALTIME_OBJECT:
 					sb.Append($"realtime time={r.ReadInt64()} otype={r.ReadByte()} oid={r.ReadInt32()}");
 					int count = r.ReadInt16();
 					for (int i = 0; i < count; i++)

@@ -3,6 +3,7 @@
 using System.Reflection;
 using System.Text;
 using aries.core;
+using aries.lang.profile;
 
 namespace DataServer
 {
@@ -205,8 +206,8 @@ namespace DataServer
 			if (d == null) return $"0x{type:x2}";
 			switch (type)
 			{
-				case 0x10: return $"method start={d.Long()} cpu={d.Long()} time={d.Long()}/{d.Long()} key={d.Long()} error={d.Long()}";
-				case 0x20:
+				case PiData.TYPE_METHOD: return $"method start={d.Long()} cpu={d.Long()} time={d.Long()}/{d.Long()} key={d.Long()} error={d.Long()}";
+				case PiData.TYPE_EXTERNAL_CALL:
 					string ext = $"external start={d.Long()} cpu={d.Long()} time={d.Long()}/{d.Long()}";
 					RawReader call = d.Record(true);
 					string target = "";
@@ -217,7 +218,7 @@ namespace DataServer
 						target = $" kind={kind}" + (ip == null ? "" : $" to={ip.Text()}:{ip.Long()}");
 					}
 					return ext + target + $" xtype={d.Long()} name={d.Long()} method={d.Long()} error={d.Long()}";
-				case 0x30:
+				case PiData.TYPE_SQL_EXEC:
 					string sql = $"sql start={d.Long()} cpu={d.Long()} time={d.Long()}/{d.Long()}";
 					d.Record(true);
 					sql += $" exec={d.Long()} key={d.Long()}";
@@ -233,12 +234,12 @@ namespace DataServer
 					sql += $" params=[{string.Join(", ", parameters)}] error={d.Long()}";
 					d.Item();
 					return sql + $" db={d.Text(true)}";
-				case 0x40: return $"fetch start={d.Long()} cpu={d.Long()} time={d.Long()} count={d.Long()}";
-				case 0x50: return $"message start={d.Long()} cpu={d.Long()} time={d.Long()} \"{d.Text(true)}\"";
-				case 0x60: return $"dbmessage start={d.Long()} cpu={d.Long()} time={d.Long()}/{d.Long()} type={d.Long()} \"{d.Text(true)}\"";
-				case 0xd0: return $"param start={d.Long()} cpu={d.Long()} key={d.Long()} \"{d.Text()}\"";
-				case 0xe0: return $"return start={d.Long()} cpu={d.Long()} key={d.Long()} \"{d.Text()}\"";
-				case 0x01:
+				case PiData.TYPE_SQL_FETCH: return $"fetch start={d.Long()} cpu={d.Long()} time={d.Long()} count={d.Long()}";
+				case PiData.TYPE_MESSAGE: return $"message start={d.Long()} cpu={d.Long()} time={d.Long()} \"{d.Text(true)}\"";
+				case PiData.TYPE_DBMESSAGE: return $"dbmessage start={d.Long()} cpu={d.Long()} time={d.Long()}/{d.Long()} type={d.Long()} \"{d.Text(true)}\"";
+				case PiData.TYPE_METHOD_PARAM: return $"param start={d.Long()} cpu={d.Long()} key={d.Long()} \"{d.Text()}\"";
+				case PiData.TYPE_METHOD_RETURN: return $"return start={d.Long()} cpu={d.Long()} key={d.Long()} \"{d.Text()}\"";
+				case PiData.ERROR:
 					string err = $"error start={d.Long()} cpu={d.Long()}";
 					RawReader e = d.Record();
 					return err + $" type={e.Long()} message={e.Long()}";

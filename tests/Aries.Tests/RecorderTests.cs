@@ -1,5 +1,6 @@
 using System.Net;
 using System.Text.RegularExpressions;
+using aries.core;
 using Xunit;
 
 namespace Aries.Tests
@@ -33,10 +34,10 @@ namespace Aries.Tests
 				foreach (int key in new[] { 401, 402, 406, 408, 409, 410, 411, 412, 413, 414, 415, 416, 422, 423, 424, 426, 601 })
 					Assert.NotEmpty(Values(lines, key));
 				Assert.Contains(lines, l => l.Contains(" 419={ \"ncpu\" : " + Environment.ProcessorCount));
-				double[] heap = Values(lines, 406);
+				double[] heap = Values(lines, MxDef.heap_used);
 				Assert.True(heap.Min() < 100 && heap.Max() >= 200, "heap MB: " + string.Join(",", heap));
-				Assert.True(Values(lines, 401).Max() >= 15, "process cpu: " + string.Join(",", Values(lines, 401)));
-				Assert.True(Values(lines, 411).Max() > 5, "threads: " + string.Join(",", Values(lines, 411)));
+				Assert.True(Values(lines, MxDef.proc_cpu).Max() >= 15, "process cpu: " + string.Join(",", Values(lines, MxDef.proc_cpu)));
+				Assert.True(Values(lines, MxDef.thread_current).Max() > 5, "threads: " + string.Join(",", Values(lines, MxDef.thread_current)));
 				Assert.Contains(lines, l => l.Contains("raw SEPARATED_CPU_TIME ["));
 				Assert.Contains(lines, l => l.Contains("raw DISK_OR_PARTITION / total="));
 				Assert.Contains(lines, l => l.Contains("raw ACTIVE_SERVICE_LIST 1 running [") && l.Contains("status="));
@@ -58,7 +59,7 @@ namespace Aries.Tests
 				Assert.InRange(time, now - 60000, now + 5000);
 				// Private memory outside the managed heap is more than nothing.
 				server.WaitFor(" realtime ", 20000, skip: 3);
-				Assert.True(Values(server.Lines, 409).Max() > 0, "non-heap MB: " + string.Join(",", Values(server.Lines, 409)));
+				Assert.True(Values(server.Lines, MxDef.nonheap_used).Max() > 0, "non-heap MB: " + string.Join(",", Values(server.Lines, MxDef.nonheap_used)));
 			}
 		}
 
@@ -85,7 +86,7 @@ namespace Aries.Tests
 					string[] lines = server.Lines;
 					Assert.Contains(lines, l => l.Contains("raw DB_CONNECTION_COUNT"));
 					Assert.DoesNotContain(lines, l => l.Contains("raw DISK_OR_PARTITION") || l.Contains("raw SEPARATED_CPU_TIME"));
-					Assert.Empty(Values(lines, 401));
+					Assert.Empty(Values(lines, MxDef.proc_cpu));
 				}
 			}
 			finally
