@@ -4,7 +4,7 @@ using Xunit;
 namespace IISConfigHelper.Tests
 {
     /// <summary>
-    /// H2: the parts of the COM+, service and process branches that run here. The COM+ catalog
+    /// The parts of the COM+, service and process branches that run here. The COM+ catalog
     /// and the service manager are not in Mono.
     /// </summary>
     public class HostBranchTests

@@ -5,7 +5,7 @@ using Xunit;
 namespace IISConfigHelper.Tests
 {
     /// <summary>
-    /// H1: the stand-in IIS layout becomes the tree; a pool's web applications get ids from its
+    /// The stand-in IIS layout becomes the tree; a pool's web applications get ids from its
     /// web-garden count; saving writes appList_webApp through the conf.
     /// </summary>
     public class IisWebAppTests : IDisposable
