@@ -140,7 +140,7 @@ namespace aries.lang
         }
         public void set(Int32 idx, double n)
         {
-            _value[idx] = (Double)n;
+            _value[idx] = n;
         }
 
         /// <summary>

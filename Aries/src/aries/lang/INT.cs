@@ -72,7 +72,7 @@ namespace aries.lang
 
         public Int32 intValue()
         {
-            return (Int32)_value;
+            return _value;
         }
 
         public Int64 longValue()

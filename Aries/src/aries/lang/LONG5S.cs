@@ -49,7 +49,7 @@ namespace aries.lang
 
         public override Int64 longValue(Int32 idx)
         {
-            return (Int64)_value[idx];
+            return _value[idx];
         }
 
         public override string ToString()

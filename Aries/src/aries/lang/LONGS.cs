@@ -40,7 +40,7 @@ namespace aries.lang
         }
         public override Int64 longValue(Int32 idx)
         {
-            return (Int64)_value[idx];
+            return _value[idx];
         }
         public override string ToString()
         {
@@ -145,7 +145,7 @@ namespace aries.lang
         }
         public void set(Int32 idx, Int64 n)
         {
-            _value[idx] = (Int64)n;
+            _value[idx] = n;
         }
 
         /// <summary>

@@ -131,7 +131,7 @@ namespace aries.lang
         /// </summary>
         public override void set(Int32 idx, string n)
         {
-            _value[idx] = (string)n;
+            _value[idx] = n;
         }
 
         /// <summary>

@@ -157,7 +157,7 @@ namespace aries.lang
         }
         public void set(Int32 idx, Int16 n)
         {
-            _value[idx] = (Int16)n;
+            _value[idx] = n;
         }
 
         /// <summary>

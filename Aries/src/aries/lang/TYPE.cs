@@ -180,9 +180,9 @@ namespace aries.lang {
 			if (this.Type != ProtocolTYPE.STRING && this.Type != ProtocolTYPE.STRINGS) {
 				return defaultValue;
 			}
-			ConfigStringDictionary vb = new aries.config.ConfigStringDictionary();
-			vb.InitializeFromString(this.StringValue);
-			return vb;
+			ConfigStringDictionary dict = new aries.config.ConfigStringDictionary();
+			dict.InitializeFromString(this.StringValue);
+			return dict;
 		}
 
 		public void StringToDict(ref bool changed, ref ConfigStringDictionary oldValues,

@@ -36,11 +36,11 @@ namespace aries.lang
 			get{
 				if(_value.Length==0)return null;
 				if(_value.Length==1)return _value[0];
-				StringBuilder out_Renamed=new StringBuilder();
-				out_Renamed.Append("[");
-				out_Renamed.Append(string.Join(",",_value));
-				out_Renamed.Append("]");
-				return out_Renamed.ToString();
+				StringBuilder sb=new StringBuilder();
+				sb.Append("[");
+				sb.Append(string.Join(",",_value));
+				sb.Append("]");
+				return sb.ToString();
 			}
 		}
 		public override float NumberValue { get { return 0f;} }
@@ -76,10 +76,10 @@ namespace aries.lang
 		public static TYPE toObject(MemoryStreamReader reader)
 		{
 			int size=reader.ReadShortAsInt();
-			string[] value_Renamed=new string[size];
+			string[] values=new string[size];
 			for(int i=0;i<size;i++)
-				value_Renamed[i]=reader.ReadString();
-			return new STRINGS(value_Renamed);
+				values[i]=reader.ReadString();
+			return new STRINGS(values);
 		}
 		public override void set(int idx , String n){
 			this._value[idx]=n;
@@ -279,19 +279,19 @@ namespace aries.lang
 				string nm=reader.ReadTinyString();
 				head.Add(nm);
 			}
-			TABLE value_Renamed=new TABLE(head.ToArray());
+			TABLE table=new TABLE(head.ToArray());
 			for(int j=0;j<size;j++)
 			{
-				value_Renamed.add(1);//grow size as rows are read
+				table.add(1);//grow size as rows are read
 				for(int i=0;i<cols;i++)
 				{
-					value_Renamed.set(j,i,TYPE.next(reader));
+					table.set(j,i,TYPE.next(reader));
 				}
 			}
 			TYPE ptype=TYPE.next(reader);
 			if(ptype.Type==ProtocolTYPE.TMAP)
-				value_Renamed.Properties=(TMAP)ptype;
-			return value_Renamed;
+				table.Properties=(TMAP)ptype;
+			return table;
 		}
 	}
 	public class TINY_BYTES:TYPE
@@ -356,12 +356,12 @@ namespace aries.lang
 			byte size=reader.ReadByte();
 			return new TINY_BYTES(reader.ReadBytes(size));
 		}
-		public static byte[] toBytes(byte[] value_Renamed)
+		public static byte[] toBytes(byte[] value)
 		{
-			byte[] b=new byte[2+value_Renamed.Length];
-			b[0]=36;//type protocol
-			b[1]=(byte)value_Renamed.Length;
-			setbytes(b,2,value_Renamed);
+			byte[] b=new byte[2+value.Length];
+			b[0]=(byte)ProtocolTYPE.TINY_BYTES;
+			b[1]=(byte)value.Length;
+			setbytes(b,2,value);
 			return b;
 		}
 		public static byte[] setbytes(byte[] dest,int offset,byte[] src){
@@ -433,14 +433,14 @@ namespace aries.lang
 		public override ProtocolTYPE Type { get { return ProtocolTYPE.TINY_STRINGS; } }
 		public override string StringValue{
 			get{
-				StringBuilder out_Renamed=new StringBuilder();
-				out_Renamed.Append("[");
+				StringBuilder sb=new StringBuilder();
+				sb.Append("[");
 				for(Int32 i=0;i<_value.Length;i++){
-					if(i>0)out_Renamed.Append(",");
-					out_Renamed.Append(_value[i]);
+					if(i>0)sb.Append(",");
+					sb.Append(_value[i]);
 				}
-				out_Renamed.Append("]");
-				return out_Renamed.ToString();
+				sb.Append("]");
+				return sb.ToString();
 			}
 		}
 		public override float NumberValue { get { return 0f;} }
@@ -474,10 +474,10 @@ namespace aries.lang
 		public static TYPE toObject(MemoryStreamReader reader)
 		{
 			int size=reader.ReadShortAsInt();
-			String[] value_Renamed=new String[size];
+			String[] values=new String[size];
 			for(int i=0;i<size;i++)
-				value_Renamed[i]=reader.ReadTinyString();
-			return new TINY_STRINGS(value_Renamed);
+				values[i]=reader.ReadTinyString();
+			return new TINY_STRINGS(values);
 		}
 		public override void set(int idx , String n){
 			this._value[idx]=n;
@@ -604,10 +604,10 @@ namespace aries.lang
 		{
 			int size=reader.ReadInt32();
 			if(size<0) throw new ApplicationException("Invalid TLIST size="+size);
-			TLIST value_Renamed=new TLIST();
+			TLIST list=new TLIST();
 			for(int i=0;i<size;i++)
-				{value_Renamed.add(TYPE.next(reader));}
-			return value_Renamed;
+				{list.add(TYPE.next(reader));}
+			return list;
 		}
 	}
 	public class TMAP:TYPE
@@ -746,7 +746,7 @@ namespace aries.lang
 				newMap[index] = e;
 			}
 		}
-		public virtual TYPE put(string key, TYPE value_Renamed)
+		public virtual TYPE put(string key, TYPE value)
 		{
 			int hash=key.GetHashCode();
 			TMAP.Entry[] tab = _table;
@@ -756,7 +756,7 @@ namespace aries.lang
 				if(e._key==key)
 				{
 					TYPE old=e._value;
-					e._value=value_Renamed;
+					e._value=value;
 					return old;
 				}
 	
@@ -770,7 +770,7 @@ namespace aries.lang
 			}
 	
 			// Creates the new entry.
-			e=new TMAP.Entry(key, value_Renamed, tab[index]);
+			e=new TMAP.Entry(key, value, tab[index]);
 			tab[index]=e;
 			_count++;
 			return null;
@@ -795,13 +795,12 @@ namespace aries.lang
 			return true;
 		}
 		bool IsEquals(TMAP target,CollectionEnumMode choose){
-			IEnumerator M1_It=getEnumeration(choose);
+			IEnumerator it=getEnumeration(choose);
 			while(true)
 			{
-				bool hasMoreElements=M1_It.MoveNext();
-				if(!hasMoreElements) return true;
-				if(M1_It.Current==null)continue;
-				TMAP.Entry e1=(TMAP.Entry)M1_It.Current;
+				if(!it.MoveNext()) return true;
+				if(it.Current==null)continue;
+				TMAP.Entry e1=(TMAP.Entry)it.Current;
 				if(!target.containsKey(e1._key)){return false;}
 				if(!object.Equals(e1._value,target.get(e1._key))){
 					return false;
@@ -834,28 +833,28 @@ namespace aries.lang
 			int size=reader.ReadInt32();
 
 			if(size<0) throw new ApplicationException("Invalid TMAP size="+size);
-			TMAP value_Renamed=new TMAP();
+			TMAP map=new TMAP();
 			for(int i=0;i<size;i++)
 			{
 				string key=reader.ReadTinyString();
 				TYPE dataobj=next(reader);
-				value_Renamed.put(key , dataobj);
+				map.put(key , dataobj);
 			}
-			return value_Renamed;
+			return map;
 		}
 		private class Enumerator:IEnumerator
 		{
-			object IEnumerator.Current { get { return _tempAuxObj; } }
+			object IEnumerator.Current { get { return _current; } }
 			bool IEnumerator.MoveNext()
 			{
-				_tempAuxObj=this.nextElement();
-				return _tempAuxObj!=null;
+				_current=this.nextElement();
+				return _current!=null;
 			}
 			void IEnumerator.Reset()
 			{
-				_tempAuxObj=null;
+				_current=null;
 			}
-			private object _tempAuxObj;
+			private object _current;
 			private void InitBlock(TMAP enclosingInstance)
 			{
 				this._enclosingInstance=enclosingInstance;

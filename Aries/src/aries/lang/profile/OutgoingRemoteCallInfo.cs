@@ -32,10 +32,9 @@ namespace aries.lang.profile {
 		}
 
 		public static OutgoingRemoteCallInfo createTxPost(RemoteCallTypeDef callType, long httpRequestKey, short receiverSid, int receiverInstanceOid) {
-			RemoteCallTypeDef outgoingServiceCallTypeOrNull = callType;
 			int fullMethodDescriptionHashKeyOrZero = 0;
 			return new OutgoingRemoteCallInfo(
-				outgoingServiceCallTypeOrNull, null,
+				callType, null,
 				httpRequestKey, receiverSid, receiverInstanceOid, fullMethodDescriptionHashKeyOrZero
 			);
 		}

@@ -15,22 +15,22 @@ namespace aries.lang.record
 			
 		}
 
-        protected internal abstract void write(Stream out_Renamed);
+        protected internal abstract void write(Stream outStream);
 
         /// <summary>
         /// Returns the bytes written, measured from the stream length, which assumes the caller is
         /// appending at the end.
         /// </summary>
-        public int writeBytes(System.IO.Stream out_Renamed)
+        public int writeBytes(System.IO.Stream outStream)
 		{
-			long initpos = out_Renamed.Length;
+			long initpos = outStream.Length;
 
 			// The record type goes first so a reader can tell which body comes next.
-			ByteUtil.writeShort(out_Renamed, recordType);
+			ByteUtil.writeShort(outStream, recordType);
 
-			write(out_Renamed);
+			write(outStream);
 
-			return (int) (out_Renamed.Length - initpos);
+			return (int) (outStream.Length - initpos);
 		}
 	}
 }

@@ -7,6 +7,6 @@ namespace aries.lang.record
 	/// </summary>
 	public interface IRecord
 	{
-		int writeBytes(Stream out_Renamed);
+		int writeBytes(Stream outStream);
 	}
 }

@@ -69,9 +69,8 @@ namespace aries.lang.@record
 
         private static DiskOrPartition GetDiskSpaceInfo(DriveSystemInfo driveInfo)
         {
-            var rd = new DiskOrPartition(driveInfo.GetName(), driveInfo.TotalSize,
+            return new DiskOrPartition(driveInfo.GetName(), driveInfo.TotalSize,
                 driveInfo.AvailableFreeSpace, driveInfo.TotalFreeSpace);
-            return rd;
         }
 
         public static RawRecord CreateFromFrontMeasure(long txid, int domTime, int renderTime,
@@ -184,14 +183,14 @@ namespace aries.lang.@record
             var sqlCall = o.sqlCall;
             OutgoingRemoteCallInfo call = null;
 
-            byte activeStep = 0;
+            byte activeStep = aries.core.ActiveServiceRunningModeDef.NONE;
             int activeHash = 0;
             long activeElapsed = 0;
 
             // sql_hash == runningSqlKey, externalCall
             if (o.sql_hash != 0)
             {
-                activeStep = 1;
+                activeStep = aries.core.ActiveServiceRunningModeDef.SQL;
                 activeHash = o.sql_hash;
                 // Elapsed SQL time is measured from the request start offset; for external calls a
                 // negative value is clamped to 0.
@@ -203,7 +202,7 @@ namespace aries.lang.@record
             }
             else if (o.externalCall != null)
             {
-                activeStep = 2;
+                activeStep = aries.core.ActiveServiceRunningModeDef.EXTERNALCALL;
                 activeHash = o.externalCall.MethodDescHash;
                 activeElapsed = (now - o.start_time) - o.externalCall.STime;
                 if (activeElapsed < 0)
@@ -301,23 +300,23 @@ namespace aries.lang.@record
             // An unknown type yields null, which WriteRecord encodes as a zero-length item.
             switch (type)
             {
-                case 0x10:
+                case PiData.TYPE_METHOD:
                     return CreateFromProfile_Method(data as PiMethod);
-                case 0x20:
+                case PiData.TYPE_EXTERNAL_CALL:
                     return CreateFromProfile_ExternalCall(data as PiExternalCall);
-                case 0x30:
+                case PiData.TYPE_SQL_EXEC:
                     return CreateFromProfile_SqlExec(data as PiSql);
-                case 0x40:
+                case PiData.TYPE_SQL_FETCH:
                     return CreateFromProfile_SqlFetch(data as PiSqlFetch);
-                case 0x50:
+                case PiData.TYPE_MESSAGE:
                     return CreateFromProfile_Message(data as PiMessage);
-                case 0x60:
+                case PiData.TYPE_DBMESSAGE:
                     return CreateFromProfile_DbMessage(data as PiDBMessage);
-                case 0xd0:
+                case PiData.TYPE_METHOD_PARAM:
                     return CreateFromProfile_MethodParam(data as PiMethodParameter);
-                case 0xe0:
+                case PiData.TYPE_METHOD_RETURN:
                     return CreateFromProfile_MethodReturn(data as PiMethodReturn);
-                case 0x01:
+                case PiData.ERROR:
                     return CreateFromProfile_Error(data as PiError);
             }
 
@@ -482,7 +481,7 @@ namespace aries.lang.@record
             rd.WriteEncodedInt64(p.Time);
             rd.WriteEncodedInt64(p.Cpu);
 
-            rd.WriteByte((byte) p.xtype);
+            rd.WriteByte(p.xtype);
 
             rd.WriteString(p.message, true);
 
@@ -791,8 +790,8 @@ namespace aries.lang.@record
         /// </summary>
         public void WriteToStream(Stream stream)
         {
-            var ms_T = GetStream();
-            stream.Write(ms_T.GetBuffer(), 0, (int)ms_T.Length);
+            var ms = GetStream();
+            stream.Write(ms.GetBuffer(), 0, (int)ms.Length);
         }
 
         private static void writeRawFloat(Stream outStream, float value)

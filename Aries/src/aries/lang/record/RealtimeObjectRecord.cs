@@ -16,12 +16,12 @@ namespace aries.lang.record
 		{
 		    _ms = new MemoryStream();
 			count = 0;
-			recordType = 103;
+			recordType = RecordFields.TYPE_REALTIME_OBJECT;
 			oType = 1;
 			oid = id;
 			// Converts UTC ticks to milliseconds since 1970 (621355968000000000 is the tick
 			// count of the Unix epoch); DateTime.UtcNow is UTC time.
-			time = (DateTime.UtcNow.Ticks-621355968000000000L)/TimeSpan.TicksPerMillisecond;
+			time = (DateTime.UtcNow.Ticks-aries.extension.TimeUtil.Java2NetTime)/TimeSpan.TicksPerMillisecond;
 		}
 
 

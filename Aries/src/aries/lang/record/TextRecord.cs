@@ -11,7 +11,7 @@ namespace aries.lang.record
         /// </summary>
         public TextRecord(byte div, int key, string text)
         {
-			recordType = 302;
+			recordType = RecordFields.TYPE_TEXT;
             ByteOrder.LittleToBig.WriteByte(_ms, div);
             ByteOrder.LittleToBig.WriteInt32(_ms, key);
 			// div picks the string length format: 2 uses the long form, 9 the tiny form, and any

@@ -584,16 +584,14 @@ namespace aries.lang.record
         /// <summary>
         /// Sets an ajax call.
         /// </summary>
-        /// <param name="callersAjaxId">   Identifier for the callers ajax.</param>
+        /// <param name="callersTxid">   The caller's txid.</param>
         /// <param name="ajaxIndex">The ajax index.</param>
-        public void setAjaxCall(long callersAjaxId, short ajaxIndex)
+        public void setAjaxCall(long callersTxid, short ajaxIndex)
         {
             // The flag and both Ajax values are set together in one call; there is no way to set
             // only one of them.
             ajaxCall = true;
-            // The parameter is named callersAjaxId but is stored as the caller's txid and read
-            // back through AjaxCallersTxId.
-            ajaxCallersTxid = callersAjaxId;
+            ajaxCallersTxid = callersTxid;
             this.ajaxIndex = ajaxIndex;
         }
     }
