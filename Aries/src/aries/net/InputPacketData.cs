@@ -153,7 +153,7 @@ public class InputPacketData
     /// </summary>
     private InputPacketData CreateResponse(bool hasInfo)
     {
-        var res = new InputPacketData
+        return new InputPacketData
         {
             cmdkey = cmdkey,
             subkey = subkey,
@@ -162,8 +162,6 @@ public class InputPacketData
             type = PacketType.Response,
             commandResult = hasInfo ? (byte)CommandResult.ID_SEND_DATA : (byte)CommandResult.ID_VALUE_MATCH,
         };
-
-        return res;
     }
 
     public InputPacketData CreateResponse()
@@ -200,8 +198,7 @@ public class InputPacketData
             return null;
 
         var res = CreateRequest((short)GameMsgID.ID_RAW_DATA, (byte)GameSubMsgID.ID_NORMAL_PACKET);
-        var record = rawRecord.GetStream();
-        res.Write(record);
+        res.Write(rawRecord.GetStream());
         return res;
     }
 
@@ -212,7 +209,7 @@ public class InputPacketData
 
     private static InputPacketData CreateRequest(short command, byte subCommand, int timeOut)
     {
-        var packet = new InputPacketData
+        return new InputPacketData
         {
             arrayKey = GetNewPacketArraySequence(),
             requestKey = GetNewPacketSequence(),
@@ -221,8 +218,6 @@ public class InputPacketData
             subkey = subCommand,
             timeout = timeOut,
         };
-
-        return packet;
     }
 
     /// <summary>
@@ -374,7 +369,7 @@ public class InputPacketData
     /// Runs only when encryption is enabled and the session is open. Echo packets are never
     /// encrypted. _data is replaced by the cipher output.
     /// </summary>
-    public void EcnryptData()
+    public void EncryptData()
     {
         if (!ConfValue.s_enable_network_encrypt)
             return;
@@ -546,7 +541,7 @@ public class MemoryStreamReader
         if (RangeCheck(basePosition, needByte) == false) return 0;
 
         var array = _ms.GetBuffer();
-        var value = (int)(array[basePosition] << 8 | array[basePosition + 1]);
+        var value = array[basePosition] << 8 | array[basePosition + 1];
         _ms.Position = basePosition + needByte;
         return value;
     }
@@ -559,7 +554,7 @@ public class MemoryStreamReader
         if (RangeCheck(basePosition, needByte) == false) return 0;
 
         var array = _ms.GetBuffer();
-        int value = (int)(array[basePosition] << 16 | array[basePosition + 1] << 8 | array[basePosition + 2]);
+        int value = array[basePosition] << 16 | array[basePosition + 1] << 8 | array[basePosition + 2];
         _ms.Position = basePosition + needByte;
         return value;
     }
@@ -572,7 +567,7 @@ public class MemoryStreamReader
         if (RangeCheck(basePosition, needByte) == false) return 0;
 
         var array = _ms.GetBuffer();
-        int value = (int)(array[basePosition] << 24 | array[basePosition + 1] << 16 | array[basePosition + 2] << 8 | array[basePosition + 3]);
+        int value = array[basePosition] << 24 | array[basePosition + 1] << 16 | array[basePosition + 2] << 8 | array[basePosition + 3];
         _ms.Position = basePosition + needByte;
         return value;
     }
@@ -589,7 +584,7 @@ public class MemoryStreamReader
 
         var array = _ms.GetBuffer();
         int high = (int)(array[basePosition]);
-        int low = (int)(array[basePosition + 1] << 24 | array[basePosition + 2] << 16 | array[basePosition + 3] << 8 | array[basePosition + 4]);
+        int low = array[basePosition + 1] << 24 | array[basePosition + 2] << 16 | array[basePosition + 3] << 8 | array[basePosition + 4];
         _ms.Position = basePosition + needByte;
         // The uint cast stops the low half from sign-extending into the high half.
         return ((long)high << 32) | ((uint)low);
@@ -603,8 +598,8 @@ public class MemoryStreamReader
         if (RangeCheck(basePosition, needByte) == false) return 0;
 
         var array = _ms.GetBuffer();
-        int high = (int)(array[basePosition] << 24 | array[basePosition + 1] << 16 | array[basePosition + 2] << 8 | array[basePosition + 3]);
-        int low = (int)(array[basePosition + 4] << 24 | array[basePosition + 5] << 16 | array[basePosition + 6] << 8 | array[basePosition + 7]);
+        int high = array[basePosition] << 24 | array[basePosition + 1] << 16 | array[basePosition + 2] << 8 | array[basePosition + 3];
+        int low = array[basePosition + 4] << 24 | array[basePosition + 5] << 16 | array[basePosition + 6] << 8 | array[basePosition + 7];
         _ms.Position = basePosition + needByte;
         return ((long)high << 32) | ((uint)low);
     }
@@ -617,7 +612,7 @@ public class MemoryStreamReader
         if (RangeCheck(basePosition, needByte) == false) return 0;
 
         var array = _ms.GetBuffer();
-        int value = (int)(array[basePosition] << 24 | array[basePosition + 1] << 16 | array[basePosition + 2] << 8 | array[basePosition + 3]);
+        int value = array[basePosition] << 24 | array[basePosition + 1] << 16 | array[basePosition + 2] << 8 | array[basePosition + 3];
         // The int already holds the assembled bit pattern. GetBytes and ToSingle share host order,
         // so the float bits come through unchanged.
         var res = BitConverter.ToSingle(BitConverter.GetBytes(value), 0);
@@ -633,8 +628,8 @@ public class MemoryStreamReader
         if (RangeCheck(basePosition, needByte) == false) return 0;
 
         var array = _ms.GetBuffer();
-        int high = (int)(array[basePosition] << 24 | array[basePosition + 1] << 16 | array[basePosition + 2] << 8 | array[basePosition + 3]);
-        int low = (int)(array[basePosition + 4] << 24 | array[basePosition + 5] << 16 | array[basePosition + 6] << 8 | array[basePosition + 7]);
+        int high = array[basePosition] << 24 | array[basePosition + 1] << 16 | array[basePosition + 2] << 8 | array[basePosition + 3];
+        int low = array[basePosition + 4] << 24 | array[basePosition + 5] << 16 | array[basePosition + 6] << 8 | array[basePosition + 7];
         long val = ((long)high << 32) | ((uint)low);
         var res = BitConverter.ToDouble(BitConverter.GetBytes(val), 0);
         _ms.Position = basePosition + needByte;

@@ -70,8 +70,7 @@ namespace aries.net
 
             try
             {
-                aries.lang.TMAP config = (aries.lang.TMAP)TYPE.next(packet.GetReadStream());
-                return config;
+                return (aries.lang.TMAP)TYPE.next(packet.GetReadStream());
             }
             catch (Exception)
             {
@@ -95,7 +94,7 @@ namespace aries.net
         private readonly Sender?[] _sendT = new Sender[20];
         private readonly Responder?[] _respT = new Responder[20];
         private Receiver? _recvT = null;
-        private int _retryConnectionTimeInterval = 4000;
+        private int _retryConnectionTimeInterval = DefaultRetryConnectionTimeInterval;
         private NetworkCipher? _networkCipher = null;
         private int _currentSessionDomainId = -1;
         private NetworkState _networkState;
@@ -576,7 +575,7 @@ namespace aries.net
             {
                 ResetCurrentDirectory();
 
-                DateTime d1 = DateTime.UtcNow;
+                DateTime cycleStart = DateTime.UtcNow;
 
                 if (_tcpSocket != null && _tcpSocket.IsConnected)
                 {
@@ -609,7 +608,7 @@ namespace aries.net
 
                     // Sleeps for the rest of a one-second cycle. Work taking 300 ms gives a 700 ms
                     // sleep, and anything over 1000 ms gives no sleep.
-                    int elapsed = (int )((DateTime.UtcNow - d1).TotalMilliseconds);
+                    int elapsed = (int )((DateTime.UtcNow - cycleStart).TotalMilliseconds);
                     if (elapsed <= 1000)
                     {
                         elapsed = 1000 - elapsed;
@@ -842,7 +841,7 @@ namespace aries.net
             m.put("inst_name", new aries.lang.LONG_STRING(instName));
 
             m.put("agentLocalIpAddress", new STRING(SocketClient?.LocalHostAddress));
-            m.put("language_type", new BYTE((byte)aries.core.LanguageTypeDef.DOT_NET));
+            m.put("language_type", new BYTE(aries.core.LanguageTypeDef.DOT_NET));
             string? s = EnvironmentIndirect.GetEnvironmentVariable("PROCESSOR_ARCHITECTURE");
             m.put("arch", new STRING(s));
             m.put("os", new STRING(AppConfig.OperatingSystemName));
@@ -896,7 +895,7 @@ namespace aries.net
             {
                 // The cipher is created once and reused across sessions. Its key travels in the
                 // session map, and the dump setting only ever logs a placeholder.
-                Instance.InitializerCipher();
+                Instance.InitializeCipher();
                 if (Instance._networkCipher != null)
                 {
                     if (ConfValue.s_dump_packet_index.Length > 0)
@@ -909,7 +908,7 @@ namespace aries.net
             return m;
         }
 
-        private void InitializerCipher()
+        private void InitializeCipher()
         {
             if (_networkCipher == null)
             {
@@ -1002,11 +1001,9 @@ namespace aries.net
             // dispose it.
             Timer timer = new Timer(delegate (object? arg1)
             {
-                bool deleted = false;
-
                 lock (_checkResponsePacket)
                 {
-                    deleted = _checkResponsePacket.Remove(p.RequestKey);
+                    _checkResponsePacket.Remove(p.RequestKey);
                 }
 
                 (p.Tag as Timer)?.Dispose();
@@ -1019,15 +1016,13 @@ namespace aries.net
         {
             lock (_checkResponsePacket)
             {
-                bool existed = false;
-
                 InputPacketData? p;
                 // Taking a response also removes its entry. The timer is left to run; when it
                 // fires, its Remove finds nothing and it only disposes itself. The result is null
                 // if the key was never added or has already expired.
                 if (_checkResponsePacket.TryGetValue(reqKey, out p))
                 {
-                    existed = _checkResponsePacket.Remove(reqKey);
+                    _checkResponsePacket.Remove(reqKey);
                 }
                 return p;
             }

@@ -79,8 +79,7 @@ namespace aries.net
         {
             while (_manager.IsRunning)
             {
-                bool isReady = NetManager.IsReadyToReceiveData;
-                if ( isReady == false )
+                if ( NetManager.IsReadyToReceiveData == false )
                 {
                     // Waits one second between readiness checks, and returns when ExitOrSleep
                     // reports that the app domain is exiting.
@@ -137,15 +136,15 @@ namespace aries.net
         /// An empty map is ignored, and any result other than the exact text "SUCCESS" counts as a
         /// failed session.
         /// </summary>
-        private void OnSessionResponse(InputPacketData reqInfo)
+        private void OnSessionResponse(InputPacketData packet)
         {
-            TMAP tmap = PacketUtil.getDataAsTMAP(reqInfo);
+            TMAP tmap = PacketUtil.getDataAsTMAP(packet);
             if (tmap.Count == 0)
                 return;
 
             TYPE result = tmap.get("result");
 
-            TYPE dummyInstanceId = null;
+            TYPE assignedInstanceId = null;
             string serverVersion = null;
 
             bool bResult = false;
@@ -156,17 +155,17 @@ namespace aries.net
                 // called on the value with no null check.
                 serverVersion = tmap.get("dataServerVersionOrEmpty").ToString();
 
-                dummyInstanceId = tmap.get("assignedInstanceId");
+                assignedInstanceId = tmap.get("assignedInstanceId");
                 bResult = (resultText == "SUCCESS");
             }
 
             if (bResult)
             {
-                SessionSuccess(tmap, dummyInstanceId, serverVersion);
+                SessionSuccess(tmap, assignedInstanceId, serverVersion);
             }
             else
             {
-                SessionFailed(tmap, dummyInstanceId, serverVersion);
+                SessionFailed(tmap, assignedInstanceId, serverVersion);
             }
         }
 
@@ -183,10 +182,10 @@ namespace aries.net
 
             // An id that is missing becomes 0, and the number is narrowed to short, so values
             // outside the short range wrap.
-            short dummyAutoAssignedId = 0;
+            short autoAssignedId = 0;
             if (assignedId != null)
             {
-                dummyAutoAssignedId = (short)assignedId.NumberValue;
+                autoAssignedId = (short)assignedId.NumberValue;
             }
 
             TYPE keepAliveTimeout = tmap.get("keepAliveTimeout");
@@ -205,14 +204,14 @@ namespace aries.net
             }
 
             // The id is persisted only when it changes and SetInstanceId accepts it.
-            if (AppConfig.InstanceId != dummyAutoAssignedId)
+            if (AppConfig.InstanceId != autoAssignedId)
             {
-                if (AppConfig.SetInstanceId(dummyAutoAssignedId))
+                if (AppConfig.SetInstanceId(autoAssignedId))
                 {
                     Logger.info("Diag", "[NewInstanceIdFromServer]");
-                    Logger.info("COM007", "(assign) local = " + AppConfig.InstanceId + ", server = " + dummyAutoAssignedId);
+                    Logger.info("COM007", "(assign) local = " + AppConfig.InstanceId + ", server = " + autoAssignedId);
 
-                    SaveAutoInstanceId(dummyAutoAssignedId);
+                    SaveAutoInstanceId(autoAssignedId);
                 }
             }
 
@@ -230,7 +229,7 @@ namespace aries.net
             string openMsg = String.Format("[Session - Established] AgentVer = {0} / {1}, InstId = {2}, [{3}, appDomainInfo = {4}, httpRuntimeId = {5}, dataServerVersion = {6}, k8sid = {7}]",
                 NetManager.VersionText,
                 ProfilerInterop.GetBuildTime(),
-                dummyAutoAssignedId,
+                autoAssignedId,
                 InterceptionIndirect.ProcessName,
                 AppConfig.NetInstanceId,
                 k8s_container_id != null ? k8s_container_id.Length : 0,
@@ -282,12 +281,12 @@ namespace aries.net
 
                 if (assignedId != null)
                 {
-                    short dummyAutoAssignedId = (short)assignedId.NumberValue;
+                    short autoAssignedId = (short)assignedId.NumberValue;
 
-                    AppConfig.SetInstanceId(dummyAutoAssignedId);
-                    AppConfig.AutoAssignedInstanceId = dummyAutoAssignedId;
+                    AppConfig.SetInstanceId(autoAssignedId);
+                    AppConfig.AutoAssignedInstanceId = autoAssignedId;
                     
-                    reasonText = string.Format("{0} - assignedId({1}) {2}), dataServerVersion = {3}", reasonText, dummyAutoAssignedId, AppConfig.NetInstanceId, dataServerVersion);
+                    reasonText = string.Format("{0} - assignedId({1}) {2}), dataServerVersion = {3}", reasonText, autoAssignedId, AppConfig.NetInstanceId, dataServerVersion);
                 }
                 else
                 {
@@ -317,8 +316,7 @@ namespace aries.net
         	if ( dataVersion < agentVersion && !string.IsNullOrEmpty(ConfValue.s_fake_version) ) {
         		var fakeVersion = new Version(ConfValue.s_fake_version);
         		
-        		bool compatable = dataVersion == fakeVersion; 
-        		if ( compatable ) {
+        		if ( dataVersion == fakeVersion ) {
         			NetManager.FakeVersion = ConfValue.s_fake_version;
         		}
         	}

@@ -62,7 +62,7 @@ namespace aries.net
 
                         if (ConfValue.s_enable_network_encrypt)
                         {
-                            reqInfo.EcnryptData();
+                            reqInfo.EncryptData();
 
                             int key = CmdDef.GetCommandKey(reqInfo);
                             // Only command keys listed in s_dump_packet_index get their encrypted
