@@ -29,9 +29,7 @@ namespace aries.extension
                         sleepTime = 0;
                     }
 
-                    Boolean bExit = AppDomainMonitor.ExitOrSleep(sleepTime);
-
-                    if (bExit)
+                    if (AppDomainMonitor.ExitOrSleep(sleepTime))
                     {
                         break;
                     }
@@ -113,7 +111,7 @@ namespace aries.extension
                 }
 
                 // A suspended thread is not re-queued, so it gets no further samples.
-                if (_dumper.IsSupendedThread(dump.ThreadToDump))
+                if (_dumper.IsSuspendedThread(dump.ThreadToDump))
                 {
                     continue;
                 }

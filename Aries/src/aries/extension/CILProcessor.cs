@@ -117,8 +117,7 @@ namespace aries.@extension {
             methodName = $"{mi.DeclaringType.FullName}.{memberName}";
             // Example: "STAT  System.Console.WriteLine [System.Console]"; the empty interpolation
             // leaves a double space between the kind and the name.
-            string text = $"{(isStatic ? "STAT" : "INST")} {""} {mi.ReflectedType.FullName}.{memberName} [{mi.Module.Assembly.GetName().Name}]";
-            return text;
+            return $"{(isStatic ? "STAT" : "INST")} {""} {mi.ReflectedType.FullName}.{memberName} [{mi.Module.Assembly.GetName().Name}]";
         }
 
         /// <summary>
@@ -241,10 +240,10 @@ namespace aries.@extension {
                                 string name = null;
                                 byte[] methodCodes = null;
                                 Assembly manifestAssembly = null;
-                                Type[] genericArguments1 = null, genericArguments2 = null;
+                                Type[] calleeGenericTypeArguments = null, calleeGenericMethodArguments = null;
                                 string currentMethodCall = getFunctionCall((int)value, out name, asm,
                                     genericTypeArguments, genericMethodArguments,
-                                    out methodCodes, out manifestAssembly, out genericArguments1, out genericArguments2);
+                                    out methodCodes, out manifestAssembly, out calleeGenericTypeArguments, out calleeGenericMethodArguments);
                                 if (!string.IsNullOrEmpty(name)) {
                                     if (manifestAssembly != null) {
                                         string methodName = RemoveGenericMark(name);
@@ -266,7 +265,7 @@ namespace aries.@extension {
                                                     // name starts with "System." are printed but not
                                                     // expanded.
                                                     if (ExcludeBcl == false || name.StartsWith("System.") == false) {
-                                                        DumpCall(tw, currentDepth + 1, methodCodes, manifestAssembly, genericArguments1, genericArguments2, subCallPaths);
+                                                        DumpCall(tw, currentDepth + 1, methodCodes, manifestAssembly, calleeGenericTypeArguments, calleeGenericMethodArguments, subCallPaths);
                                                     }
                                                 }
                                             }

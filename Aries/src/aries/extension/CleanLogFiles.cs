@@ -19,20 +19,20 @@ namespace aries.@extension {
                 return;
             }
             // Cleanup regular logs
-            string _logdir = Path.Combine(logdir, "profiler");
+            string profilerLogDir = Path.Combine(logdir, "profiler");
             // The parent of the log directory is swept too, so any .log file there older than the
             // limit is deleted.
-            string _logdir2 = Path.Combine(logdir, "..");
-            string _apppath = Path.Combine(ApplicationConfiguration.ApplicationPath, "extension");
-            string _apptemppath = Path.Combine(_apppath, "temp");
+            string parentLogDir = Path.Combine(logdir, "..");
+            string extensionPath = Path.Combine(ApplicationConfiguration.ApplicationPath, "extension");
+            string extensionTempPath = Path.Combine(extensionPath, "temp");
 
             if (log_max_age != 0) {
                 Clean(logdir, "*.log", log_max_age);
-                Clean(_logdir, "*.log", log_max_age);
-                Clean(_logdir2, "*.log", log_max_age);
-                Clean(_apptemppath, "*.dll", log_max_age);
+                Clean(profilerLogDir, "*.log", log_max_age);
+                Clean(parentLogDir, "*.log", log_max_age);
+                Clean(extensionTempPath, "*.dll", log_max_age);
 
-                Logger.info("COM013", $"CleanLogFiles({logdir}, {_logdir}: age={log_max_age}, size={ConfValue.s_log_max_size})", false);
+                Logger.info("COM013", $"CleanLogFiles({logdir}, {profilerLogDir}: age={log_max_age}, size={ConfValue.s_log_max_size})", false);
             }
 
             // Cleanup daily profiler logs
@@ -40,7 +40,7 @@ namespace aries.@extension {
                 // Example: process "app" on 5 Mar builds "app_20xx0305"; -1 then deletes every
                 // matching log in the profiler folder, including today's.
                 var logfilename = $"{InterceptionIndirect.ProcessName}_{System.DateTime.Now.ToString("yyyyMMdd")}";
-                Clean(_logdir, logfilename + "*.log", -1);
+                Clean(profilerLogDir, logfilename + "*.log", -1);
             }
         }
 

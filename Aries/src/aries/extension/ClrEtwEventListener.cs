@@ -40,10 +40,10 @@ public class ClrEtwEventListener : EventListener
             if (ret == null) { return; }
 
             // Bytes to megabytes, e.g. 52428800 / 1024 / 1024 = 50.
-            _gcDetails[0] = (float)(ret.Value.GenerationSize0 / 1024f / 1024f);
-            _gcDetails[1] = (float)(ret.Value.GenerationSize1 / 1024f / 1024f);
-            _gcDetails[2] = (float)(ret.Value.GenerationSize2 / 1024f / 1024f);
-            _gcDetails[3] = (float)(ret.Value.LargeObjectHeapSize / 1024f / 1024f);
+            _gcDetails[0] = ret.Value.GenerationSize0 / 1024f / 1024f;
+            _gcDetails[1] = ret.Value.GenerationSize1 / 1024f / 1024f;
+            _gcDetails[2] = ret.Value.GenerationSize2 / 1024f / 1024f;
+            _gcDetails[3] = ret.Value.LargeObjectHeapSize / 1024f / 1024f;
         }
         catch { }
     }
@@ -260,10 +260,10 @@ public class ClrEtwEventListener : EventListener
         if (_indexCache == null)
         {
             GCHeapStatsEventNamesIndex index = new GCHeapStatsEventNamesIndex();
-            index.GenerationSize0 = eventData.PayloadNames.IndexOf("GenerationSize0");
-            index.GenerationSize1 = eventData.PayloadNames.IndexOf("GenerationSize1");
-            index.GenerationSize2 = eventData.PayloadNames.IndexOf("GenerationSize2");
-            index.GenerationSize3 = eventData.PayloadNames.IndexOf("GenerationSize3");
+            index.GenerationSize0 = eventData.PayloadNames.IndexOf(GCHeapStatsEventNames.GenerationSize0);
+            index.GenerationSize1 = eventData.PayloadNames.IndexOf(GCHeapStatsEventNames.GenerationSize1);
+            index.GenerationSize2 = eventData.PayloadNames.IndexOf(GCHeapStatsEventNames.GenerationSize2);
+            index.GenerationSize3 = eventData.PayloadNames.IndexOf(GCHeapStatsEventNames.GenerationSize3);
 
             // Cached only when all four names are found. Otherwise the cache stays null and the
             // lookup is retried on the next event.

@@ -15,9 +15,9 @@ class CodeBuilder
     #region Constructor/Destructor
     public CodeBuilder(Type type)
     {
-        _jc = type;
+        _type = type;
         // DeclaredOnly leaves out inherited members.
-        var members = _jc.GetMembers(BindingFlags.DeclaredOnly |
+        var members = _type.GetMembers(BindingFlags.DeclaredOnly |
             BindingFlags.Instance |
             BindingFlags.Static |
             BindingFlags.Public |
@@ -33,16 +33,16 @@ class CodeBuilder
                     _fields.Add(mi as FieldInfo);
                     break;
                 case MemberTypes.Method:
-                    bool _ = false;
+                    bool skip = false;
                     var m = mi as MethodInfo;
                     // Special-name methods with an underscore, such as get_, set_, add_ and op_
                     // methods, are dropped because properties are written in their own section.
                     if (m.IsSpecialName && m.Name.IndexOf("_") != -1)
                     {
-                        _ = true;
+                        skip = true;
                     }
 
-                    if (_) { break; }
+                    if (skip) { break; }
 
                     _methods.Add(m);
                     break;
@@ -66,14 +66,14 @@ class CodeBuilder
         #region Source Codes
         // The first line is the assembly's file path. For an assembly loaded from memory this path
         // is empty.
-        sb.Append("// " + _jc.Assembly.Location).AppendLine();
+        sb.Append("// " + _type.Assembly.Location).AppendLine();
 
-        var hasNamespace = !string.IsNullOrEmpty(_jc.Namespace);
+        var hasNamespace = !string.IsNullOrEmpty(_type.Namespace);
 
         if (!isInnerType)
         {
             // Each "using" line holds a referenced assembly's name, not a namespace.
-            var refAssemblies = _jc.Assembly.GetReferencedAssemblies();
+            var refAssemblies = _type.Assembly.GetReferencedAssemblies();
             foreach (var refAssembly in refAssemblies)
             {
                 sb.Append("using ").Append(refAssembly.Name).AppendLine(";");
@@ -85,21 +85,21 @@ class CodeBuilder
             }
             if (hasNamespace)
             {
-                sb.AppendLine("namespace " + _jc.Namespace);
+                sb.AppendLine("namespace " + _type.Namespace);
                 sb.AppendLine("{");
                 tabCount++;
             }
         }
-        OutputClassName(sb, _jc, tabCount);
+        OutputClassName(sb, _type, tabCount);
         OutputText(sb, tabCount, "{" + Environment.NewLine);
         tabCount++;
 
         OutputFields(sb, tabCount);
-        OutputCtors(sb, _jc, _jc.GetGenericArguments(), tabCount, body);
-        OutputMethods(sb, _jc, tabCount, body);
-        OutputProperties(sb, _jc, tabCount, body);
+        OutputCtors(sb, _type, _type.GetGenericArguments(), tabCount, body);
+        OutputMethods(sb, _type, tabCount, body);
+        OutputProperties(sb, _type, tabCount, body);
         // The output order is fixed: fields, constructors, methods, properties, nested types.
-        OutputInnnerType(sb, _jc, tabCount, body);
+        OutputInnerType(sb, _type, tabCount, body);
 
         tabCount--;
         OutputText(sb, tabCount, "}" + Environment.NewLine);
@@ -171,11 +171,11 @@ class CodeBuilder
         }
     }
 
-    private void OutputInnnerType(StringBuilder codeText, Type jc, int tabCount, bool includeBody)
+    private void OutputInnerType(StringBuilder codeText, Type type, int tabCount, bool includeBody)
     {
 
         // Each nested type gets its own builder at the current indent, with isInnerType set.
-        var nestedTypes = jc.GetNestedTypes(BindingFlags.DeclaredOnly | BindingFlags.Instance |
+        var nestedTypes = type.GetNestedTypes(BindingFlags.DeclaredOnly | BindingFlags.Instance |
             BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
         foreach (var innerType in nestedTypes)
         {
@@ -194,7 +194,7 @@ class CodeBuilder
             OutputText(sb, tabCount, "");
             // The chosen accessor's access is written as the property's own modifier, before
             // static and virtual.
-            var representMethod = RepresntativeAccessor(sb, mi);
+            var representMethod = RepresentativeAccessor(sb, mi);
             if (representMethod.IsStatic)
             {
                 sb.Append("static ");
@@ -270,7 +270,7 @@ class CodeBuilder
     /// access, the first is used. Otherwise the wider one wins, in the order public, protected
     /// internal, internal, protected. When none of these apply, the first non-private one is used.
     /// </summary>
-    private MethodInfo RepresntativeAccessor(StringBuilder sb, PropertyInfo mi)
+    private MethodInfo RepresentativeAccessor(StringBuilder sb, PropertyInfo mi)
     {
         MethodInfo[] methodInfos = mi.GetAccessors(true);
         if (methodInfos.Length == 1)
@@ -484,7 +484,7 @@ class CodeBuilder
             return;
         }
 
-        var cilPocessor = new CILProcessor(0)
+        var cilProcessor = new CILProcessor(0)
         {
             ExcludeBcl = true,
             IncludeCode = false,
@@ -496,8 +496,8 @@ class CodeBuilder
         sb.Append("{");
         sb.AppendLine();
         // The writer wraps sb, so the dump lands directly in the same builder.
-        var ms = new StringWriter(sb);
-        cilPocessor.DumpMethod(ms, code, asm,
+        var writer = new StringWriter(sb);
+        cilProcessor.DumpMethod(writer, code, asm,
             genericTypeArguments, genericMethodArguments);
         foreach (ExceptionHandlingClause eh in body.ExceptionHandlingClauses)
         {
@@ -588,14 +588,14 @@ class CodeBuilder
             {
                 // Reference-type constants are quoted. A null constant writes "". Enum constants
                 // are value types, so their underlying number is written.
-                var withDoubleQuota = !fi.FieldType.IsValueType;
+                var withDoubleQuotes = !fi.FieldType.IsValueType;
                 sb.Append(" = ");
-                if (withDoubleQuota)
+                if (withDoubleQuotes)
                 {
                     sb.Append("\"");
                 }
                 sb.Append(fi.GetRawConstantValue());
-                if (withDoubleQuota)
+                if (withDoubleQuotes)
                 {
                     sb.Append("\"");
                 }
@@ -664,7 +664,7 @@ class CodeBuilder
     #endregion
 
     #region Private fields
-    private readonly Type _jc;
+    private readonly Type _type;
     private readonly List<MethodInfo> _methods = new();
     private readonly List<ConstructorInfo> _ctors = new();
     private readonly List<PropertyInfo> _properties = new();

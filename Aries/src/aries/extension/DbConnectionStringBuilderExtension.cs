@@ -19,27 +19,27 @@ namespace aries.@extension
 			}
 			else
 			{
-				string text = "PASSWORD";
-				int num = connectionString.IndexOf(text, StringComparison.OrdinalIgnoreCase);
-				if (num == -1)
+				string text = Password;
+				int keyIndex = connectionString.IndexOf(text, StringComparison.OrdinalIgnoreCase);
+				if (keyIndex == -1)
 				{
-					text = "PWD";
-					num = connectionString.IndexOf(text, StringComparison.OrdinalIgnoreCase);
+					text = PWD;
+					keyIndex = connectionString.IndexOf(text, StringComparison.OrdinalIgnoreCase);
 				}
-				if (num == -1)
+				if (keyIndex == -1)
 				{
 					result = connectionString;
 				}
 				else
 				{
-					int num2 = connectionString.IndexOf(';', num + text.Length);
-					if (num2 == -1)
+					int endIndex = connectionString.IndexOf(';', keyIndex + text.Length);
+					if (endIndex == -1)
 					{
-						result = StringExtension.substring(connectionString, 0, num);
+						result = StringExtension.substring(connectionString, 0, keyIndex);
 					}
 					else
 					{
-						result = StringExtension.substring(connectionString, 0, num) + StringExtension.substring(connectionString, num2 + 1, -1);
+						result = StringExtension.substring(connectionString, 0, keyIndex) + StringExtension.substring(connectionString, endIndex + 1, -1);
 					}
 				}
 			}

@@ -35,9 +35,7 @@ namespace aries.extension
 
 				if (drive.DriveType != DriveType.Fixed) continue;
 
-				DriveSystemInfo ds = Create(drive);
-
-				yield return ds;
+				yield return Create(drive);
 			}
 		}
 

@@ -113,8 +113,7 @@ namespace aries.extension
         /// <returns></returns>
         private static SearchCondition ConditionFromKeyword(string keyword)
         {
-            SearchCondition searchCondition = SearchCondition.None;
-            return searchCondition;
+            return SearchCondition.None;
         }
 
         /// <summary>
@@ -188,8 +187,7 @@ namespace aries.extension
                             searchType = (byte)LoadedClassListSearchTypeDef.CLASS_NAME_CONTAINS_KEYWORD;
                         }
 
-                        LoadedClassListSearchTypeDef type1 = (LoadedClassListSearchTypeDef)searchType;
-                        switch (type1)
+                        switch ((LoadedClassListSearchTypeDef)searchType)
                         {
                             case LoadedClassListSearchTypeDef.CLASS_NAME_CONTAINS_KEYWORD:
                                 match = typeFullName.IndexOf(keyword, 0, StringComparison.OrdinalIgnoreCase) != -1;
@@ -349,7 +347,7 @@ namespace aries.extension
             }
 
             // 型名に配列表記が含まれている場合は配列ランクを付加しない
-            bool urlInfoShouldNotBeUsed = typeName.IndexOf('[') != -1;
+            bool typeNameHasArrayNotation = typeName.IndexOf('[') != -1;
 
 
             // "System.Collections.Generic.KeyValuePair`2" のような`以降を除去
@@ -357,7 +355,7 @@ namespace aries.extension
             if (index != -1)
             {
                 typeName = typeName.substring(0, index);
-                urlInfoShouldNotBeUsed = false;
+                typeNameHasArrayNotation = false;
             }
 
             sb.Append(typeName);
@@ -383,7 +381,7 @@ namespace aries.extension
                 sb.Append(">");
             }
 
-            if (urlInfoShouldNotBeUsed)
+            if (typeNameHasArrayNotation)
             {
                 return;
             }
@@ -473,21 +471,21 @@ namespace aries.extension
                 if (!string.IsNullOrEmpty(pair.Key))
                 {
                     ClassInfo info = pair.Value;
-                    if (info.NodeType == (byte)LoadedClassTreeNodeTypeDef.CLASS)
+                    if (info.NodeType == LoadedClassTreeNodeTypeDef.CLASS)
                     {
-                        list.add(createClassNodeMap((byte)LanguageTypeDef.DOT_NET, pair.Key));
+                        list.add(createClassNodeMap(LanguageTypeDef.DOT_NET, pair.Key));
                     }
-                    else if (info.NodeType == (byte)LoadedClassTreeNodeTypeDef.PACKAGE)
+                    else if (info.NodeType == LoadedClassTreeNodeTypeDef.PACKAGE)
                     {
-                        list.add(createPackageNodeMap((byte)LanguageTypeDef.DOT_NET, pair.Key));
+                        list.add(createPackageNodeMap(LanguageTypeDef.DOT_NET, pair.Key));
                     }
-                    else if (info.NodeType == (byte)LoadedClassTreeNodeTypeDef.METHOD)
+                    else if (info.NodeType == LoadedClassTreeNodeTypeDef.METHOD)
                     {
                         if (ConfValue.s_profile_getset_property || !IsPropertyMethod(pair.Key))
                         {
                             if (!IsEventMethod(pair.Key))
                             {
-                                list.add(createMethodNodeMap((byte)LanguageTypeDef.DOT_NET, pair.Key));
+                                list.add(createMethodNodeMap(LanguageTypeDef.DOT_NET, pair.Key));
                             }
                         }
                     }
@@ -498,21 +496,21 @@ namespace aries.extension
 
         private static TYPE createPackageNodeMap(byte languageType, String item)
         {
-            TMAP map = createCommonTMAP(languageType, item, (byte)LoadedClassTreeNodeTypeDef.PACKAGE, true);
+            TMAP map = createCommonTMAP(languageType, item, LoadedClassTreeNodeTypeDef.PACKAGE, true);
             map.put("packageNodeName", new STRING(item));
             return map;
         }
 
         private static TMAP createClassNodeMap(byte languageType, String className)
         {
-            TMAP map = createCommonTMAP(languageType, className, (byte)LoadedClassTreeNodeTypeDef.CLASS, true);
+            TMAP map = createCommonTMAP(languageType, className, LoadedClassTreeNodeTypeDef.CLASS, true);
             map.put("simpleClassName", new STRING(className));
             return map;
         }
 
         private static TMAP createMethodNodeMap(byte languageType, String methodDescription)
         {
-            TMAP map = createCommonTMAP(languageType, methodDescription, (byte)LoadedClassTreeNodeTypeDef.METHOD, false);
+            TMAP map = createCommonTMAP(languageType, methodDescription, LoadedClassTreeNodeTypeDef.METHOD, false);
             map.put("classPartRemovedFullMethodDescription", new STRING(methodDescription));
             return map;
         }
@@ -712,15 +710,15 @@ namespace aries.extension
                         continue;
                     }
 
-                    Type type1 = asm.GetType(item.FullTypeName);
-                    if (type1 == null)
+                    Type loadedType = asm.GetType(item.FullTypeName);
+                    if (loadedType == null)
                     {
                         continue;
                     }
 
                     if (onlyProfilable)
                     {
-                        if (!IsProfilable(type1))
+                        if (!IsProfilable(loadedType))
                         {
                             continue;
                         }
@@ -728,34 +726,34 @@ namespace aries.extension
 
                     if (item.FullTypeName == packagePrefix)
                     {
-                        AddMethodList(sortedMap, type1);
+                        AddMethodList(sortedMap, loadedType);
                         break;
                     }
-                    else if (type1.FullName != null && type1.FullName.StartsWith(packagePrefix))
+                    else if (loadedType.FullName != null && loadedType.FullName.StartsWith(packagePrefix))
                     {
                         string typeNamespace = "";
                         int namespaceDepth = 0;
                         int fullNameDepth = 0;
 
                         // Namespaceがない場合がある
-                        if (type1.Namespace != null)
+                        if (loadedType.Namespace != null)
                         {
-                            typeNamespace = type1.Namespace;
+                            typeNamespace = loadedType.Namespace;
                         }
 
                         if (typeNamespace != "")
                         {
                             namespaceDepth = typeNamespace.Split('.').Length;
                         }
-                        fullNameDepth = type1.FullName.Split('.').Length;
+                        fullNameDepth = loadedType.FullName.Split('.').Length;
 
                         if (fullNameDepth == namespaceCount + 1)
                         {
-                            type = (byte)LoadedClassTreeNodeTypeDef.CLASS;
-                            name = GetNormalizedTypeName(type1, type1.Name);
-                            string superStr = type1.BaseType?.FullName;
+                            type = LoadedClassTreeNodeTypeDef.CLASS;
+                            name = GetNormalizedTypeName(loadedType, loadedType.Name);
+                            string superStr = loadedType.BaseType?.FullName;
                             info.SuperClassName = superStr ?? "object";
-                            foreach (Type t in type1.GetInterfaces())
+                            foreach (Type t in loadedType.GetInterfaces())
                             {
                                 string ifStr = GetNormalizedTypeName(t, t.Name);
                                 info.Interfaces.Add(ifStr);
@@ -763,7 +761,7 @@ namespace aries.extension
                         }
                         else if (namespaceDepth >= namespaceCount)
                         {
-                            type = (byte)LoadedClassTreeNodeTypeDef.PACKAGE;
+                            type = LoadedClassTreeNodeTypeDef.PACKAGE;
                             name = typeNamespace;
                             if (!string.IsNullOrEmpty(packagePrefix))
                             {
@@ -885,7 +883,7 @@ namespace aries.extension
                 
                 var method = new ClassInfo()
                 {
-                    NodeType = (byte)LoadedClassTreeNodeTypeDef.METHOD,
+                    NodeType = LoadedClassTreeNodeTypeDef.METHOD,
                     Name = declarationForm,
                 };
                 sortedMap[declarationForm] = method;

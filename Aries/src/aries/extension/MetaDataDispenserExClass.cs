@@ -49,7 +49,7 @@ namespace aries.extension
                 {
                     return;
                 }
-                _dispenser = Activator.CreateInstance(type) as object;
+                _dispenser = Activator.CreateInstance(type);
                 if (_dispenser == null)
                 {
                     return;

@@ -192,16 +192,16 @@ namespace aries.@extension
 		{
 			threadCount = 0;
 			threadStarted = 0;
-			long num = 0L;
+			long counts = 0L;
 			try
 			{
-				num = GetWindowsStartedThreadCount(_clrId);
+				counts = GetWindowsStartedThreadCount(_clrId);
 			}
 			catch
 			{
 			}
-			threadCount = (int)((num & -4294967296L) >> 32);
-			threadStarted = (int)(num & 4294967295L);
+			threadCount = (int)((counts & -4294967296L) >> 32);
+			threadStarted = (int)(counts & 4294967295L);
 		}
 
 		private static long GetWindowsStartedThreadCount(int clrId)
@@ -241,24 +241,22 @@ namespace aries.@extension
 		public unsafe static Dictionary<long, string> GetThreadStatus2(out long totalThreadCreated)
 		{
 			totalThreadCreated = 0L;
-			IntPtr intPtr = IntPtr.Zero;
 			Dictionary<long, string> dictionary = new Dictionary<long, string>();
-			int num = 0;
-			int num2 = 0;
-			num2 = Marshal.SizeOf(typeof(ProfilerInterop.ClrThreadInfo));
-			int num3 = Process.GetCurrentProcess().Threads.Count;
+			int created = 0;
+			int recordSize = 0;
+			recordSize = Marshal.SizeOf(typeof(ProfilerInterop.ClrThreadInfo));
+			int threadCount = Process.GetCurrentProcess().Threads.Count;
 			// For example, 30 threads at 88 bytes per record gives 88 * 60 = 5280 bytes.
-			int bufLen = num2 * (num3 * 2);
+			int bufLen = recordSize * (threadCount * 2);
 			byte[] array = new byte[bufLen];
 			try
 			{
 				fixed (byte* pByteBuffer = array)
 				{
-					int num5;
-					GetWindowsThreadStatus2(_clrId, pByteBuffer, bufLen, num2, out num5, out num);
-					intPtr = new IntPtr((void*)pByteBuffer);
-					IntPtr ptr = intPtr;
-					for (int i = 0; i < num5; i++)
+					int recordCount;
+					GetWindowsThreadStatus2(_clrId, pByteBuffer, bufLen, recordSize, out recordCount, out created);
+					IntPtr ptr = new IntPtr((void*)pByteBuffer);
+					for (int i = 0; i < recordCount; i++)
 					{
 						object obj = Marshal.PtrToStructure(ptr, typeof(ProfilerInterop.ClrThreadInfo));
 						if (obj == null)
@@ -268,7 +266,7 @@ namespace aries.@extension
 						ProfilerInterop.ClrThreadInfo clrThreadInfo = (ProfilerInterop.ClrThreadInfo)obj;
 						dictionary.Add((long)clrThreadInfo.UnmanagedThreadId, clrThreadInfo.threadName);
 						// Advances by the same record size that was handed to the native side.
-						ptr = new IntPtr(ptr.ToInt64() + (long)num2);
+						ptr = new IntPtr(ptr.ToInt64() + (long)recordSize);
 					}
 				}
 			}
@@ -278,7 +276,7 @@ namespace aries.@extension
 			finally
 			{
 				// The created-thread total is set even when reading the records fails.
-				totalThreadCreated = (long)num;
+				totalThreadCreated = (long)created;
 			}
 			return dictionary;
 		}
@@ -291,19 +289,18 @@ namespace aries.@extension
 		/// </summary>
 		private static long GetWindowsThreadTime(int tid)
 		{
-			IntPtr intPtr = IntPtr.Zero;
+			IntPtr thread = IntPtr.Zero;
 			long result;
 			try
 			{
-				intPtr = SafeNativeMethod.OpenThread(ThreadAccess.QUERY_INFORMATION, false, (uint)tid);
-				long num;
-				long num3;
-				long num4;
-				long num2;
-				if (intPtr != IntPtr.Zero && SafeNativeMethod.GetThreadTimes(intPtr, out num, out num2, out num4, out num3))
+				thread = SafeNativeMethod.OpenThread(ThreadAccess.QUERY_INFORMATION, false, (uint)tid);
+				long creationTime;
+				long userTime;
+				long kernelTime;
+				long exitTime;
+				if (thread != IntPtr.Zero && SafeNativeMethod.GetThreadTimes(thread, out creationTime, out exitTime, out kernelTime, out userTime))
 				{
-					num3 = num4 / 10000L + num3 / 10000L;
-					result = num3;
+					result = kernelTime / 10000L + userTime / 10000L;
 				}
 				else
 				{
@@ -312,9 +309,9 @@ namespace aries.@extension
 			}
 			finally
 			{
-				if (intPtr != IntPtr.Zero)
+				if (thread != IntPtr.Zero)
 				{
-					SafeNativeMethod.CloseHandle(intPtr);
+					SafeNativeMethod.CloseHandle(thread);
 				}
 			}
 			return result;
@@ -434,35 +431,32 @@ namespace aries.@extension
 		/// </summary>
 		internal unsafe static List<LoadClassItem> GetLoadedClass2(long appDomainId, int lastIndex, out int outIndex)
 		{
-			IntPtr intPtr = IntPtr.Zero;
-			IntPtr intPtr2 = IntPtr.Zero;
+			IntPtr cursor = IntPtr.Zero;
 			List<LoadClassItem> list = new List<LoadClassItem>();
 			outIndex = lastIndex;
-			int num = 8192;
-			byte[] array = new byte[num];
+			int bufLen = 8192;
+			byte[] array = new byte[bufLen];
 			try
 			{
 				fixed (byte* pByteBuffer = array)
 				{
-					GetWindowsLoadedClass2(_clrId, appDomainId, lastIndex, pByteBuffer, num, out outIndex);
-					intPtr = new IntPtr((void*)pByteBuffer);
-					intPtr2 = intPtr;
+					GetWindowsLoadedClass2(_clrId, appDomainId, lastIndex, pByteBuffer, bufLen, out outIndex);
+					cursor = new IntPtr((void*)pByteBuffer);
 					while (true)
 					{
 						// The first empty string ends the list.
-						string text = PullString(ref intPtr2);
+						string text = PullString(ref cursor);
 						if (string.IsNullOrEmpty(text))
 						{
 							break;
 						}
-						int num2 = text.IndexOf(',');
-						if (num2 != -1)
+						int comma = text.IndexOf(',');
+						if (comma != -1)
 						{
 							long id;
-							if (long.TryParse(StringExtension.substring(text, 0, num2), NumberStyles.HexNumber, null, out id))
+							if (long.TryParse(StringExtension.substring(text, 0, comma), NumberStyles.HexNumber, null, out id))
 							{
-								LoadClassItem loadClassItem = new LoadClassItem(id, StringExtension.substring(text, num2 + 1, -1));
-								list.Add(loadClassItem);
+								list.Add(new LoadClassItem(id, StringExtension.substring(text, comma + 1, -1)));
 							}
 						}
 					}
@@ -677,10 +671,10 @@ namespace aries.@extension
 		internal static void EnableDetour(bool enable)
 		{
 			// The native side takes the flag as the int 1 or 0.
-			int enable2 = enable ? 1 : 0;
+			int flag = enable ? 1 : 0;
 			try
 			{
-				EnableWindowsDetour(_clrId, enable2);
+				EnableWindowsDetour(_clrId, flag);
 			}
 			catch
 			{
@@ -692,18 +686,18 @@ namespace aries.@extension
 		/// string and its terminator. For example, 5 characters advance it (5 + 1) * 2 = 12 bytes.
 		/// On an empty string the pointer is left where it is.
 		/// </summary>
-		private static string PullString(ref IntPtr result)
+		private static string PullString(ref IntPtr ptr)
 		{
-			string result2 = Marshal.PtrToStringUni(result);
-			if (string.IsNullOrEmpty(result2))
+			string text = Marshal.PtrToStringUni(ptr);
+			if (string.IsNullOrEmpty(text))
 			{
-				result2 = "";
+				text = "";
 			}
 			else
 			{
-				result = new IntPtr(result.ToInt64() + (long)((result2.Length + 1) * 2));
+				ptr = new IntPtr(ptr.ToInt64() + (long)((text.Length + 1) * 2));
 			}
-			return result2;
+			return text;
 		}
 
 		public static string GetBuildTime()

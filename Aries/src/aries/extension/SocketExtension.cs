@@ -52,8 +52,7 @@ namespace aries.extension
             }
             else
             {
-                IPEndPoint endpoint = new IPEndPoint(IPAddress.Loopback, port);
-                return endpoint;
+                return new IPEndPoint(IPAddress.Loopback, port);
             }
         }
 
@@ -119,8 +118,7 @@ namespace aries.extension
         {
             try
             {
-                var socket = new Socket(AddressFamily.Unix, SocketType.Stream, ProtocolType.IP);
-                return socket;
+                return new Socket(AddressFamily.Unix, SocketType.Stream, ProtocolType.IP);
             }
             catch (Exception)
             {

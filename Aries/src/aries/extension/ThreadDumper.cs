@@ -77,7 +77,7 @@ namespace aries.extension
             }
         }
 
-        public bool IsSupendedThread(Thread thread)
+        public bool IsSuspendedThread(Thread thread)
         {
             lock (_lockResume)
             {
@@ -334,24 +334,24 @@ namespace aries.extension
             List<string> lines = new List<string>();
             while (true)
             {
-                var text2 = sr.ReadLine();
-                if (text2 == null)
+                var line = sr.ReadLine();
+                if (line == null)
                 {
                     break;
                 }
 
-                int idx = text2.IndexOf(ThreadDumper.At);
+                int idx = line.IndexOf(ThreadDumper.At);
                 if (idx != -1)
                 {
-                    text2 = text2.Substring(ThreadDumper.At.Length + idx);
+                    line = line.Substring(ThreadDumper.At.Length + idx);
                 }
 
-                if (text2.Length < 3)
+                if (line.Length < 3)
                 {
                     continue;
                 }
 
-                lines.Add(text2);
+                lines.Add(line);
             }
 
             return lines.ToArray();
@@ -416,14 +416,12 @@ namespace aries.extension
 
         public static ThreadDumpInfo CreateInstantStackInfo(Thread threadToDump)
         {
-            var ti = new ThreadDumpInfo(threadToDump);
-            return ti;
+            return new ThreadDumpInfo(threadToDump);
         }
 
         public static ThreadDumpInfo CreateAutoStackInfo(ActiveObject o, Action<ThreadDumpInfo, string> afterDumpProc)
         {
-            var ti = new ThreadDumpInfo(o, afterDumpProc);
-            return ti;
+            return new ThreadDumpInfo(o, afterDumpProc);
         }
 
         public void Set()

@@ -16,8 +16,7 @@ namespace aries.extension
 
         internal static DateTime UtcMillisToDateTime(long milliseconds)
         {
-            DateTime dateTime = MillisToDateTime(milliseconds, DateTimeKind.Utc);
-            return dateTime;
+            return MillisToDateTime(milliseconds, DateTimeKind.Utc);
         }
 
         /// <summary>

@@ -73,7 +73,7 @@ namespace aries.@extension
                 allocSize = length;
                 ptr = System.Runtime.InteropServices.Marshal.AllocHGlobal(allocSize);
             }  // end while                          
-            if ((int)ntstatus == 0)
+            if (ntstatus == NT_STATUS.STATUS_SUCCESS)
             {
                 // The first field is pointer-sized, so the count is read with ReadIntPtr before
                 // narrowing to int.
