@@ -212,7 +212,7 @@ namespace aries.Base
 
                     // Timeout still falls through to draining; the continue sits inside try, so
                     // this skip applies only when no exception occurred.
-                    if (index == 258) // WAIT_TIMEOUT
+                    if (index == WaitHandle.WaitTimeout)
                     {
                         continue;
                     }

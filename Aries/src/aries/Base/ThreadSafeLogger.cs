@@ -53,7 +53,7 @@ namespace aries.Base
             	if (string.IsNullOrEmpty(AgentInstancePrefix)) {
             		WriteGlobalEnvironmentInfo();
             	} else {
-            		WriteEvnenexceEnvironmentInfo();
+            		WriteInstanceEnvironmentInfo();
             	}
             }
         }
@@ -61,7 +61,7 @@ namespace aries.Base
         private void WriteGlobalEnvironmentInfo()
         {
         }
-        private void WriteEvnenexceEnvironmentInfo()
+        private void WriteInstanceEnvironmentInfo()
         {
         }
 
@@ -306,13 +306,13 @@ namespace aries.Base
             // メッセージを作成して呼び出す
             string str;
 
-            string mem = DateUtil.CurrentTimeText;
+            string date = DateUtil.CurrentTimeText;
             if (string.IsNullOrEmpty(code)) {
             str = message + Environment.NewLine;
             } else {
                 str = string.Format("{0},{1} [{2}] {3}{4}", 
 	            	InterceptionIndirect.ProcessId,
-				    mem,
+				    date,
 				    code,
 				    message ,
 				    Environment.NewLine);

@@ -38,12 +38,10 @@ namespace aries.config
                 try
                 {
                     var stk = new StringTokenizer(txt.Trim(), ",");
-                    int count = 0;
                     while (stk.hasMoreTokens())
                     {
                         string[] kvp = stk.nextToken().Trim().Split(new[] { ':' }, 2);
                         _dict[kvp[0]] = kvp[1].Trim();
-                        count++;
                     }
                 }
                 catch (Exception)

@@ -272,19 +272,19 @@ namespace aries.util
 				outStream.WriteByte(0);
 				return ;
 			}
-			byte[] value_Renamed = CharEncoding.getBytes(s);
-			if (value_Renamed == null || value_Renamed.Length == 0)
+			byte[] bytes = CharEncoding.getBytes(s);
+			if (bytes == null || bytes.Length == 0)
 			{
 				outStream.WriteByte(0);
 				return ;
 			}
-			int length = value_Renamed.Length;
+			int length = bytes.Length;
 			if (length > 0x7f)
 			{
 				length = 0x7f;
 			}
 			outStream.WriteByte((byte) length);
-			outStream.Write(value_Renamed, 0, length);
+			outStream.Write(bytes, 0, length);
 		}
 
 		/// <param name="value">String

@@ -14,7 +14,7 @@ namespace aries.util
         /// One lock guards table, count and threshold in every method except size and the
         /// enumerator's walk.
         /// </summary>
-        private object _lockInstnace = new object();
+        private object _lockInstance = new object();
 
         [NonSerialized] private Entry[] table;
         [NonSerialized] private int count;
@@ -71,7 +71,7 @@ namespace aries.util
         {
             // The lock covers only creating the enumerator. Iteration then runs unlocked over the
             // array captured at that moment.
-            lock (_lockInstnace)
+            lock (_lockInstance)
             {
                 return getEnumeration(VALUES);
             }
@@ -88,7 +88,7 @@ namespace aries.util
         /// </returns>
         public bool containsKey(int keyHash)
         {
-            lock (_lockInstnace)
+            lock (_lockInstance)
             {
                 Entry[] tab = table;
                 int hash = keyHash;
@@ -115,7 +115,7 @@ namespace aries.util
         /// </returns>
         public object get(int keyHash)
         {
-            lock (_lockInstnace)
+            lock (_lockInstance)
             {
                 Entry[] tab = table;
                 int hash = keyHash;
@@ -182,7 +182,7 @@ namespace aries.util
         /// </returns>
         public object put(int keyHash, object value)
         {
-            lock (_lockInstnace)
+            lock (_lockInstance)
             {
                 // Make sure the value is not null
                 if (value == null)
@@ -237,7 +237,7 @@ namespace aries.util
         /// </returns>
         public object remove(int keyHash)
         {
-            lock (_lockInstnace)
+            lock (_lockInstance)
             {
                 Entry[] tab = table;
                 int hash = keyHash;
@@ -307,7 +307,7 @@ namespace aries.util
         /// </summary>
         private sealed class Enumerator : IEnumerator
         {
-            private object tempAuxObj = null;
+            private object current = null;
 
             /// <summary>
             /// MoveNext advances and caches the element, so Current is null before the first call.
@@ -317,7 +317,7 @@ namespace aries.util
                 bool ret = hasMoreElements();
                 if (ret)
                 {
-                    tempAuxObj = nextElement();
+                    current = nextElement();
                 }
 
                 return ret;
@@ -328,12 +328,12 @@ namespace aries.util
             /// </summary>
             public void Reset()
             {
-                tempAuxObj = null;
+                current = null;
             }
 
             public object Current
             {
-                get { return tempAuxObj; }
+                get { return current; }
             }
 
             private ContextHashtable enclosingInstance;

@@ -14,11 +14,11 @@ namespace aries.util
             }
         }
 
-        public static string GetCurrentUtcTimeText(long utcMiilis)
+        public static string GetCurrentUtcTimeText(long utcMillis)
         {
             // The same format as CurrentTimeText, applied to the time that
             // TimeUtil.UtcMillisToDateTime returns.
-            return TimeUtil.UtcMillisToDateTime(utcMiilis).ToString("yyyy-MM-dd'/'HH:mm:ss");
+            return TimeUtil.UtcMillisToDateTime(utcMillis).ToString("yyyy-MM-dd'/'HH:mm:ss");
         }
     }
 }

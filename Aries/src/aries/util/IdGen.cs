@@ -29,7 +29,7 @@ namespace aries.util
 		/// 48-bit linear congruential state, seeded from milliseconds since 1970 mixed with the
 		/// multiplier.
 		/// </summary>
-		private static long seed = ((DateTime.Now.Ticks - 621355968000000000L) / 10000 ^ multiplier) & mask48;
+		private static long seed = ((DateTime.Now.Ticks - aries.extension.TimeUtil.Java2NetTime) / 10000 ^ multiplier) & mask48;
 		public static System.String NewId
 		{
 			get
@@ -47,15 +47,15 @@ namespace aries.util
 		/// </summary>
 		public static string longToBase64(long k)
 		{
-			char[] pbb = new char[MAX_ID_LENGTH];
+			char[] chars = new char[MAX_ID_LENGTH];
 			for (int i = 0; i < MAX_ID_LENGTH; i++)
 			{
 				// Fills the chars right to left, so the last char holds the low 6 bits and the
 				// first holds only the top 4 bits.
-				pbb[MAX_ID_LENGTH - i - 1] = sBitChars[(int) (k & mask6)];
+				chars[MAX_ID_LENGTH - i - 1] = sBitChars[(int) (k & mask6)];
 				k = Long32.URShift(k, BITS_PER_BASE64);
 			}
-			return new string(pbb);
+			return new string(chars);
 		}
 		
 		public static long base64ToLong(string base64)
@@ -72,11 +72,11 @@ namespace aries.util
 			return result;
 		}
 		
-		public static void  initSeed(long value_Renamed)
+		public static void  initSeed(long value)
 		{
 			// Reseeding applies the same mixing as the initial seed, so an equal value repeats the
 			// same sequence.
-			seed = (value_Renamed ^ multiplier) & mask48;
+			seed = (value ^ multiplier) & mask48;
 		}
 		
 		public static int next(int bits)

@@ -91,8 +91,7 @@ namespace aries.util
 
         private int GetBufferPosition(int pos)
         {
-            int newPos = pos - _prefixCount + _bufferOffset;
-            return newPos;
+            return pos - _prefixCount + _bufferOffset;
         }
 
         /// <summary>

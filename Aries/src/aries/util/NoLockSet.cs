@@ -26,8 +26,7 @@ namespace aries.util
 
         public bool contains(T key)
         {
-            HashSet<T> set = this._set;
-            return set.Contains(key);
+            return this._set.Contains(key);
         }
 
         public void put(T value)

@@ -34,7 +34,7 @@ namespace aries.util
             }
             if (p < r)
             {
-                q = partion_int(A, p, r);
+                q = partition_int(A, p, r);
                 quicksort_int(A, p, q);
                 quicksort_int(A, q + 1, r);
             }
@@ -44,7 +44,7 @@ namespace aries.util
         /// Hoare partition with the first element as pivot; the returned j splits the range into
         /// [p..j] and [j+1..r], which is why the recursion includes q.
         /// </summary>
-        private static int partion_int(int[] A, int p, int r)
+        private static int partition_int(int[] A, int p, int r)
         {
             int x = A[p];
             int i = p - 1;
@@ -100,13 +100,13 @@ namespace aries.util
             if (p < r)
             {
                 /* before array is not empty */
-                int q = partion_with_key(target, p, r, key, forward);
+                int q = partition_with_key(target, p, r, key, forward);
                 quicksort_with_key(target, p, q, key, forward);
                 quicksort_with_key(target, q + 1, r, key, forward);
             }
         }
 
-        private static int partion_with_key(int[] target, int p, int r, long[] key, bool forward)
+        private static int partition_with_key(int[] target, int p, int r, long[] key, bool forward)
         {
             long x = key[p];
             int i = p - 1;

@@ -48,7 +48,7 @@ namespace aries.Agent.Util
         /// Lines starting with # or ! are comments. A line ending in an odd number of backslashes
         /// is joined to the next line with that line's leading whitespace removed.
         /// </summary>
-        public void ProcessLine(string line, StreamReader in_Renamed)
+        public void ProcessLine(string line, StreamReader reader)
         {
             // handle comments
             if (0 == line.Length) return;
@@ -56,9 +56,9 @@ namespace aries.Agent.Util
             var begin = line[0];
             if (begin == '#' || begin == '!') return;
 
-            while (in_Renamed != null && continueLine(line))
+            while (reader != null && continueLine(line))
             {
-                var nextLine = in_Renamed.ReadLine();
+                var nextLine = reader.ReadLine();
                 if (nextLine == null)
                 {
                     // At end of stream the continuation joins an empty string, so the trailing
@@ -356,8 +356,7 @@ namespace aries.Agent.Util
             }
 
             var buffer = new StringBuilder();
-            var car = item;
-            foreach (var ch in car)
+            foreach (var ch in item)
             {
                 if (ch == '[')
                     continue;
