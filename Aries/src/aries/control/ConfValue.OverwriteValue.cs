@@ -178,7 +178,7 @@ namespace aries.control
                 case "stop_seconds":
                     {
                         // A value of zero is the fallback here when the text is not a number.
-                        stop_seconds = ToInt32(txt, 0);
+                        stop_seconds = ToInt32(txt, DEFAULT_STOP_SECONDS);
                         break;
                     }
                 case "stop_dump_action":
@@ -352,12 +352,12 @@ namespace aries.control
                     }
                 case "startup_concurrent":
                     {
-                        startup_concurrent = ToInt32(txt, 1);
+                        startup_concurrent = ToInt32(txt, DEFAULT_STARTUP_CONCURRENT);
                         break;
                     }
                 case "adapter_revision":
                     {
-                        adapter_revision = ToInt32(txt, 0);
+                        adapter_revision = ToInt32(txt, DEFAULT_ADAPTER_REVISION);
                         break;
                     }
                 case "adapter_http_service":
@@ -387,7 +387,7 @@ namespace aries.control
                     }
                 case "viewstate_trace_threshold":
                     {
-                        viewstate_trace_threshold = ToInt32(txt, 1000);
+                        viewstate_trace_threshold = ToInt32(txt, DEFAULT_VIEWSTATE_TRACE_THRESHOLD);
                         break;
                     }
                 case "dump_http_query":
@@ -521,12 +521,12 @@ namespace aries.control
                     }
                 case "loadrequest_trace_threshold":
                     {
-                        loadrequest_trace_threshold = ToInt32(txt, 1000);
+                        loadrequest_trace_threshold = ToInt32(txt, DEFAULT_LOADREQUEST_TRACE_THRESHOLD);
                         break;
                     }
                 case "logtrace_threshold":
                     {
-                        logtrace_threshold = ToInt32(txt, 100);
+                        logtrace_threshold = ToInt32(txt, DEFAULT_LOGTRACE_THRESHOLD);
                         break;
                     }
                 case "aries_service_port":
@@ -536,34 +536,34 @@ namespace aries.control
                     }
                 case "set_min_worker_threads":
                     {
-                        set_min_worker_threads = ToInt32(txt, 0);
+                        set_min_worker_threads = ToInt32(txt, DEFAULT_SET_MIN_WORKER_THREADS);
                         break;
                     }
                 case "set_min_iocp_threads":
                     {
-                        set_min_iocp_threads = ToInt32(txt, 0);
+                        set_min_iocp_threads = ToInt32(txt, DEFAULT_SET_MIN_IOCP_THREADS);
                         break;
                     }
                 case "set_service_point_manager":
                     {
-                        set_service_point_manager = ToInt32(txt, 0);
+                        set_service_point_manager = ToInt32(txt, DEFAULT_SET_SERVICE_POINT_MANAGER);
                         break;
                     }
                 case "domain_id":
                     {
                         // domain_id falls back to -1, not 0, so an unreadable value can be told
                         // apart from a real zero.
-                        domain_id = ToShort(txt, -1);
+                        domain_id = ToShort(txt, DEFAULT_DOMAIN_ID);
                         break;
                     }
                 case "inst_id":
                     {
-                        inst_id = ToShort(txt, 0);
+                        inst_id = ToShort(txt, DEFAULT_INST_ID);
                         break;
                     }
                 case "alternative_inst_id":
                     {
-                        alternative_inst_id = ToShort(txt, 0);
+                        alternative_inst_id = ToShort(txt, DEFAULT_ALTERNATIVE_INST_ID);
                         break;
                     }
                 case "server_address":
@@ -578,13 +578,13 @@ namespace aries.control
                     }
                 case "server_alive_check_udp_port":
                     {
-                        server_alive_check_udp_port = ToInt32(txt, 0);
+                        server_alive_check_udp_port = ToInt32(txt, DEFAULT_SERVER_ALIVE_CHECK_UDP_PORT);
                         break;
                     }
                 case "inst_id_pool":
                     {
                         // inst_id_pool falls back to 1 where the other short ids fall back to 0.
-                        inst_id_pool = ToShort(txt, 1);
+                        inst_id_pool = ToShort(txt, DEFAULT_INST_ID_POOL);
                         break;
                     }
                 case "daily_profiler_log":
@@ -607,7 +607,7 @@ namespace aries.control
                         // The age is clamped into the range 0 to
                         // DEFAULT_EXPIRE_DATE_FOR_WMONID_COOKIE; for example, a negative value
                         // becomes 0.
-                        log_max_age = ToShort(txt, 0);
+                        log_max_age = ToShort(txt, DEFAULT_LOG_MAX_AGE);
                         // The lower bound is checked first, so a negative value ends at 0 and
                         // never reaches the upper check.
                         if (log_max_age < 0)
@@ -697,12 +697,12 @@ namespace aries.control
                     }
                 case "send_thread_count":
                     {
-                        send_thread_count = ToInt32(txt, 1);
+                        send_thread_count = ToInt32(txt, DEFAULT_SEND_THREAD_COUNT);
                         break;
                     }
                 case "resp_thread_count":
                     {
-                        resp_thread_count = ToInt32(txt, 1);
+                        resp_thread_count = ToInt32(txt, DEFAULT_RESP_THREAD_COUNT);
                         break;
                     }
                 case "enable_sherpa_oracle":
@@ -722,17 +722,17 @@ namespace aries.control
                     }
                 case "min_sql_time_to_collect":
                     {
-                        min_sql_time_to_collect = ToInt32(txt, 0);
+                        min_sql_time_to_collect = ToInt32(txt, DEFAULT_MIN_SQL_TIME_TO_COLLECT);
                         break;
                     }
                 case "min_sql_fetch_time_to_collect":
                     {
-                        min_sql_fetch_time_to_collect = ToInt32(txt, 0);
+                        min_sql_fetch_time_to_collect = ToInt32(txt, DEFAULT_MIN_SQL_FETCH_TIME_TO_COLLECT);
                         break;
                     }
                 case "min_sql_time_to_collect_parameter":
                     {
-                        min_sql_time_to_collect_parameter = ToInt32(txt, 0);
+                        min_sql_time_to_collect_parameter = ToInt32(txt, DEFAULT_MIN_SQL_TIME_TO_COLLECT_PARAMETER);
                         break;
                     }
                 case "collect_db_open_close_message":
@@ -742,7 +742,7 @@ namespace aries.control
                     }
                 case "max_number_of_method":
                     {
-                        max_number_of_method = ToInt32(txt, 30000);
+                        max_number_of_method = ToInt32(txt, DEFAULT_MAX_NUMBER_OF_METHOD);
                         break;
                     }
                 case "max_number_of_text":
@@ -752,12 +752,12 @@ namespace aries.control
                     }
                 case "max_number_of_sql":
                     {
-                        max_number_of_sql = ToInt32(txt, 10000);
+                        max_number_of_sql = ToInt32(txt, DEFAULT_MAX_NUMBER_OF_SQL);
                         break;
                     }
                 case "max_number_of_stack":
                     {
-                        max_number_of_stack = ToInt32(txt, 30000);
+                        max_number_of_stack = ToInt32(txt, DEFAULT_MAX_NUMBER_OF_STACK);
                         break;
                     }
                 case "enable_connection_leak_trace":
@@ -767,12 +767,12 @@ namespace aries.control
                     }
                 case "sql_fetch_warning_count":
                     {
-                        sql_fetch_warning_count = ToInt32(txt, 10000);
+                        sql_fetch_warning_count = ToInt32(txt, DEFAULT_SQL_FETCH_WARNING_COUNT);
                         break;
                     }
                 case "stacktrace_by_sqltime":
                     {
-                        stacktrace_by_sqltime = ToInt32(txt, 0);
+                        stacktrace_by_sqltime = ToInt32(txt, DEFAULT_STACKTRACE_BY_SQLTIME);
                         break;
                     }
                 case "enable_parse_sql":
@@ -813,7 +813,7 @@ namespace aries.control
                     }
                 case "remote_address_header_key_idx":
                     {
-                        remote_address_header_key_idx = ToInt32(txt, 0);
+                        remote_address_header_key_idx = ToInt32(txt, DEFAULT_REMOTE_ADDRESS_HEADER_KEY_IDX);
                         break;
                     }
                 case "enable_trace_http_user_agent":
@@ -834,7 +834,7 @@ namespace aries.control
                 case "guid_max_length":
                     {
                         // -1 is the fallback for guid_max_length, and no bounds are applied here.
-                        guid_max_length = ToInt32(txt, -1);
+                        guid_max_length = ToInt32(txt, DEFAULT_GUID_MAX_LENGTH);
                         break;
                     }
                 case "enable_method_exception_event":
@@ -874,12 +874,12 @@ namespace aries.control
                     }
                 case "mongodb_collect_object_base_length":
                     {
-                        mongodb_collect_object_base_length = ToInt32(txt, 50);
+                        mongodb_collect_object_base_length = ToInt32(txt, DEFAULT_MONGODB_COLLECT_OBJECT_BASE_LENGTH);
                         break;
                     }
                 case "mongodb_collect_object_base_elapsed_time":
                     {
-                        mongodb_collect_object_base_elapsed_time = ToInt32(txt, 50);
+                        mongodb_collect_object_base_elapsed_time = ToInt32(txt, DEFAULT_MONGODB_COLLECT_OBJECT_BASE_ELAPSED_TIME);
                         break;
                     }
                 case "profile_http_header":
@@ -949,7 +949,7 @@ namespace aries.control
                     }
                 case "request_reject_type":
                     {
-                        request_reject_type = ToInt32(txt, 0);
+                        request_reject_type = ToInt32(txt, DEFAULT_REQUEST_REJECT_TYPE);
                         break;
                     }
                 case "request_reject_message":
@@ -976,12 +976,12 @@ namespace aries.control
                     }
                 case "dump_active_service":
                     {
-                        dump_active_service = ToInt32(txt, 100);
+                        dump_active_service = ToInt32(txt, DEFAULT_DUMP_ACTIVE_SERVICE);
                         break;
                     }
                 case "dump_active_service_over_count":
                     {
-                        dump_active_service_over_count = ToInt32(txt, 3);
+                        dump_active_service_over_count = ToInt32(txt, DEFAULT_DUMP_ACTIVE_SERVICE_OVER_COUNT);
                         break;
                     }
                 case "enable_valrebex_front":
@@ -1032,7 +1032,7 @@ namespace aries.control
                     }
                 case "service_dump_callstack_limit":
                     {
-                        service_dump_callstack_limit = ToInt32(txt, 50);
+                        service_dump_callstack_limit = ToInt32(txt, DEFAULT_SERVICE_DUMP_CALLSTACK_LIMIT);
                         break;
                     }
                 case "enable_auto_stack_trace":
@@ -1056,7 +1056,7 @@ namespace aries.control
                     {
                         // The interval is never stored below 1000; for example, 200 is raised to
                         // 1000.
-                        auto_stack_trace_interval = ToInt32(txt, 1000);
+                        auto_stack_trace_interval = ToInt32(txt, DEFAULT_AUTO_STACK_TRACE_INTERVAL);
                         if (auto_stack_trace_interval < 1000)
                             auto_stack_trace_interval = 1000;
                         break;
@@ -1073,17 +1073,17 @@ namespace aries.control
                     }
                 case "callstack_max_instant_queue":
                     {
-                        callstack_max_instant_queue = ToInt32(txt, 2000);
+                        callstack_max_instant_queue = ToInt32(txt, DEFAULT_CALLSTACK_MAX_INSTANT_QUEUE);
                         break;
                     }
                 case "callstack_max_auto_queue":
                     {
-                        callstack_max_auto_queue = ToInt32(txt, 1000);
+                        callstack_max_auto_queue = ToInt32(txt, DEFAULT_CALLSTACK_MAX_AUTO_QUEUE);
                         break;
                     }
                 case "callstack_timeout":
                     {
-                        callstack_timeout = ToInt32(txt, 2000);
+                        callstack_timeout = ToInt32(txt, DEFAULT_CALLSTACK_TIMEOUT);
                         break;
                     }
                 case "kubernetes_cluster":
@@ -1103,7 +1103,7 @@ namespace aries.control
                     }
                 case "profile_max_size":
                     {
-                        profile_max_size = ToInt32(txt, 1000);
+                        profile_max_size = ToInt32(txt, DEFAULT_PROFILE_MAX_SIZE);
                         break;
                     }
                 case "profile_method_cpu":
@@ -1170,7 +1170,7 @@ namespace aries.control
                     }
                 case "repetitive_call_limit_count":
                     {
-                        repetitive_call_limit_count = ToInt32(txt, 30);
+                        repetitive_call_limit_count = ToInt32(txt, DEFAULT_REPETITIVE_CALL_LIMIT_COUNT);
                         break;
                     }
                 case "repetitive_call_check_only_same_url_call":
@@ -1185,7 +1185,7 @@ namespace aries.control
                     }
                 case "repetitive_call_check_second_time":
                     {
-                        repetitive_call_check_second_time = ToInt32(txt, 30);
+                        repetitive_call_check_second_time = ToInt32(txt, DEFAULT_REPETITIVE_CALL_CHECK_SECOND_TIME);
                         break;
                     }
                 case "repetitive_call_reject_message":
@@ -1195,17 +1195,17 @@ namespace aries.control
                     }
                 case "profile_method_parameter_value_length":
                     {
-                        profile_method_parameter_value_length = ToInt32(txt, 80);
+                        profile_method_parameter_value_length = ToInt32(txt, DEFAULT_PROFILE_METHOD_PARAMETER_VALUE_LENGTH);
                         break;
                     }
                 case "profile_method_return_value_length":
                     {
-                        profile_method_return_value_length = ToInt32(txt, 80);
+                        profile_method_return_value_length = ToInt32(txt, DEFAULT_PROFILE_METHOD_RETURN_VALUE_LENGTH);
                         break;
                     }
                 case "sql_profile_bind_param_length":
                     {
-                        sql_profile_bind_param_length = ToInt32(txt, 50);
+                        sql_profile_bind_param_length = ToInt32(txt, DEFAULT_SQL_PROFILE_BIND_PARAM_LENGTH);
                         break;
                     }
                 case "service_append_naming_use_first_execute":

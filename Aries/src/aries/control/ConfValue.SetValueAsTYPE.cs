@@ -94,7 +94,7 @@ namespace aries.control
                     break;
                 case "adapter_revision":
                     // Zero is the fallback when no revision is given.
-                    type.ToInt32(ref invalid, ref this.adapter_revision, 0);
+                    type.ToInt32(ref invalid, ref this.adapter_revision, DEFAULT_ADAPTER_REVISION);
                     break;
                 case "adapter_http_service":
                     type.ToStringValue(ref invalid, ref this.adapter_http_service, null);
@@ -108,7 +108,7 @@ namespace aries.control
                 case "viewstate_trace_threshold":
                     // Threshold fallbacks such as this 1000 are plain literals and apply whenever
                     // the value is missing or cannot be converted.
-                    type.ToInt32(ref invalid, ref this.viewstate_trace_threshold, 1000);
+                    type.ToInt32(ref invalid, ref this.viewstate_trace_threshold, DEFAULT_VIEWSTATE_TRACE_THRESHOLD);
                     break;
                 case "dump_http_query":
                     type.ToBool(ref invalid, ref this.dump_http_query, true);
@@ -175,10 +175,10 @@ namespace aries.control
                     type.StringToDict(ref invalid, ref this.wcf_params, new ConfigStringDictionary());
                     break;
                 case "loadrequest_trace_threshold":
-                    type.ToInt32(ref invalid, ref this.loadrequest_trace_threshold, 1000);
+                    type.ToInt32(ref invalid, ref this.loadrequest_trace_threshold, DEFAULT_LOADREQUEST_TRACE_THRESHOLD);
                     break;
                 case "logtrace_threshold":
-                    type.ToInt32(ref invalid, ref this.logtrace_threshold, 100);
+                    type.ToInt32(ref invalid, ref this.logtrace_threshold, DEFAULT_LOGTRACE_THRESHOLD);
                     break;
                 case "aries_service_port":
                     type.ToInt32(ref invalid, ref this.aries_service_port, DEFAULT_ARIES_SERVICE_PORT);
@@ -218,10 +218,10 @@ namespace aries.control
                 case "send_thread_count":
                     // Both thread counts fall back to one thread each; no lower limit is enforced
                     // here, so zero or negative values are stored as given.
-                    type.ToInt32(ref invalid, ref this.send_thread_count, 1);
+                    type.ToInt32(ref invalid, ref this.send_thread_count, DEFAULT_SEND_THREAD_COUNT);
                     break;
                 case "resp_thread_count":
-                    type.ToInt32(ref invalid, ref this.resp_thread_count, 1);
+                    type.ToInt32(ref invalid, ref this.resp_thread_count, DEFAULT_RESP_THREAD_COUNT);
                     break;
 
                 case "enable_sherpa_oracle":
@@ -235,13 +235,13 @@ namespace aries.control
                     break;
                 case "min_sql_time_to_collect":
                     // A zero fallback means no minimum time is applied unless one is configured.
-                    type.ToInt32(ref invalid, ref this.min_sql_time_to_collect, 0);
+                    type.ToInt32(ref invalid, ref this.min_sql_time_to_collect, DEFAULT_MIN_SQL_TIME_TO_COLLECT);
                     break;
                 case "min_sql_fetch_time_to_collect":
-                    type.ToInt32(ref invalid, ref this.min_sql_fetch_time_to_collect, 0);
+                    type.ToInt32(ref invalid, ref this.min_sql_fetch_time_to_collect, DEFAULT_MIN_SQL_FETCH_TIME_TO_COLLECT);
                     break;
                 case "min_sql_time_to_collect_parameter":
-                    type.ToInt32(ref invalid, ref this.min_sql_time_to_collect_parameter, 0);
+                    type.ToInt32(ref invalid, ref this.min_sql_time_to_collect_parameter, DEFAULT_MIN_SQL_TIME_TO_COLLECT_PARAMETER);
                     break;
                 case "collect_db_open_close_message":
                     type.ToBool(ref invalid, ref this.collect_db_open_close_message, true);
@@ -249,25 +249,25 @@ namespace aries.control
                 case "max_number_of_method":
                     // Count limits fall back to literal sizes; none of them is clamped, so any
                     // integer the converter accepts is stored.
-                    type.ToInt32(ref invalid, ref this.max_number_of_method, 30000);
+                    type.ToInt32(ref invalid, ref this.max_number_of_method, DEFAULT_MAX_NUMBER_OF_METHOD);
                     break;
                 case "max_number_of_text":
                     type.ToInt32(ref invalid, ref this.max_number_of_text, DEFAULT_MAX_NUMBER_OF_TEXT);
                     break;
                 case "max_number_of_sql":
-                    type.ToInt32(ref invalid, ref this.max_number_of_sql, 10000);
+                    type.ToInt32(ref invalid, ref this.max_number_of_sql, DEFAULT_MAX_NUMBER_OF_SQL);
                     break;
                 case "max_number_of_stack":
-                    type.ToInt32(ref invalid, ref this.max_number_of_stack, 30000);
+                    type.ToInt32(ref invalid, ref this.max_number_of_stack, DEFAULT_MAX_NUMBER_OF_STACK);
                     break;
                 case "enable_connection_leak_trace":
                     type.ToBool(ref invalid, ref this.enable_connection_leak_trace, false);
                     break;
                 case "sql_fetch_warning_count":
-                    type.ToInt32(ref invalid, ref this.sql_fetch_warning_count, 10000);
+                    type.ToInt32(ref invalid, ref this.sql_fetch_warning_count, DEFAULT_SQL_FETCH_WARNING_COUNT);
                     break;
                 case "stacktrace_by_sqltime":
-                    type.ToInt32(ref invalid, ref this.stacktrace_by_sqltime, 0);
+                    type.ToInt32(ref invalid, ref this.stacktrace_by_sqltime, DEFAULT_STACKTRACE_BY_SQLTIME);
                     break;
                 case "enable_parse_sql":
                     type.ToBool(ref invalid, ref this.enable_parse_sql, true);
@@ -292,7 +292,7 @@ namespace aries.control
                     type.ToStringValue(ref invalid, ref this.remote_address_header_key_delimiter, null);
                     break;
                 case "remote_address_header_key_idx":
-                    type.ToInt32(ref invalid, ref this.remote_address_header_key_idx, 0);
+                    type.ToInt32(ref invalid, ref this.remote_address_header_key_idx, DEFAULT_REMOTE_ADDRESS_HEADER_KEY_IDX);
                     break;
 
                 case "enable_trace_http_user_agent":
@@ -309,7 +309,7 @@ namespace aries.control
                 case "guid_max_length":
                     // The default of -1 differs from the zero or positive defaults used elsewhere;
                     // a negative value should be kept distinct from zero when this field is read.
-                    type.ToInt32(ref invalid, ref this.guid_max_length, -1);
+                    type.ToInt32(ref invalid, ref this.guid_max_length, DEFAULT_GUID_MAX_LENGTH);
                     break;
 
                 case "enable_method_exception_event":
@@ -336,10 +336,10 @@ namespace aries.control
                     type.ToBool(ref invalid, ref this.enable_multi_tier_trace, true);
                     break;
                 case "mongodb_collect_object_base_length":
-                    type.ToInt32(ref invalid, ref this.mongodb_collect_object_base_length, 50);
+                    type.ToInt32(ref invalid, ref this.mongodb_collect_object_base_length, DEFAULT_MONGODB_COLLECT_OBJECT_BASE_LENGTH);
                     break;
                 case "mongodb_collect_object_base_elapsed_time":
-                    type.ToInt32(ref invalid, ref this.mongodb_collect_object_base_elapsed_time, 50);
+                    type.ToInt32(ref invalid, ref this.mongodb_collect_object_base_elapsed_time, DEFAULT_MONGODB_COLLECT_OBJECT_BASE_ELAPSED_TIME);
                     break;
                     
                 case "profile_http_header":
@@ -385,7 +385,7 @@ namespace aries.control
                     type.ToBool(ref invalid, ref this.include_query_string_in_reject_log, true);
                     break;
                 case "request_reject_type":
-                    type.ToInt32(ref invalid, ref this.request_reject_type, 0);
+                    type.ToInt32(ref invalid, ref this.request_reject_type, DEFAULT_REQUEST_REJECT_TYPE);
                     break;
                 case "request_reject_message":
                     // Both rejection responses fall back to fixed text rather than null, so a
@@ -405,10 +405,10 @@ namespace aries.control
                     type.ToIntArray(ref invalid, ref this.active_interval, new int[] { 0, 1000, 3000, 8000 });
                     break;
                 case "dump_active_service":
-                    type.ToInt32(ref invalid, ref this.dump_active_service, 100);
+                    type.ToInt32(ref invalid, ref this.dump_active_service, DEFAULT_DUMP_ACTIVE_SERVICE);
                     break;
                 case "dump_active_service_over_count":
-                    type.ToInt32(ref invalid, ref this.dump_active_service_over_count, 3);
+                    type.ToInt32(ref invalid, ref this.dump_active_service_over_count, DEFAULT_DUMP_ACTIVE_SERVICE_OVER_COUNT);
                     break;
 
                 case "enable_valrebex_front":
@@ -436,7 +436,7 @@ namespace aries.control
                     type.ToStringValue(ref invalid, ref this.service_dump_dir, "service_dump");
                     break;
                 case "service_dump_callstack_limit":
-                    type.ToInt32(ref invalid, ref this.service_dump_callstack_limit, 50);
+                    type.ToInt32(ref invalid, ref this.service_dump_callstack_limit, DEFAULT_SERVICE_DUMP_CALLSTACK_LIMIT);
                     break;
 
                 case "enable_auto_stack_trace":
@@ -457,7 +457,7 @@ namespace aries.control
                 // The default of 1000 equals the floor, so the fallback value passes the check
                 // unchanged.
                 case "auto_stack_trace_interval":
-                    type.ToInt32(ref invalid, ref this.auto_stack_trace_interval, 1000);
+                    type.ToInt32(ref invalid, ref this.auto_stack_trace_interval, DEFAULT_AUTO_STACK_TRACE_INTERVAL);
                     // Raises any value below 1000 to 1000, so a configured 0 or a negative number
                     // is stored as 1000. The clamp does not change the invalid flag: a low but
                     // well-formed value still reports as valid.
@@ -475,13 +475,13 @@ namespace aries.control
                 case "callstack_max_instant_queue":
                     // Queue sizes and the timeout are stored as converted, with no floor, unlike
                     // the auto stack trace settings above.
-                    type.ToInt32(ref invalid, ref this.callstack_max_instant_queue, 2000);
+                    type.ToInt32(ref invalid, ref this.callstack_max_instant_queue, DEFAULT_CALLSTACK_MAX_INSTANT_QUEUE);
                     break;
                 case "callstack_max_auto_queue":
-                    type.ToInt32(ref invalid, ref this.callstack_max_auto_queue, 1000);
+                    type.ToInt32(ref invalid, ref this.callstack_max_auto_queue, DEFAULT_CALLSTACK_MAX_AUTO_QUEUE);
                     break;
                 case "callstack_timeout":
-                    type.ToInt32(ref invalid, ref this.callstack_timeout, 2000);
+                    type.ToInt32(ref invalid, ref this.callstack_timeout, DEFAULT_CALLSTACK_TIMEOUT);
                     break;                    
                 case "kubernetes_cluster":
                     type.ToStringValue(ref invalid, ref this.kubernetes_cluster, null);
@@ -493,7 +493,7 @@ namespace aries.control
                     type.ToStringValue(ref invalid, ref this.replace_url_regex, null);
                     break;                                                        
                 case "profile_max_size":
-                    type.ToInt32(ref invalid, ref this.profile_max_size, 1000);
+                    type.ToInt32(ref invalid, ref this.profile_max_size, DEFAULT_PROFILE_MAX_SIZE);
                     break;
                 case "profile_method_cpu":
                     type.ToBool(ref invalid, ref this.profile_method_cpu, false);
@@ -526,7 +526,7 @@ namespace aries.control
                     break;
                 case "repetitive_call_limit_count":
                     // The limit count and the check window both fall back to 30.
-                    type.ToInt32(ref invalid, ref this.repetitive_call_limit_count, 30);
+                    type.ToInt32(ref invalid, ref this.repetitive_call_limit_count, DEFAULT_REPETITIVE_CALL_LIMIT_COUNT);
                     break;
                 case "repetitive_call_check_only_same_url_call":
                     type.ToBool(ref invalid, ref this.repetitive_call_check_only_same_url_call, false);
@@ -535,20 +535,20 @@ namespace aries.control
                     type.ToStringValue(ref invalid, ref this.repetitive_call_reject_redirect_url, null);
                     break;
                 case "repetitive_call_check_second_time":
-                    type.ToInt32(ref invalid, ref this.repetitive_call_check_second_time, 30);
+                    type.ToInt32(ref invalid, ref this.repetitive_call_check_second_time, DEFAULT_REPETITIVE_CALL_CHECK_SECOND_TIME);
                     break;
                 case "repetitive_call_reject_message":
                     type.ToStringValue(ref invalid, ref this.repetitive_call_reject_message, null);
                     break;
                 case "profile_method_parameter_value_length":
                     // Parameter and return value lengths both fall back to 80.
-                    type.ToInt32(ref invalid, ref this.profile_method_parameter_value_length, 80);
+                    type.ToInt32(ref invalid, ref this.profile_method_parameter_value_length, DEFAULT_PROFILE_METHOD_PARAMETER_VALUE_LENGTH);
                     break;
                 case "profile_method_return_value_length":
-                    type.ToInt32(ref invalid, ref this.profile_method_return_value_length, 80);
+                    type.ToInt32(ref invalid, ref this.profile_method_return_value_length, DEFAULT_PROFILE_METHOD_RETURN_VALUE_LENGTH);
                     break;
                 case "sql_profile_bind_param_length":
-                    type.ToInt32(ref invalid, ref this.sql_profile_bind_param_length, 50);
+                    type.ToInt32(ref invalid, ref this.sql_profile_bind_param_length, DEFAULT_SQL_PROFILE_BIND_PARAM_LENGTH);
                     break;
                 case "service_append_naming_use_first_execute":
                     type.ToBool(ref invalid, ref this.service_append_naming_use_first_execute, false);
