@@ -33,7 +33,7 @@ namespace aries.runtime
         {
             lock (_list)
             {
-            	List<TraceInfo> newbieList = new List<TraceInfo> (_list.Count);
+            	List<TraceInfo> aliveList = new List<TraceInfo> (_list.Count);
                 
                 for (int i=0; i<_list.Count; i++)
                 {
@@ -43,12 +43,12 @@ namespace aries.runtime
                 	
                     if (o.IsAlive())
                     {
-                        newbieList.Add(o);
+                        aliveList.Add(o);
                     }
                 }
 
                 _list.Clear();
-                _list.AddRange(newbieList);
+                _list.AddRange(aliveList);
 
             }
         }

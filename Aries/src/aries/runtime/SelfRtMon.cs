@@ -213,8 +213,8 @@ namespace aries.runtime
                     json.AppendFormat("AppDomains={0}", recorder.PerformanceRecorderManager.GetAppDomainList()).AppendLine();
                     json.AppendFormat("ResetFaceCheck={0}", false).AppendLine();
                     json.AppendFormat("JitLogFileName={0}", EnvironmentIndirect.GetEnvironmentVariable("ARIES_JITLOG")).AppendLine();
-                    string jitLog = System.IO.Path.GetFileName(Base.Logger.FirstLogFileName);
-                    json.AppendFormat("AgentLogFileName={0}", jitLog).AppendLine();
+                    string agentLogFileName = System.IO.Path.GetFileName(Base.Logger.FirstLogFileName);
+                    json.AppendFormat("AgentLogFileName={0}", agentLogFileName).AppendLine();
                     json.AppendFormat("ThreadCheck={0}", _threadCheck).AppendLine();
                     json.AppendFormat("RtBytesPerSecond={0}", rate).AppendLine();
                     json.AppendFormat("EventInstanceCount={0}", _eventInstanceCount).AppendLine();

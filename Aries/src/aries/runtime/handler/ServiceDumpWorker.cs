@@ -274,8 +274,8 @@ namespace aries.runtime.handler
                     switch (ao.status)
                     {
                         // Only statuses 54 and 56 carry SQL text and parameters in the dump.
-                        case 54:
-                        case 56:
+                        case ActiveObjectStatus.PROFILER_DB_QUERY:
+                        case ActiveObjectStatus.PROFILER_DATA_READING:
                             {
                                 if (ao.sql != null)
                                 {
@@ -353,7 +353,7 @@ namespace aries.runtime.handler
             if (parameter != null)
             {
                 // Type 1 values are wrapped in single quotes, and other types are written bare.
-                if (parameter.type == 1)
+                if (parameter.type == BoundParameterTypeDef.STRING)
                     return parameter.key + ":'" + parameter.value + "'";
                 else
                     return parameter.key + ":" + parameter.value;

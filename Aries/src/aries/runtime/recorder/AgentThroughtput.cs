@@ -49,7 +49,7 @@ namespace aries.runtime.recorder
             // The difference is cast to int before it is stored as a float. Only the arrival rate
             // goes into the realtime record; the service rate is only exposed through ServiceRate.
             _arrivalRate = (int) (arrivalCount - _oldArrivalCount);
-            rtData.set((short) 601, _arrivalRate);
+            rtData.set(core.MxDef.agent_arrival_rate, _arrivalRate);
             _oldArrivalCount = arrivalCount;
             
             long servicedCount = AgentThroughputMeter.ServicedCount;

@@ -61,15 +61,15 @@ namespace aries.runtime.recorder
             #endregion
             // Memory that is private to the process but outside the managed heap, never negative.
             // For example, 300 MB private and 120 MB heap gives 180.
-            float foreigenUsed = Math.Max(0, sysMemUsed - heapUsed);
+            float nonHeapUsed = Math.Max(0, sysMemUsed - heapUsed);
 
             _heap_total = heapTotal;
             _heap_used = heapUsed;
             if (control.ConfValue.s_recorder_HeapUsageDebug)
-                Console.WriteLine("[HeapUsage] " + foreigenUsed + ", " + heapUsed + ", " + heapTotal + "," + 
+                Console.WriteLine("[HeapUsage] " + nonHeapUsed + ", " + heapUsed + ", " + heapTotal + "," + 
                     _gcDetailsMB[0] + ", " + _gcDetailsMB[1] + ", " + _gcDetailsMB[2] + ", " + _gcDetailsMB[3] + ", " + SysMem.PrivateMBytes);
             
-            rtData.set(KEY.M_409, foreigenUsed);
+            rtData.set(KEY.M_409, nonHeapUsed);
             rtData.set(KEY.M_406, (float)heapUsed);
             rtData.set(KEY.M_426, (float)heapTotal);
             rtData.set(KEY.M_425, new lang.FLOATS(_gcDetailsMB));

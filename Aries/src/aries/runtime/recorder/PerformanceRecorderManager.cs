@@ -58,13 +58,13 @@ namespace aries.runtime.recorder
         public static string GetAppDomainList()
         {
             StringBuilder r = new StringBuilder();
-            HeapUsage appDomains = GetHeapUsageInstance();
-            if (appDomains == null)
+            HeapUsage heapUsage = GetHeapUsageInstance();
+            if (heapUsage == null)
                 return null;
-            List<string> list = appDomains.GetAppDomainList();
+            List<string> list = heapUsage.GetAppDomainList();
             if (list != null && list.Count != 0) {
-                foreach (string ad in list) {
-                    r.Append(ad+", ");
+                foreach (string appDomainName in list) {
+                    r.Append(appDomainName+", ");
                 }
             }
             return r.ToString().Trim(new char[]{',', ' '});

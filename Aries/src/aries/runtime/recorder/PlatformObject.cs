@@ -19,10 +19,10 @@ namespace aries.runtime.recorder
         public void process(long now, RealtimeObjectRecord rtData)
         {
             // Slots 413 and 414 are always written as 0.
-            rtData.set((short)413, 0);
-            rtData.set((short)414, 0);
+            rtData.set(core.MxDef.collection_count, 0);
+            rtData.set(core.MxDef.file_count, 0);
 
-        rtData.set((short)415, BucketManager.GetOldSocketCount());
+        rtData.set(core.MxDef.socket_count, BucketManager.GetOldSocketCount());
         }
 
         public int interval()

@@ -30,8 +30,7 @@ namespace aries.runtime.recorder
         {
             try
             {
-                int corecount = 0;
-                CpuInfo.GetCoreCount(out corecount, out _cpuCoreCount, out _htCoreCount);
+                CpuInfo.GetCoreCount(out _, out _cpuCoreCount, out _htCoreCount);
             }
             catch (Exception e)
             {

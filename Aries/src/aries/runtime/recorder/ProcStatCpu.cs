@@ -44,7 +44,6 @@ namespace aries.runtime.recorder
 
         float GetSystemTime(float[] detail, out float processUsage)
         {
-            float ret = 0;
             processUsage = 0;
             bool infoSuccess = false;
             bool procSuccess = false;
@@ -121,8 +120,7 @@ namespace aries.runtime.recorder
             detail[2] = (float)(delta[2] * 100.0 / sum2);
             detail[3] = (float)(delta[3] * 100.0 / sum2);
             processUsage = (float) (procDelta * 100.0 / sum2);
-            ret = detail[2] + detail[3];
-            return ret;
+            return detail[2] + detail[3];
         }
 
         /// <summary>FILETIME構造体をulonthへ変換</summary>

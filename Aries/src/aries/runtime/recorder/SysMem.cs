@@ -113,33 +113,33 @@ namespace aries.runtime.recorder
 
             #region CALCULATE
             long freeMB;
-            float leftP;
+            float usedPercent;
             {
                 freeMB = (long)(freeMemory / 1024 / 1024);
                 _systemPhysicalMemory = (float)(totalMemory / 1024 / 1024);
                 // Percent of memory in use. If the total is 0 the result is NaN, which the clamp
                 // that follows does not catch.
-                leftP = (float)(100.0 * (_systemPhysicalMemory - freeMB) / _systemPhysicalMemory);
-                if (leftP < 0)
+                usedPercent = (float)(100.0 * (_systemPhysicalMemory - freeMB) / _systemPhysicalMemory);
+                if (usedPercent < 0)
                 {
-                    leftP = 0.0F;
+                    usedPercent = 0.0F;
                 }
                 _sysmemPhysicalMemory_used = ((int)(_systemPhysicalMemory - freeMB));
             }
-            int N = 0;
+            int workingSetMB = 0;
             // The process object is disposed straight away. Its working set goes to M_424 and its
             // private bytes feed HeapUsage.
             using (Process proc = Process.GetCurrentProcess())
             {
-                N = (int)(proc.WorkingSet64 / 1024 / 1024);
+                workingSetMB = (int)(proc.WorkingSet64 / 1024 / 1024);
                 _privateMBytes = proc.PrivateMemorySize64 / 1024 / 1024;
             }
             #endregion
             if (control.ConfValue.s_recorder_SysMemDebug)
-                Console.WriteLine(string.Format("[SysMe] {0}, {1}, {2}", leftP, _sysmemPhysicalMemory_used, N));
-            rtData.set(KEY.M_423, leftP);  // 423
+                Console.WriteLine(string.Format("[SysMe] {0}, {1}, {2}", usedPercent, _sysmemPhysicalMemory_used, workingSetMB));
+            rtData.set(KEY.M_423, usedPercent);  // 423
             rtData.set(KEY.M_422, _sysmemPhysicalMemory_used);   // 422
-            rtData.set(KEY.M_424, N);  // 424
+            rtData.set(KEY.M_424, workingSetMB);  // 424
         }
 
         public int interval()

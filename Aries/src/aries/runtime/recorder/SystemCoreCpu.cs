@@ -95,7 +95,7 @@ namespace aries.runtime.recorder
                     
                 // Key 419 carries the per-core JSON text; an empty result leaves the previous
                 // value in rtData untouched.
-                rtData.set(419, new aries.lang.STRING(json));               
+                rtData.set(core.MxDef.sys_cpu_core_detail, new aries.lang.STRING(json));               
             }
         }
         
@@ -134,9 +134,9 @@ namespace aries.runtime.recorder
                 return "";
 
             long idle, system, user, use;
-            long userPercent = 0, kernelPercent = 0;
-            long idlePercent;
-            long totalKernelPercent = 0, totalUserPercent = 0, totalTotal = 0;
+            long idlePercent = 0, userPercent = 0;
+            long systemPercent;
+            long totalIdle = 0, totalUser = 0, totalTotal = 0;
             
 
             for (int hCore = 0; hCore < _cpuHTCoreCount; hCore++)
@@ -156,27 +156,27 @@ namespace aries.runtime.recorder
                 
                 use  = idle + system + user;
                 
-                // When use is zero the previous core's percentages carry over, because userPercent
-                // and kernelPercent are not reset per core.
+                // When use is zero the previous core's percentages carry over, because idlePercent
+                // and userPercent are not reset per core.
                 if (use != 0)
                 {
-                    userPercent = idle * 100 / use;
-                    kernelPercent = user * 100 / use;
+                    idlePercent = idle * 100 / use;
+                    userPercent = user * 100 / use;
                 }
                 
                 // Each value is integer-truncated, so for example idle 33, system 33, user 34 out
                 // of 100 gives 33 and 34, and the remainder, 33, goes here.
-                idlePercent       = 100 - userPercent - kernelPercent;
+                systemPercent     = 100 - idlePercent - userPercent;
                 
                 // These totals are summed as raw time deltas across all cores, not as percentages,
                 // so the overall figure weighs each core by its elapsed time.
-                totalKernelPercent += idle;
-                totalUserPercent   += user;
+                totalIdle          += idle;
+                totalUser          += user;
                 totalTotal         += use;
 
                 // Each core entry has five values with the two middle ones fixed at 0; the comma
                 // before the line break keeps the entries a valid JSON list.
-                sb.AppendFormat("\"c{0}\" : [ {1}, {2}, 0, 0, {3} ] ", hCore, kernelPercent, idlePercent, userPercent);
+                sb.AppendFormat("\"c{0}\" : [ {1}, {2}, 0, 0, {3} ] ", hCore, userPercent, systemPercent, idlePercent);
                 if (hCore != (_cpuHTCoreCount - 1))
                 {
                     sb.Append(", ");
@@ -187,19 +187,19 @@ namespace aries.runtime.recorder
             StringBuilder sbResult = new StringBuilder();
             sbResult.AppendLine("{");
             
-            long totalkernelPercent = 0, totaluserPercent = 0;
+            long totalIdlePercent = 0, totalUserPercent = 0;
             
             // All cores having zero elapsed time leaves both totals at 0, so the idle figure
             // becomes 100.
             if (totalTotal != 0)
             {
-                totalkernelPercent = totalKernelPercent * 100 / totalTotal;
-                totaluserPercent = totalUserPercent * 100 / totalTotal;
+                totalIdlePercent = totalIdle * 100 / totalTotal;
+                totalUserPercent = totalUser * 100 / totalTotal;
             }
             
-            long totalidlePercent = 100 - totalkernelPercent - totaluserPercent;
+            long totalSystemPercent = 100 - totalIdlePercent - totalUserPercent;
             sbResult.AppendFormat("\"ncpu\" : {0}, ", _cpuHTCoreCount);
-            sbResult.AppendFormat("\"cpu\" : [ {0}, {1}, 0, 0, {2} ], ", totaluserPercent, totalidlePercent, totalkernelPercent);
+            sbResult.AppendFormat("\"cpu\" : [ {0}, {1}, 0, 0, {2} ], ", totalUserPercent, totalSystemPercent, totalIdlePercent);
             sbResult.Append(sb.ToString());
             sbResult.AppendLine("}");
 

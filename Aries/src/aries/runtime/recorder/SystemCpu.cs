@@ -62,15 +62,15 @@ namespace aries.runtime.recorder
             get
             {
 
-                var processStartTime = DateTime.UtcNow;
+                var systemCurrentTime = DateTime.UtcNow;
                 var processCurrentTime = ProcessCurrentTime;
 
-                var systemTotalMilisec = (processStartTime - _systemOldTime).TotalMilliseconds;
+                var systemTotalMilisec = (systemCurrentTime - _systemOldTime).TotalMilliseconds;
                 var processTotalMilisec = (processCurrentTime - _processOldTime).TotalMilliseconds;
 
                 // Both baselines are replaced on every read, so reading this property twice in a
                 // row gives a near-zero interval.
-                _systemOldTime   = processStartTime;
+                _systemOldTime   = systemCurrentTime;
                 _processOldTime  = processCurrentTime;
 
                 // Process time is spread over every logical processor, so a process fully using 2
@@ -111,10 +111,9 @@ namespace aries.runtime.recorder
                 return;     
 
             float[] detail = new float[4];
-            float dummy = 0.0f;
             // A negative return means the system reading failed; the system statics and key 402
             // then keep their previous values.
-            float cpu = _cpuImpl.getSystemCPU(detail, out dummy);
+            float cpu = _cpuImpl.getSystemCPU(detail, out _);
 
             // 시스템 CPU Total Summary
             if (cpu >= 0)
@@ -124,7 +123,7 @@ namespace aries.runtime.recorder
                 // from 0 to 1 rather than percentages.
                 _sys_cpu_detail = detail;
 
-                rtData.set(402, _sys_cpu);
+                rtData.set(core.MxDef.sys_cpu, _sys_cpu);
 
                 // The detail values are divided by 100 to turn percentages into fractions before
                 // they are logged and sent; if the reading failed they stay at 0.
@@ -148,7 +147,7 @@ namespace aries.runtime.recorder
 
             // Key 401 is written on every call, even when the system reading failed, because the
             // process figure comes from its own source.
-            rtData.set(401, _proc_cpu);
+            rtData.set(core.MxDef.proc_cpu, _proc_cpu);
 
             RawRecord raw = new RawRecord(aries.core.AgentSendPriority.ESSENTIAL_HIGH, aries.core.RootRawDataType.SEPARATED_CPU_TIME);
             // The four detail values are always sent, as zeros when the system reading failed.

@@ -26,9 +26,9 @@ namespace aries.runtime.recorder
             // Both counts come from one call, so keys 411 and 412 describe the same moment.
             ProfilerInterop.GetStartedThreadCount(out startedThreadCount, out startedThreadPoolThreadCount);
 
-            rtData.set(410, 0);
-            rtData.set(411, startedThreadCount);
-            rtData.set(412, startedThreadPoolThreadCount);
+            rtData.set(core.MxDef.thread_daemon, 0);
+            rtData.set(core.MxDef.thread_current, startedThreadCount);
+            rtData.set(core.MxDef.thread_started, startedThreadPoolThreadCount);
         }
 
         public int interval()

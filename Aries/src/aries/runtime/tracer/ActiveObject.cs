@@ -153,7 +153,7 @@ namespace aries.runtime.tracer
         /// Send buffer; its length always equals profile_buffer_size, and addAndSend swaps in a new
         /// array of that size when full.
         /// </summary>
-        private PiData[] _profile_entry = new PiData[512];
+        private PiData[] _profile_entry = new PiData[profile_buffer_size];
 
         public const int profile_buffer_size = 512;
         private int profile_current_size;
@@ -344,8 +344,7 @@ namespace aries.runtime.tracer
         {
             // Status starts at 10, and the profile step limit comes from configuration rather than
             // the field default of 1024.
-            var activeObject = new ActiveObject { profile_max_size = ConfValue.s_profile_max_size, status = 10 };
-            return activeObject;
+            return new ActiveObject { profile_max_size = ConfValue.s_profile_max_size, status = ActiveServiceStatusCodeDef.INITIALIZING };
         }
 
 

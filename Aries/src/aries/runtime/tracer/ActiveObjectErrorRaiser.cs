@@ -69,7 +69,7 @@ namespace aries.runtime.tracer
                     o.error_type_or_zero = type;
                 }
 
-                NetworkCommand.SendError(new ErrorRecord(type, 4, hash, o.TxID,
+                NetworkCommand.SendError(new ErrorRecord(type, core.ErrorSourceDef.SERVICE, hash, o.TxID,
                     new OID(AppConfig.AgentId), o.ServiceHash));
             }
             catch

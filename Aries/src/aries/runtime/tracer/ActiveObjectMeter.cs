@@ -18,7 +18,7 @@ namespace aries.runtime.tracer
 		        // The table and the instance are built only here. If construction throws, the
 		        // exception is swallowed and both stay null.
 		        _activelist = new ContextHashtable(1009, 1.0f);
-		    } catch (System.Exception e) {
+		    } catch (System.Exception) {
 		    }
 		}
 

@@ -70,7 +70,7 @@ namespace aries.runtime.tracer
 		        ReloadPlainText();
 		        ReloadSqlText();
 		        ReloadStackText();
-		    } catch (System.Exception e) {
+		    } catch (System.Exception) {
 		    }
 		}
 
@@ -137,7 +137,7 @@ namespace aries.runtime.tracer
             // The key is stored only after SendText succeeds, so a failed send is retried on the
             // next call. The slot from contains is passed back to put.
             if (!_method.contains(key, out slot)) {
-                if (NetworkCommand.SendText(1, key, value)) {
+                if (NetworkCommand.SendText(core.TextTypeDef.METHOD, key, value)) {
                     _method.put(key, slot);
                 }
             }
@@ -155,7 +155,7 @@ namespace aries.runtime.tracer
 
             int slot;
             if (!_errors.contains(key, out slot)) {
-                if (NetworkCommand.SendText(3, key, value)) {
+                if (NetworkCommand.SendText(core.TextTypeDef.DETAIL_MSG, key, value)) {
                     _errors.put(key, slot);
                 }
             }
@@ -173,7 +173,7 @@ namespace aries.runtime.tracer
 
             int slot;
             if (!_app.contains(hash, out slot)) {
-                if (NetworkCommand.SendText(4, hash, value)) {
+                if (NetworkCommand.SendText(core.TextTypeDef.SERVICE, hash, value)) {
                     _app.put(hash, slot);
                 }
             }
@@ -192,7 +192,7 @@ namespace aries.runtime.tracer
             int slot;
             if (!_externalcall.contains(key, out slot))
 			{
-                if (NetworkCommand.SendText(5, key, value))
+                if (NetworkCommand.SendText(core.TextTypeDef.EXTERNALCALL, key, value))
 				{
                     _externalcall.put(key, slot);
 				}
@@ -211,7 +211,7 @@ namespace aries.runtime.tracer
 
             // Unlike the other kinds, the SQL text itself is kept, so getSql can return it later.
             if (!_sqls.contains(key)) {
-                if (NetworkCommand.SendText(2, key, value)) {
+                if (NetworkCommand.SendText(core.TextTypeDef.SQL, key, value)) {
                     _sqls.put(key, value);
                 }
             }
@@ -237,7 +237,7 @@ namespace aries.runtime.tracer
 
             int slot;
             if (!_browser.contains(key, out slot)) {
-                if (NetworkCommand.SendText(6, key, value)) {
+                if (NetworkCommand.SendText(core.TextTypeDef.BROWSER_INFO, key, value)) {
                     _browser.put(key, slot);
                 }
             }
@@ -255,7 +255,7 @@ namespace aries.runtime.tracer
 
             int slot;
             if (!_threadStack.contains(hash, out slot)) {
-				if (NetworkCommand.SendText(8, hash, stackTrace))
+				if (NetworkCommand.SendText(core.TextTypeDef.THREAD_STACK, hash, stackTrace))
 				{
                     _threadStack.put(hash, slot);
 				}
@@ -274,7 +274,7 @@ namespace aries.runtime.tracer
 
 		    int slot;
 		    if (!_stackTrace.contains(hash, out slot)) {
-		        if (NetworkCommand.SendText(11, hash, stackTraceText)) {
+		        if (NetworkCommand.SendText(core.TextTypeDef.STACK_TRACE, hash, stackTraceText)) {
 		            _stackTrace.put(hash, slot);
 		        }
 		    }
@@ -302,7 +302,7 @@ namespace aries.runtime.tracer
 
 	        int slot;
 	        if (!_userText.contains(hash, out slot)) {
-	            if (NetworkCommand.SendText(9, hash, value)) {
+	            if (NetworkCommand.SendText(core.TextTypeDef.USER_ID, hash, value)) {
 	                _userText.put(hash, slot);
 	            }
 	        }

@@ -227,8 +227,7 @@ namespace aries.runtime.tracer.adapter
 		}
 		internal static string PreprocessScript(string sourceCode)
 		{
-			var replaced = sourceCode.Replace("using valrebex.", "using aries.");
-			return replaced;
+			return sourceCode.Replace("using valrebex.", "using aries.");
 		}
 
 		private static void LoadCompiledInstance(string adapterKey, string adapterFileName, string interfaceName)

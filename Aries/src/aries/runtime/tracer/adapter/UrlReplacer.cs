@@ -54,19 +54,19 @@ namespace aries.runtime.tracer.adapter {
 				{
 					// Space-separated pairs of source pattern then replacement; an odd count
 					// rejects the whole string and clears every rule.
-					var cc = _regCond.Split(' ');
-					if( cc.Length % 2 != 0 )
+					var pairs = _regCond.Split(' ');
+					if( pairs.Length % 2 != 0 )
 					{
 						Logger.info("AN013", "Invalid URL replacement pattern: " + _regCond);
 					}
 					else
 					{
-						for(int i=0;i<cc.Length; i+=2)
+						for(int i=0;i<pairs.Length; i+=2)
 						{
 							try
 							{
-								string org = cc[i];
-								string dest = cc[i+1];
+								string org = pairs[i];
+								string dest = pairs[i+1];
 								var regexp = new ReplaceRegexp(org, dest);
 								regex.Add(regexp);
 							}

@@ -89,7 +89,7 @@ namespace aries.runtime.tracer.impl
 					catch
 					{
 					}
-					ActiveObjectErrorRaiser.profileExceptionEvent(o, 1020, err ?? ex.ToString(), ConfValue.s_enable_sql_exception_event);
+					ActiveObjectErrorRaiser.profileExceptionEvent(o, ErrorTypeDef.SQL_EXCEPTION, err ?? ex.ToString(), ConfValue.s_enable_sql_exception_event);
 				}
 
 				Interlocked.Increment(ref o.sql_count);

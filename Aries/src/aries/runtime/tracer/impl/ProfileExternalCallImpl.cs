@@ -130,14 +130,14 @@ namespace aries.runtime.tracer.impl {
             }
 
             try {
-                string str1 = null;
+                string message = null;
                 if (ex == null) {
-                    str1 = "url=" + pie.TxCallUrl + ",response=" + responseDescription;
+                    message = "url=" + pie.TxCallUrl + ",response=" + responseDescription;
                 }
                 else {
-                    str1 = "url=" + pie.TxCallUrl + ",response=" + ex.Message;
+                    message = "url=" + pie.TxCallUrl + ",response=" + ex.Message;
                 }
-                ProfileMessageImpl.addMessage(o, str1);
+                ProfileMessageImpl.addMessage(o, message);
                 
                 if (ConfValue.s_topology_http_header_key != null) {
                     string topologyKey = getHeaderFunc(ConfValue.s_topology_http_header_key);
@@ -164,8 +164,7 @@ namespace aries.runtime.tracer.impl {
         }
 
         internal static object startSystemNetMailSmtpClientSendTxCall(ActiveObject o, string msgTo) {
-            var nameUrl = msgTo;
-            return _impl.startExternalCall(o, RemoteCallTypeDef.CUSTOM, InterceptionIndirect.systemNetMailSmtpClientSendCodeHash, "System.Net.Mail.SmtpClient.Send(System.Net.Mail.MailMessage)System.Void", AriesCRC32.hash(nameUrl), msgTo, null);
+            return _impl.startExternalCall(o, RemoteCallTypeDef.CUSTOM, InterceptionIndirect.systemNetMailSmtpClientSendCodeHash, "System.Net.Mail.SmtpClient.Send(System.Net.Mail.MailMessage)System.Void", AriesCRC32.hash(msgTo), msgTo, null);
         }
 
         internal static void endSystemNetMailSmtpClientSendTxCall(object a, object objContext, Exception operationException) {
@@ -207,16 +206,16 @@ namespace aries.runtime.tracer.impl {
 				o.externalCallStarted = true;
 				// Status 70 marks the transaction as waiting on an external call; endExternalCall
 				// sets it back to 20.
-				o.status = 70;
+				o.status = ActiveServiceStatusCodeDef.EXTERNALCALL_EXECUTING;
 
 				// Custom calls get no outgoing key, so downstream linking only applies to the
 				// network call types.
 				if (callType != RemoteCallTypeDef.CUSTOM) {
-					long guid = IdGen.nextLong();
-					o.outgoingKey = guid;
+					long outgoingKey = IdGen.nextLong();
+					o.outgoingKey = outgoingKey;
 					o.outgoingSid = ConfValue.s_domain_id;
 					o.outgoingAgentId = AppConfig.AgentId;
-					p.outgoingRemoteCallInfo = OutgoingRemoteCallInfo.createTxPre(callType, guid);
+					p.outgoingRemoteCallInfo = OutgoingRemoteCallInfo.createTxPre(callType, outgoingKey);
 				}
 
 				String id = name;
@@ -269,7 +268,7 @@ namespace aries.runtime.tracer.impl {
 				if (excText == null) {
 					excText = thr.ToString();
 				}
-				ActiveObjectErrorRaiser.profileExceptionEvent(o, 1014, excText, ConfValue.s_enable_externalcall_exception_event);
+				ActiveObjectErrorRaiser.profileExceptionEvent(o, ErrorTypeDef.EXTERNALCALL_EXCEPTION, excText, ConfValue.s_enable_externalcall_exception_event);
 			}
 
 			if (stat == null) {
@@ -298,7 +297,7 @@ namespace aries.runtime.tracer.impl {
 
 			
 			o.popProfile(pie);
-            o.status = 20;
+            o.status = ActiveObjectStatus.CG_SERVICE;
         }
 
 

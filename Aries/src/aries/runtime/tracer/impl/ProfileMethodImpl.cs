@@ -101,7 +101,7 @@ namespace aries.runtime.tracer.impl
 				if (excText == null) {
 					excText = thr.ToString();
 				}
-				ActiveObjectErrorRaiser.profileExceptionEvent(o, 1012, excText, ConfValue.s_enable_method_exception_event);
+				ActiveObjectErrorRaiser.profileExceptionEvent(o, ErrorTypeDef.METHOD_EXCEPTION, excText, ConfValue.s_enable_method_exception_event);
 			}
 
 			// Pops even after an exception, keeping the profile stack balanced with startMethod.

@@ -27,9 +27,6 @@ using aries.runtime.tracer.impl;
 using aries.runtime.tracer.sql;
 using aries.util;
 
-using DbConnection = System.Data.IDbConnection;
-using DbCommand = System.Data.IDbCommand;
-using DbDataReader = System.Data.IDataReader;
 
 namespace aries.runtime.tracer.impl
 {
@@ -84,7 +81,7 @@ namespace aries.runtime.tracer.impl
             try {
                 if(!ConfValue.s_enable_sql_trace) return null;
 			    if(o == null || o.ignore_db_trace) return null;
-                DbCommand dbCommand = command as DbCommand;
+                IDbCommand dbCommand = command as IDbCommand;
                 if(dbCommand == null) return null;
                 if(dbCommand.Connection == null) return null;
 
@@ -190,7 +187,7 @@ namespace aries.runtime.tracer.impl
                         err = ex.ToString();
                     }
 
-                    ActiveObjectErrorRaiser.profileExceptionEvent(o, 1020, err, ConfValue.s_enable_sql_exception_event);
+                    ActiveObjectErrorRaiser.profileExceptionEvent(o, core.ErrorTypeDef.SQL_EXCEPTION, err, ConfValue.s_enable_sql_exception_event);
                 }
 
                 Interlocked.Increment(ref o.sql_count);
@@ -204,13 +201,13 @@ namespace aries.runtime.tracer.impl
                     ProfileMessageImpl.addMessage(o, ThreadMon.GetCurrentCallStack());
                 }
 
-                bool minSqlTimeExceed = ConfValue.s_min_sql_time_to_collect != 0 && ConfValue.s_min_sql_time_to_collect > pi.Time;
+                bool belowMinSqlTime = ConfValue.s_min_sql_time_to_collect != 0 && ConfValue.s_min_sql_time_to_collect > pi.Time;
                 if (ConfValue.s_min_sql_time_to_collect_parameter != 0 && ConfValue.s_min_sql_time_to_collect_parameter > pi.Time)
                 {
                     pi.inlineParameters.Clear();
                     pi.boundParameters.Clear();
                 }
-                o.popProfile(pi, minSqlTimeExceed);
+                o.popProfile(pi, belowMinSqlTime);
                 o.runningProfileNumberOrN1 = -1;
             }
             catch {}
@@ -220,7 +217,7 @@ namespace aries.runtime.tracer.impl
         {
             if (pi.HasOutputParameter)
             {
-                DbCommand dbCommand = cmdObject as DbCommand;
+                IDbCommand dbCommand = cmdObject as IDbCommand;
                 if (dbCommand != null)
                 {
                     StringBuilder sb = new StringBuilder();
@@ -290,7 +287,7 @@ namespace aries.runtime.tracer.impl
 
                 aries.lang.profile.OutgoingRemoteCallInfo ocinfo = Interception.parseConnectionString(connectionString);
                 if(ocinfo != null) {
-                    ocinfo.remoteCallType = 27;
+                    ocinfo.remoteCallType = (byte)core.RemoteCallTypeDef.MSSQL;
                     pi.outgoingRemoteCallInfo = ocinfo;
                     pi.dataSourceOrConnectionName = ocinfo.remoteIpPortOrNull.ipAddress;
                 }
@@ -354,7 +351,7 @@ namespace aries.runtime.tracer.impl
                         err = ex.ToString();
                     }
 
-                    ActiveObjectErrorRaiser.profileExceptionEvent(o, 1020, err, ConfValue.s_enable_sql_exception_event);
+                    ActiveObjectErrorRaiser.profileExceptionEvent(o, core.ErrorTypeDef.SQL_EXCEPTION, err, ConfValue.s_enable_sql_exception_event);
                 }
 
                 o.sql_count++;
@@ -440,7 +437,7 @@ namespace aries.runtime.tracer.impl
             o.addProfile(pi_sqlfetch);
 
             if(pi_sqlfetch.count > ConfValue.s_sql_fetch_warning_count) {
-                ActiveObjectErrorRaiser.profileWarningEvent(o, 1013);
+                ActiveObjectErrorRaiser.profileWarningEvent(o, core.ErrorTypeDef.SQL_TOOMANY_FETCH);
             }
         }
         
@@ -472,7 +469,7 @@ namespace aries.runtime.tracer.impl
                 if(!ConfValue.s_enable_sql_trace) return null;
                 if(o == null || o.ignore_db_trace) return null;
                 if(!ConfValue.s_collect_db_open_close_message) return null;
-                DbConnection dbConn = connection as DbConnection;
+                IDbConnection dbConn = connection as IDbConnection;
                 if(dbConn == null) return null;
                 if(dbConn.State == ConnectionState.Open) return null; // earlier exists, ignore
                 
@@ -503,10 +500,10 @@ namespace aries.runtime.tracer.impl
 
                 if(ex != null) {
                     string err = ex.ToString();
-                    ActiveObjectErrorRaiser.profileExceptionEvent(o, 1015, err, ConfValue.s_enable_sql_exception_event);
+                    ActiveObjectErrorRaiser.profileExceptionEvent(o, core.ErrorTypeDef.DB_CONNECTION_FAIL, err, ConfValue.s_enable_sql_exception_event);
                 }
 
-                DbConnection dbc = pi.DbConnection;
+                IDbConnection dbc = pi.DbConnection;
                 if(dbc == null) return;
                 pi.DbConnection = null;
                 pi.Cpu = getDBThreadCpuTime(o.start_cpu, pi.SCpu);
@@ -534,7 +531,7 @@ namespace aries.runtime.tracer.impl
                 if(!ConfValue.s_enable_sql_trace) return null;
                 if(o == null || o.ignore_db_trace) return null;
                 if(!ConfValue.s_collect_db_open_close_message) return null;
-                DbConnection dbc = connection as DbConnection;
+                IDbConnection dbc = connection as IDbConnection;
                 if(dbc == null) return null;
                 if(dbc.State != ConnectionState.Open) return null;
 
@@ -558,7 +555,7 @@ namespace aries.runtime.tracer.impl
                 var o = pi.activeObject;
                 if(o == null) return;
 
-                DbConnection dbc = connection as DbConnection;
+                IDbConnection dbc = connection as IDbConnection;
                 if(dbc == null) return;
                 
                 if(dbc.State != ConnectionState.Closed) return;

@@ -22,12 +22,6 @@ using aries.lang.profile;
 using aries.runtime.tracer.adapter;
 using HttpRequest = Microsoft.AspNetCore.Http.HttpRequest;
 using HttpResponse = Microsoft.AspNetCore.Http.HttpResponse;
-using DbConnectionProxy = System.Data.Common.DbConnection;
-using DbCommandProxy = System.Data.Common.DbCommand;
-using DbDataReaderProxy = System.Data.Common.DbDataReader;
-using DbCommand = System.Data.IDbCommand;
-using DbConnection = System.Data.IDbConnection;
-using DbDataReader = System.Data.IDataReader;
 
 namespace aries.runtime.tracer.impl
 {
@@ -116,7 +110,7 @@ namespace aries.runtime.tracer.impl
                     // The connection-leak warning is raised before endTraceFunc so it is still
                     // attached to the active object when the trace is ended.
                     if(ConfValue.s_enable_connection_leak_trace && ao.HasConnectionLeak(ConnectionEnumKey.SQL)) {
-                        ActiveObjectErrorRaiser.profileWarningEvent(ao, 1004);
+                        ActiveObjectErrorRaiser.profileWarningEvent(ao, aries.core.ErrorTypeDef.DB_CONNECTION_UNCLOSED);
 			        }
                 }
 

@@ -737,10 +737,10 @@ namespace aries.runtime.tracer.service
                 {
                     if(!string.IsNullOrEmpty(remoteAddrString))
                     {
-						string[] afters = remoteAddrString.Split(new string[] { ConfValue.s_remote_address_header_key_delimiter },StringSplitOptions.None);
-                        if (afters.Length > ConfValue.s_remote_address_header_key_idx)
+						string[] parts = remoteAddrString.Split(new string[] { ConfValue.s_remote_address_header_key_delimiter },StringSplitOptions.None);
+                        if (parts.Length > ConfValue.s_remote_address_header_key_idx)
                         {
-                            remoteAddrString = afters[ConfValue.s_remote_address_header_key_idx].Trim();
+                            remoteAddrString = parts[ConfValue.s_remote_address_header_key_idx].Trim();
                         }
                     }
                 }
@@ -762,12 +762,12 @@ namespace aries.runtime.tracer.service
                 // Type 0 writes the configured message as an HTML body and type 1 redirects. Any
                 // other value writes nothing, and the caller still reports the request as
                 // rejected.
-                case 0:
+                case NumericLiterals.REQUEST_REJECT_TYPE_MESSAGE:
                     res.ContentType = "text/html";
                     var b = Encoding.UTF8.GetBytes(ConfValue.s_request_reject_message);
                     res.Body.Write(b, 0, b.Length);
                     break;
-                case 1:
+                case NumericLiterals.REQUEST_REJECT_TYPE_SEND_REDIRECT:
                     // The false argument makes the redirect temporary (302).
                     res.Redirect(ConfValue.s_request_reject_redirect_url, false);
                     break;

@@ -67,7 +67,7 @@ namespace aries.runtime.tracer.service
 				// 1022.
 				if (o.http_status_code == 404)
 				{
-					ActiveObjectErrorRaiser.profileExceptionEvent(o, 1022, "NOT FOUND", true);
+					ActiveObjectErrorRaiser.profileExceptionEvent(o, ErrorTypeDef.HTTP_404_ERROR, "NOT FOUND", true);
 				}
 				return;
 			}
@@ -98,15 +98,15 @@ namespace aries.runtime.tracer.service
 			}
 			else if (tw is System.IO.IOException)
 			{
-				exceptionEventCaseId = 1007;
+				exceptionEventCaseId = ErrorTypeDef.HTTP_IO_EXCEPTION;
 			}
 			else if (tw is System.OutOfMemoryException)
 			{
-				exceptionEventCaseId = 1003;
+				exceptionEventCaseId = ErrorTypeDef.OUT_OF_MEMORY;
 			}
 			else
 			{
-				exceptionEventCaseId = 1001;
+				exceptionEventCaseId = ErrorTypeDef.SERVICE_EXCEPTION;
 			}
 
 			ActiveObjectErrorRaiser.profileExceptionEvent(o, exceptionEventCaseId, tw.ToString(), true);

@@ -123,7 +123,7 @@ namespace aries.runtime.tracer.sql
 			SQL prev = null;
 			for (; e != null; e = e.HashNext)
 			{
-				if ((object)e == (object)_tail)
+				if (e == _tail)
 				{
 					if (prev != null)
 					{

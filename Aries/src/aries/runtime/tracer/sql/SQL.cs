@@ -119,7 +119,7 @@ namespace aries.runtime.tracer.sql
             for (int i = 0; i < _boundParameterIndex.Count; i++)
             {
                 // Names are stored without their symbol, so the symbol is put back in front to
-                // match keys built by TrimParameterPrefix, e.g. '@' + "ID" gives "@ID".
+                // match keys built by EnsureParameterPrefix, e.g. '@' + "ID" gives "@ID".
                 string name = parameterSymbol + _boundParameterNames![i];
                 BoundParameter? p = GetBoundParameterByName(parameters, name);
                 if (p != null)
@@ -246,7 +246,7 @@ namespace aries.runtime.tracer.sql
                     }
                     // Upper-casing matches the names that parseBoundParameterIndex stores in upper
                     // case.
-                    string key = TrimParameterPrefix(_parameterSymbol, sqlParam.ParameterName!.ToUpper());
+                    string key = EnsureParameterPrefix(_parameterSymbol, sqlParam.ParameterName!.ToUpper());
                     BoundParameter parameter = new BoundParameter(key, GetSqlParameterValue(sqlParam), (NeedQuotation(sqlParam.DbType)) ? STRING_VALUE_TYPE : NUMBER_VALUE_TYPE, -1, -1, false);
                     parameters.Add(parameter);
                 }
@@ -292,7 +292,7 @@ namespace aries.runtime.tracer.sql
         /// 
         /// Prepends the given symbol when the name has no ':' or '@' prefix.
         /// 
-        internal static string TrimParameterPrefix(char symbolIfEmpty, string parameterName)
+        internal static string EnsureParameterPrefix(char symbolIfEmpty, string parameterName)
         {
             // Null, empty, or a lone ':' or '@' all give an empty key.
             if (parameterName == null || parameterName.Length == 0)

@@ -120,7 +120,7 @@ namespace aries.runtime.tracer.sql
         // parseBoundParameterIndex : parameter name	-> :VALUE
         ////////////////////////////////////////////////////////////////////////////////
 
-        public static string parseInlineParameterIndex(string sql, StringBuilder parameter, List<int> inlineParameterIndex, bool usingTemp)
+        public static string parseInlineParameterIndex(string sql, StringBuilder parameter, List<int> inlineParameterIndex, bool parseTableName)
         {
             if (sql == null)
             {
@@ -147,7 +147,7 @@ namespace aries.runtime.tracer.sql
                         // ends the run, and its digits all go into the value.
                         if (commentMode) { sb.Append(c); continue; }
                         else if (constLiteral) { parameter.Append(c); continue; }
-                        else if (usingTemp)
+                        else if (parseTableName)
                         {
                             if (!tempMode)
                             {
