@@ -205,8 +205,7 @@ namespace aries.control
 
                 if (_instanceId != 0 && _instanceId != -1)
                 {
-                    var id = Base.SystemOidFactory.createInstanceOid(value).Oid;
-                    _agent_id = id;
+                    _agent_id = Base.SystemOidFactory.createInstanceOid(value).Oid;
                 }
                 else
                 {
@@ -236,7 +235,7 @@ namespace aries.control
             // The directory is created on first access. The full path is returned even when
             // creation fails, and the failure is only logged.
             var dir = Path.Combine(AgentInstalledPath, ConfValue.s_service_dump_dir);
-            var t = Path.GetFullPath(dir);
+            var fullPath = Path.GetFullPath(dir);
             if (!Directory.Exists(dir))
             {
                 try
@@ -249,7 +248,7 @@ namespace aries.control
                 }
             }
 
-            return t;
+            return fullPath;
         }
     }
 
@@ -287,8 +286,8 @@ namespace aries.control
 
                 // A disable.log file in the logs folder leaves the log directory empty, which
                 // turns off file logging.
-                var exceptionDirectory = System.IO.Path.Combine(dir, "disable.log");
-                if (!System.IO.File.Exists(exceptionDirectory))
+                var disableLogFile = System.IO.Path.Combine(dir, "disable.log");
+                if (!System.IO.File.Exists(disableLogFile))
                 {
                     _log_dir = dir;
                 }
@@ -733,7 +732,7 @@ namespace aries.control
         {
             ConfValue instanceConf = Instance.InstanceConfig;
             string fileName = getConfigFileName(ConfFileType.Instance, InstanceId);
-            instanceConf.Save(fileName, out bool saveResult);
+            instanceConf.Save(fileName, out _);
         }
 
         private static bool SetByLocalConfig(string key)
@@ -792,8 +791,7 @@ namespace aries.control
             var excludeAppList = localConfig.appList_exclude_webApp ?? Array.Empty<string>();
 
             // for IIS Express.
-            string currentDomainName = "";
-            currentDomainName = System.AppDomain.CurrentDomain.FriendlyName;
+            string currentDomainName = System.AppDomain.CurrentDomain.FriendlyName;
             string webApplicationName = System.AppDomain.CurrentDomain.FriendlyName;
             if (!string.IsNullOrEmpty(currentDomainName))
             {
@@ -900,25 +898,25 @@ namespace aries.control
                         var id1 = items[1];
                         var id2 = items[2];
 
-                        int ii1;
-                        int ii2;
-                        if (int.TryParse(id1, out ii1) && int.TryParse(id2, out ii2))
+                        int firstId;
+                        int lastId;
+                        if (int.TryParse(id1, out firstId) && int.TryParse(id2, out lastId))
                         {
-                            var domainName = "";
+                            var instName = "";
                             if (items.Length > 3)
                             {
                                 var nm = items[3];
                                 if (!string.IsNullOrEmpty(nm))
                                 {
-                                    domainName = nm;
+                                    instName = nm;
                                 }
                             }
 
                             if (pool.Equals(currentDomainName, StringComparison.OrdinalIgnoreCase))
                             {
-                                localConfig.OverwriteValue("inst_id", ii1.ToString());
-                                localConfig.OverwriteValue("inst_id_pool", (ii2 - ii1 + 1).ToString());
-                                localConfig.OverwriteValue("inst_name", domainName);
+                                localConfig.OverwriteValue("inst_id", firstId.ToString());
+                                localConfig.OverwriteValue("inst_id_pool", (lastId - firstId + 1).ToString());
+                                localConfig.OverwriteValue("inst_name", instName);
 
                                 return true; // agent is only for this website.
                             }

@@ -13,7 +13,7 @@ namespace aries.command.handler
         {
             // The type tag is always consumed, even for unknown names, so the reader stays
             // aligned.
-            lang.ProtocolTYPE stringType = reader.ReadType();
+            reader.ReadType();
             if (name == "thread")
             {
                 thread = reader.ReadInt32();

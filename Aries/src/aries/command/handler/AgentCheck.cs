@@ -208,8 +208,8 @@ namespace aries.command.handler
 		public void jar(MemoryStream resultStream, InputPacketData packet)
 		{
 			// 讀取 Class Name
-			MemoryStreamReader I = packet.GetReadStream();
-			TMAP check_info = (TMAP)TYPE.next(I);
+			MemoryStreamReader reader = packet.GetReadStream();
+			TMAP check_info = (TMAP)TYPE.next(reader);
 			string class_name = check_info.stringValue("class");
 
 			// With no class name, nothing is written and the result stream stays empty.

@@ -137,7 +137,7 @@ namespace aries.command.handler
                 INTS parameterIndexForExtraction = (INTS)(object)map.get("parameterIndexForExtraction");
 
                 // not support proc
-                if (languageType != 2)
+                if (languageType != core.LanguageTypeDef.DOT_NET)
                 {
                     continue;
                 }

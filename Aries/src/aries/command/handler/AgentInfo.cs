@@ -27,8 +27,7 @@ namespace aries.command.handler
 
 				if (!string.IsNullOrEmpty(pendingVerFromFile))
 				{
-					string av = NetManager.VersionText;
-					if (av != pendingVerFromFile)
+					if (NetManager.VersionText != pendingVerFromFile)
 					{
 						res.Append("version", pendingVerFromFile);
 						res.Append("requireJavaBaseJarUpgrade", false);
@@ -60,8 +59,7 @@ namespace aries.command.handler
 
 			try
 			{
-				string pattern = null;
-				pattern = "Installer.exe.*_upgrade.log";
+				string pattern = "Installer.exe.*_upgrade.log";
 
 				const SearchOption choice = SearchOption.TopDirectoryOnly;
 				foreach (string fp in Directory.GetFiles(ApplicationConfiguration.ApplicationPath, pattern, choice))
@@ -151,13 +149,13 @@ namespace aries.command.handler
 		{
 			string logDirAbspath = AppConfig.LogDir; // gets absolute path
 			if (string.IsNullOrEmpty(logDirAbspath)) return;
-			string domainPortFlag = string.Format("_{0}", ConfValue.s_domain_id);
-			string instancePortFlag = string.Format("_{0}", AppConfig.InstanceId);
+			string domainIdMark = string.Format("_{0}", ConfValue.s_domain_id);
+			string instanceIdMark = string.Format("_{0}", AppConfig.InstanceId);
 			List<string> logFileList = new List<string>();
 			foreach (string fp in Directory.GetFiles(logDirAbspath))
 			{
 				int agentFlagIndex = fp.IndexOf("agent");
-				if (fp.IndexOf(domainPortFlag) == -1 || fp.IndexOf(instancePortFlag) == -1)
+				if (fp.IndexOf(domainIdMark) == -1 || fp.IndexOf(instanceIdMark) == -1)
 				{
 					if (agentFlagIndex != -1 && fp.IndexOf(".log") - agentFlagIndex != 14)
 					{
@@ -318,11 +316,9 @@ namespace aries.command.handler
 				return candidate;
 			}
 
-			Assembly asm = null;
 			if (File.Exists(directoryOrFileName))
 			{
-				asm = System.Reflection.Assembly.ReflectionOnlyLoadFrom(directoryOrFileName);
-				return asm;
+				return System.Reflection.Assembly.ReflectionOnlyLoadFrom(directoryOrFileName);
 			}
 
 			return null;
@@ -402,13 +398,13 @@ namespace aries.command.handler
 						DateTime start = TimeUtil.MillisToDateTime(stime.longValue(), DateTimeKind.Utc).ToLocalTime();
 						DateTime end = TimeUtil.MillisToDateTime(etime.longValue(), DateTimeKind.Utc).ToLocalTime();
 						TLIST list = new TLIST();
-						byte resultCode = (byte)SearchModifiedFileResultCodeDef.SEARCHED_ALL;
+						byte resultCode = SearchModifiedFileResultCodeDef.SEARCHED_ALL;
 						int searchedCount = 0;
 
 						string absPath;
 						if (isRestrictedDirectory(directoryName, out absPath))
 						{
-							resultCode = (byte)SearchModifiedFileResultCodeDef.NOT_SEARCHED_RESTRICTED_DIRECTORY;
+							resultCode = SearchModifiedFileResultCodeDef.NOT_SEARCHED_RESTRICTED_DIRECTORY;
 						}
 						else if (Directory.Exists(absPath))
 						{
@@ -430,7 +426,7 @@ namespace aries.command.handler
 		byte GetDirList(string absPath, DateTime startTime, DateTime endTime
 			, int maxFileList, TLIST list, ref int searchedCount)
 		{
-			byte resultCode = (byte)SearchModifiedFileResultCodeDef.SEARCHED_ALL;
+			byte resultCode = SearchModifiedFileResultCodeDef.SEARCHED_ALL;
 			int fileCount = 0;
 
 			DateTime startClock = DateTime.Now;
@@ -450,12 +446,12 @@ namespace aries.command.handler
 					fileCount++;
 					if (fileCount > maxFileList)
 					{
-						resultCode = (byte)SearchModifiedFileResultCodeDef.SEARCHED_COUNT_LIMITED;
+						resultCode = SearchModifiedFileResultCodeDef.SEARCHED_COUNT_LIMITED;
 						break;
 					}
-					if (((TimeSpan)(DateTime.Now - startClock)).TotalMilliseconds >= 3000) // 3 seconds
+					if ((DateTime.Now - startClock).TotalMilliseconds >= 3000) // 3 seconds
 					{
-						resultCode = (byte)SearchModifiedFileResultCodeDef.SEARCHED_TIME_LIMITED;
+						resultCode = SearchModifiedFileResultCodeDef.SEARCHED_TIME_LIMITED;
 						break;
 					}
 					list.add(fileInfo);

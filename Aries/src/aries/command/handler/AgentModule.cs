@@ -65,12 +65,11 @@ namespace aries.command.handler
 
             try
             {
-                var newpath = exePath;
-                Logger.info("CM140", "New Install: " + newpath);
-                if (!File.Exists(newpath))
+                Logger.info("CM140", "New Install: " + exePath);
+                if (!File.Exists(exePath))
                     return false;
 
-                var f = FileVersionInfo.GetVersionInfo(newpath);
+                var f = FileVersionInfo.GetVersionInfo(exePath);
                 if (f == null)
                 {
                     Logger.info("CM140", "No header of FileVersion");

@@ -50,8 +50,8 @@ namespace aries.command.handler
                 }
 
                 long ctime = TimeUtil.ToJavaTimeMillis(fsInfo.LastWriteTimeUtc);
-                long opstart = fsInfo.CreationTimeUtc.GetHashCode() | fsInfo.FullName.GetHashCode();
-                resultTable.AppendLong(opstart, false);
+                long fileKey = fsInfo.CreationTimeUtc.GetHashCode() | fsInfo.FullName.GetHashCode();
+                resultTable.AppendLong(fileKey, false);
                 resultTable.AppendLong(ctime, false);
                 resultTable.AppendString(fsInfo.FullName, false);
                 resultTable.AppendTinyString((fsInfo.Attributes & FileAttributes.ReadOnly) == FileAttributes.ReadOnly ? "RD" : "WR", false);
@@ -247,8 +247,7 @@ namespace aries.command.handler
                 {
                     CodeBuilder builder = new CodeBuilder(type);
                     string code = builder.Build(includeBody, /* leveloffset= */0, /* publicMember=*/ true);
-                    byte[] raw = Encoding.UTF8.GetBytes(code);
-                    return raw;
+                    return Encoding.UTF8.GetBytes(code);
                 }
             }
             return null;

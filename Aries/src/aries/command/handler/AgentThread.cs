@@ -18,8 +18,7 @@ namespace aries.command.handler
 			TMAP req = PacketUtil.getDataAsTMAP(packet);
 			long threadId = req.longValue("id");
 			StreamTMAP res = new StreamTMAP();
-			string stack;
-			ThreadMon.ThreadDetail(res, threadId, out stack, true);
+			ThreadMon.ThreadDetail(res, threadId, out _, true);
 			res.WriteBytes(resultStream);
 		}
 		#endregion

@@ -150,8 +150,7 @@ namespace aries.command.handler
                 searchContext.ExcludeDirs = LoadExcludeDirs();
                 searchContext.DepthLimit = ConfValue.s_resource_modification_check_directory_depth_limit;
 
-                long totalDirSize; // not used.
-                searchContext.ResourceDirsAsTree = LoadDirInfo(searchContext, dirApp, out totalDirSize, 0);
+                searchContext.ResourceDirsAsTree = LoadDirInfo(searchContext, dirApp, out _, 0);
                 searchContext.PrepareElapsed = DateTime.Now - searchContext.PrepareStarted;
 
                 Environment.SetEnvironmentVariable("ARIES_RES_CHANGE", _runCount.ToString());
@@ -452,13 +451,13 @@ namespace aries.command.handler
             return dirPath.Replace(ApplicationConfiguration.SitePath, "").ToUpper();
         }
 
-        private static void SendChangedResourceFiles(long deployKey, long size, DateTime lastModified, string normalizedFilePath, string contents, byte resType)
+        private static void SendChangedResourceFiles(long deployKey, long size, DateTime lastModified, string path, string contents, byte resType)
         {
-            RawRecord context = new RawRecord(AgentSendPriority.LOSABLE_LOW, RootRawDataType.DEPLOY_RESOURCE);
-            DeployResourceRecord deployResource = new DeployResourceRecord(deployKey, normalizedFilePath, contents, lastModified.ToJavaTimeMillis(), resType, size);
+            RawRecord wrapper = new RawRecord(AgentSendPriority.LOSABLE_LOW, RootRawDataType.DEPLOY_RESOURCE);
+            DeployResourceRecord deployResource = new DeployResourceRecord(deployKey, path, contents, lastModified.ToJavaTimeMillis(), resType, size);
             RawRecord resRaw = RawRecord.CreateFromResourceEvent(deployResource);
-            context.WriteListRecord(resRaw);
-            NetworkCommand.SendRawRecord(context);
+            wrapper.WriteListRecord(resRaw);
+            NetworkCommand.SendRawRecord(wrapper);
         }
 
         private static void SendDeployEvent(DirResourceChangesParam context, ResourceDirectory resDir)
@@ -470,10 +469,10 @@ namespace aries.command.handler
 
         private static void SendDeployEventRecord(long key, long startTime, string dirPath, long dirSize, DateTime lastModified)
         {
-            RawRecord context = new RawRecord(AgentSendPriority.LOSABLE_LOW, RootRawDataType.DEPLOY_EVENT);
+            RawRecord wrapper = new RawRecord(AgentSendPriority.LOSABLE_LOW, RootRawDataType.DEPLOY_EVENT);
             RawRecord deployRecord = RawRecord.CreateFromSendEvent(key, startTime, dirPath, dirSize, lastModified);
-            context.WriteListRecord(deployRecord);
-            NetworkCommand.SendRawRecord(context);
+            wrapper.WriteListRecord(deployRecord);
+            NetworkCommand.SendRawRecord(wrapper);
         }
         private static byte GetResourceType(string ext)
         {

@@ -53,7 +53,7 @@ namespace aries.command.handler
         {
             // The map is keyed by OS thread id, and a key present there is what marks a thread as
             // managed when its name is picked below.
-            Dictionary<long, String> map = extension.ProfilerInterop.GetThreadStatus2(out long threadStartTime);
+            Dictionary<long, String> map = extension.ProfilerInterop.GetThreadStatus2(out _);
             callStackText = "";
             // The id is cast to int for the lookup, so only the low 32 bits of unmanagedThreadId
             // decide which tracked thread is found.
@@ -226,8 +226,7 @@ namespace aries.command.handler
             // Skipping frame 1 leaves this method itself out of the trace; false means no file or
             // line information is read.
             var st = new System.Diagnostics.StackTrace(1, false);
-            string dump = st.ToString();
-            return RemoveProductCallstack(dump);
+            return RemoveProductCallstack(st.ToString());
         }
 
         internal static string RemoveProductCallstack(string parameter)
@@ -304,7 +303,7 @@ namespace aries.command.handler
         public static void enumerateThreadList(System.IO.Stream resultStream)
         {
             // スレッド名の取得はProfilerInteropに行ってもらう
-            Dictionary<long, String> map = extension.ProfilerInterop.GetThreadStatus2(out long threadStartTime);
+            Dictionary<long, String> map = extension.ProfilerInterop.GetThreadStatus2(out long startedThreadCount);
 
             // Nothing assigns deadlocked, so lockIdMap stays empty and no row is ever marked
             // DEAD_LOCKED.
@@ -383,7 +382,7 @@ namespace aries.command.handler
                     }
                 }
 
-                lst.PutProperty("started", threadStartTime);
+                lst.PutProperty("started", startedThreadCount);
                 // The deadlock count is always sent as 0, in line with the empty lockIdMap.
                 lst.PutProperty("deadlock", 0);
                 lst.PutProperty("current", currentCnt);
