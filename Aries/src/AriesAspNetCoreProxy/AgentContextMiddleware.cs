@@ -159,7 +159,7 @@ namespace AriesAspNetCoreProxy
             AspNetCoreServiceHttpContext ctx = new AspNetCoreServiceHttpContext(nextContextId);
             ctx.Request = req;
             ctx.Response = res;
-            ctx.type = 1;
+            ctx.type = aries.runtime.tracer.impl.ProfileServiceImpl.ServiceContext.HTTP_REQUEST;
             ctx.activeObject = AspNetCoreServiceTrace.Instance.startTrace(nextContextId, hash, fullDescriptor, req, res);
             // A null active object means startTrace chose to ignore the request.
             if (ctx.activeObject == null) return null;

@@ -15,7 +15,7 @@ namespace AriesAspNetCoreProxy
 
         public AspNetCoreServiceHttpContext(int id)
         {
-            type = 1;
+            type = HTTP_REQUEST;
             _contextId = id;
         }
 

@@ -131,7 +131,7 @@ namespace AriesAspNetCoreProxy
             // Arrivals count only traced requests. Serviced is counted in endTrace.
             AgentThroughputMeter.IncrementArrival();
 
-            activeObject.status = 20;
+            activeObject.status = ActiveObjectStatus.CG_SERVICE;
             
             return activeObject;            
         }
@@ -217,7 +217,7 @@ namespace AriesAspNetCoreProxy
             }
             catch (Exception) { }
 
-            string random_wmonid_long = IdGen.NewId;
+            string newWmonId = IdGen.NewId;
             try
             {
                 CookieOptions opt = new CookieOptions();
@@ -232,7 +232,7 @@ namespace AriesAspNetCoreProxy
                 opt.Secure = ConfValue.s_enable_secure_for_wmonid_cookie;
                 string wmonid_domain = ConfValue.s_wmonid_cookie_domain;
                 if (wmonid_domain != null) opt.Domain = wmonid_domain;
-                res.Cookies.Append("WMONID", random_wmonid_long, opt);
+                res.Cookies.Append("WMONID", newWmonId, opt);
             }
             catch (Exception) { }
 

@@ -323,8 +323,7 @@ namespace aries
 		{
 			try {
 				var o=InterceptionIndirect.GetActiveObjectInstance();
-				var ctx=ProfileSQLImpl.queryStart(o, DataProviderType.MySql, thisObject) as PiSql;
-				return ctx;
+				return ProfileSQLImpl.queryStart(o, DataProviderType.MySql, thisObject) as PiSql;
 			} catch{}
 			return null;
 		}
@@ -361,8 +360,7 @@ namespace aries
 		{
 			try {
 				var o=InterceptionIndirect.GetActiveObjectInstance();
-				var ctx=ProfileSQLImpl.queryStart(o, DataProviderType.MySql, thisObject) as PiSql;
-				return ctx;
+				return ProfileSQLImpl.queryStart(o, DataProviderType.MySql, thisObject) as PiSql;
 			} catch{}
 			return null;
 
@@ -399,8 +397,7 @@ namespace aries
 		{
 			try {
 				var o=InterceptionIndirect.GetActiveObjectInstance();
-				var ctx=ProfileSQLImpl.queryStart(o, DataProviderType.MySql, thisObject) as PiSql;
-				return ctx;
+				return ProfileSQLImpl.queryStart(o, DataProviderType.MySql, thisObject) as PiSql;
 			} catch{}
 			return null;
 		}
@@ -469,7 +466,7 @@ namespace aries
 				if(o==null) {
 					return;
 				}
-				if(o.status!=20) {
+				if(o.status!=ActiveObjectStatus.CG_SERVICE) {
 					return;
 				}
 				ProfileSQLImpl.ClearResultSet(o,thisObject);
@@ -1460,8 +1457,8 @@ namespace aries
 				}
 
 				maxCount = (int)totalField.GetValue(o);
-				var usedObject = (int)availableField.GetValue(o);
-				usedCount = maxCount - usedObject;
+				var availableCount = (int)availableField.GetValue(o);
+				usedCount = maxCount - availableCount;
 			} catch {}
 		}
 
@@ -2688,7 +2685,6 @@ namespace aries
 						// awaits on this logical flow can find it.
 						if(tracingObject == null)
 						{
-							var _arg = Base.Parameter.FromArgObjectList(thisObject, args);
 							ProfileServiceImpl.ServiceContext _controlContext = null;
 							ProfileServiceImpl.AsyncNonHttpContext asyncContext = ProfileServiceProxy.ServiceImpl
 								.startAsyncService(RemoteCallTypeDef.CUSTOM, methodSignatureHash, methodSignatureText, ntypeAppliedHash, ntypeApplied, null, null, null) as
@@ -4041,8 +4037,7 @@ namespace aries
 		{
 			if(ConfValue.s_dump_diagnostics_trace_output)
 			{
-				String mObj=String.Format("{1}: {0}",arg2,arg1);
-				ProfileMessageImpl.addMessage(InterceptionIndirect.GetActiveObjectInstance(),mObj);
+				ProfileMessageImpl.addMessage(InterceptionIndirect.GetActiveObjectInstance(),String.Format("{1}: {0}",arg2,arg1));
 			}
 			return null;
 		}
@@ -4055,8 +4050,7 @@ namespace aries
 		{
 			if(ConfValue.s_dump_diagnostics_trace_output)
 			{
-				String mObj=String.Format("{1}: {0}",arg2,arg1);
-				ProfileMessageImpl.addMessage(InterceptionIndirect.GetActiveObjectInstance(),mObj);
+				ProfileMessageImpl.addMessage(InterceptionIndirect.GetActiveObjectInstance(),String.Format("{1}: {0}",arg2,arg1));
 			}
 			return null;
 		}
@@ -4095,8 +4089,7 @@ namespace aries
 		{
 			if(ConfValue.s_dump_diagnostics_trace_output)
 			{
-				String mObj=String.Format("{1}: {0}",arg2,arg1);
-				ProfileMessageImpl.addMessage(InterceptionIndirect.GetActiveObjectInstance(),mObj);
+				ProfileMessageImpl.addMessage(InterceptionIndirect.GetActiveObjectInstance(),String.Format("{1}: {0}",arg2,arg1));
 			}
 			return null;
 		}
@@ -4109,8 +4102,7 @@ namespace aries
 		{
 			if(ConfValue.s_dump_diagnostics_trace_output)
 			{
-				String mObj=String.Format("{1}: {0}",arg2,arg1);
-				ProfileMessageImpl.addMessage(InterceptionIndirect.GetActiveObjectInstance(),mObj);
+				ProfileMessageImpl.addMessage(InterceptionIndirect.GetActiveObjectInstance(),String.Format("{1}: {0}",arg2,arg1));
 			}
 			return null;
 		}

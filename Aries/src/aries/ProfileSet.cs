@@ -111,7 +111,7 @@ namespace aries
             }
             if (isUpdated)
             {
-                return new ProfileSet((SortedList<ProfileConfType, string[]>)null, added, removed);
+                return new ProfileSet(null, added, removed);
             }
             else
                 return null;

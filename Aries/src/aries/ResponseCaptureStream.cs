@@ -138,8 +138,7 @@ namespace aries
 
         public override async System.Threading.Tasks.Task<int> ReadAsync(byte[] buffer, int offset, int count, System.Threading.CancellationToken cancellationToken)
         {
-            int result = await _orgStreamToCapture.ReadAsync(buffer, offset, count, cancellationToken);
-            return result;
+            return await _orgStreamToCapture.ReadAsync(buffer, offset, count, cancellationToken);
         }
 
         /// <summary>

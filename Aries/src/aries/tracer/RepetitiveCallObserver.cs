@@ -204,8 +204,7 @@ namespace aries.tracer
 
         private RepetitiveCall createInvocation(short secondTimeIndex)
         {
-            RepetitiveCall ret = new RepetitiveCall(secondTimeIndex, 0);
-            return ret;
+            return new RepetitiveCall(secondTimeIndex, 0);
         }
 
         private RepetitiveCallMetadata createInvocationMetadata(string ipAddress, bool byConfig, string blockingUrl)
