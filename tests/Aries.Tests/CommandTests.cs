@@ -312,7 +312,7 @@ namespace Aries.Tests
 			{
 				Match job = Regex.Match(agent.Host.WaitFor("long job: "), @"thread=(-?\d+) txid=(-?\d+)");
 				string at = $"thread=I:{job.Groups[1].Value} txid=L:{job.Groups[2].Value}";
-				agent.Server.Type($"ActiveService_detail {at} ActiveService_getProfiles {at} ActiveService_interrupt {at} ActiveService_priority_change {at} priority=I:3"
+				agent.Server.Type($"ActiveService_detail thread=I:{job.Groups[1].Value} from=console txid=L:{job.Groups[2].Value} ActiveService_getProfiles {at} ActiveService_interrupt {at} ActiveService_priority_change {at} priority=I:3"
 					+ $" ActiveService_suspend {at} ActiveService_resume {at} ActiveService_threadkill {at} ActiveService_detail {at}"
 					+ $" ActiveService_detail thread=I:{job.Groups[1].Value} txid=L:1 ActiveService_getProfiles thread=I:1 txid=L:1");
 				string detail = agent.Reply("ActiveService_detail");

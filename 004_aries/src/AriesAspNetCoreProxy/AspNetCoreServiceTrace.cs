@@ -117,7 +117,7 @@ namespace AriesAspNetCoreProxy
                 aries.runtime.tracer.service.HttpServiceTrace.profileHttpHeader((h) => { return req.Headers[h]; }, activeObj);
             }
 
-            if (isParamAble && AriesControl.ConfValue.s_profile_http_parameter != null && AriesControl.ConfValue.s_profile_http_parameter.Length > 0)
+            if (AriesControl.ConfValue.s_profile_http_parameter != null && AriesControl.ConfValue.s_profile_http_parameter.Length > 0)
             {
                 aries.runtime.tracer.service.HttpServiceTrace.profileParameter((paramKey) => { return GetParamValue(req, paramKey); }, activeObj, isParamAble, activeObj.http_query);
             }

@@ -60,8 +60,8 @@ namespace IISConfigHelper
         {
             if (this.CurrentCell is DataGridViewCheckBoxCell)
             {
-                this.OnItemChecked();
                 this.CommitEdit(DataGridViewDataErrorContexts.Commit);
+                this.OnItemChecked();
             }
         }
 

@@ -26,8 +26,8 @@ namespace lorroren.command.handler
 
         public void SetValue(string name, MemoryStreamReader reader)
         {
-            // The type tag is consumed and not checked; the value is read only for the three known
-            // names.
+            // The type tag is consumed and not checked; an unknown name's whole value is skipped.
+            if (name != "thread" && name != "txid" && name != "priority") { TYPE.next(reader); return; }
             ProtocolTYPE protocolTYPE = reader.ReadType();
             if (name == "thread")
             {

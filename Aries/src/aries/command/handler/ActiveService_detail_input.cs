@@ -11,8 +11,9 @@ namespace aries.command.handler
 
         public void SetValue(string name, net.MemoryStreamReader reader)
         {
-            // The type tag is always consumed, even for unknown names, so the reader stays
+            // An unknown name's whole value, type tag included, is skipped, so the reader stays
             // aligned.
+            if (name != "thread" && name != "txid" && name != "priority") { aries.lang.TYPE.next(reader); return; }
             reader.ReadType();
             if (name == "thread")
             {

@@ -165,7 +165,7 @@ namespace aries.runtime.tracer.service
             //
             // Profile HTTP parameters
             // 
-            if (canGetPostParameter && !(ConfValue.s_profile_http_parameter == null || ConfValue.s_profile_http_parameter.Length == 0))
+            if (!(ConfValue.s_profile_http_parameter == null || ConfValue.s_profile_http_parameter.Length == 0))
             {
                 profileParameter(req.Params.Get, activeObject, canGetPostParameter, activeObject.http_query);
             }
